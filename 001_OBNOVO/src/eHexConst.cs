@@ -1149,4 +1149,18 @@ public static class eHexConst
     public static readonly byte[] SecsMagic = { 0x4f, 0x81, 0x91, 0x32, 0x78, 0x00, 0xf1, 0xaa };      // SECS Module (1 Meg)
     public static readonly byte[] dynInfoMagic = { 0x40, 0x10, 1, 2, 4, 8, 0x20, 8 };   // this is not written to on Device
 
+    private static sysinfo products;
+
+    /// <summary>
+    /// True for the product itself and for alternative applications of it: catalogue entries that
+    /// share its flash region and its host bootloader.
+    /// </summary>
+    public static bool IsAlternativeOf(this prod product, prod other)
+    {
+        if (product == other) return true;
+        products = products ?? new sysinfo();
+        sysinfo.product_info a = products.get_prod(product), b = products.get_prod(other);
+        return a != null && b != null && a.Start == b.Start && a.End == b.End && a.HostCust == b.HostCust && a.HostProd == b.HostProd;
+    }
+
 }

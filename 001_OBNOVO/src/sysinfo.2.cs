@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using static GALLATROLibrary.eHexConst;
+using static eHexConst;
 
 public partial class sysinfo
 {

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 
 using System.Runtime.CompilerServices;
 using System.Resources;
-using MHELibrary;
 using System.Windows.Forms;
 using static eHexConst;
 
@@ -80,7 +79,7 @@ public partial class sysinfo
              aib_nvm_copies = 253,
              aib_crc = 254;
 
-  public DataSet MHEData;
+  public DataSet GALLATROData;
 
   /// <summary>
   /// Matches the exact enum member name, case-sensitive, so "Atmega" will not match "ATMEGA".

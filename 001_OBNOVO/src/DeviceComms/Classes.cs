@@ -1,7 +1,7 @@
 using System;
 
 
-using MHEDevice;
+using static DeviceComms.GALLATRODevice;
 
 namespace DeviceComms
 {

@@ -9,7 +9,7 @@ using DeviceComms.Device;
 using DeviceComms.Structures;
 using OBNOVO.DeviceComms.Structures;
 using SerialPortTools;
-using eHexConst;
+using static eHexConst;
 using OBNOVO.DeviceComms;
 using OBNOVO;
 
@@ -2395,8 +2395,8 @@ namespace DeviceComms
                         completeWeightedTasks++;
                         Log?.Invoke("*O*File " + (i + 1).ToString() + " of " + fileData.Count + " up to date");
                         ReportProgress.Invoke((int)(completedStdTasks * standardTasksWeight + taskProgWeights.Take(completeWeightedTasks).Sum()), "");
-                        int fileSectors = (fileData[i].Length / this.FlashInfo.SectorSize) + ((fileData[i].Length % this.FlashInfo.SectorSize > 0) ? 1 : 0);
-                        addressIterator += (uint)(fileSectors * this.FlashInfo.SectorSize);
+                        int sectorsOfFile = (fileData[i].Length / this.FlashInfo.SectorSize) + ((fileData[i].Length % this.FlashInfo.SectorSize > 0) ? 1 : 0);
+                        addressIterator += (uint)(sectorsOfFile * this.FlashInfo.SectorSize);
                         continue;
                     }
                     Log?.Invoke("*O*Erasing file " + (i + 1).ToString() + " of " + fileData.Count + " ...");
@@ -3023,8 +3023,8 @@ namespace DeviceComms
                         completeWeightedTasks++;
                         Log?.Invoke("*O*File " + (i + 1).ToString() + " of " + files.Length + " up to date");
                         ReportProgress.Invoke((int)(completedStdTasks * standardTasksWeight + taskProgWeights.Take(completeWeightedTasks).Sum()), "");
-                        int fileSectors = (fileEncoded.Length / this.FlashInfo.SectorSize) + ((fileEncoded.Length % this.FlashInfo.SectorSize > 0) ? 1 : 0);
-                        addressIterator += (uint)(fileSectors * this.FlashInfo.SectorSize);
+                        int sectorsOfFile = (fileEncoded.Length / this.FlashInfo.SectorSize) + ((fileEncoded.Length % this.FlashInfo.SectorSize > 0) ? 1 : 0);
+                        addressIterator += (uint)(sectorsOfFile * this.FlashInfo.SectorSize);
                         continue;
                     }
                     Log?.Invoke("*O*Erasing file " + (i + 1).ToString() + " of " + files.Length + " ...");

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using static DeviceComms.Device.Device;
-using static OBNOVO.Config;
 
 namespace OBNOVO
 {

@@ -112,7 +112,38 @@ namespace DeviceComms.Device
         pktFlashFilesInfoReq = 0x23,
         pktFlashFilesInfoRet = 0x24,
         pktFlashFilesInfoV3Req = 0x29,
-        pktFlashFilesInfoV3Ret = 0x28
+        pktFlashFilesInfoV3Ret = 0x28,
+
+        // Names the device routines use for the codes above.
+        pktAck = pktACK,
+        pktDevInfoReq = pktDeviceDescriptorReq,
+        pktDevInfo = pktDeviceDescriptorRet,
+        pktDevReset = pktDeviceReset,
+        pktConfigInfoReq = pktConfigDescriptorReq,
+        pktConfigInfo = pktConfigDescriptorRet,
+        pktFlashInfoReq = pktFlashDescriptorReq,
+        pktFlashInfo = pktFlashDescriptorRet,
+        pktFlashPartitionsSet = pktFlashDescriptorSet,
+        pktLogsLogsInfoReq = pktLogDescriptorReq,
+        pktLogsLogsInfo = pktLogDescriptorRet,
+        pktFlashFirmwareInfoReq = pktFlashFirmwareDescriptorReq,
+        pktFlashFirmwareInfo = pktFlashFirmwareDescriptorRet,
+        pktFlashFilesInfo = pktFlashFilesInfoRet,
+        pktFlashFilesInfoReqV3 = pktFlashFilesInfoV3Req,
+        pktFlashFilesInfoV3 = pktFlashFilesInfoV3Ret,
+        pktFileDataSend = pktFileData,
+        pktDataReq = pktTransDataReq,
+        pktLogsRead = pktLogsMarkRead,
+        pktSysIdentify = pktDeviceInitTCP,
+        pktSysIdentifyHardware = pktDeviceInitTCPRet,
+        pktSysIdentifyComplete = pktDeviceInitTCPComplete,
+        pktSysIdentifyRTC = pktRTCReq,
+        pktSysIdentifyRTCTime = pktRTCRet,
+        pktNotify = pktStatusUpdate,
+        pktNotifyRequest = pktStatusReq,
+        pktAttachDebugger = pktDBGAttach,
+        pktLogsClear = 0x69,
+        pktBootVersionBootloader = 0x6A
     }
 
     /// <summary>

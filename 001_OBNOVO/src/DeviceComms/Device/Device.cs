@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Resources;
-using CommonTools;
 
 namespace DeviceComms.Device
 {

@@ -183,7 +183,7 @@ namespace DeviceComms.Device
   /// <summary>
   /// An address and length region of flash. Equality needs both to match.
   /// </summary>
-  public struct FlashPartition
+  public class FlashPartition
   {
     public Int32 Address { get; set; }
     public Int32 Length { get; set; }
@@ -239,6 +239,7 @@ namespace DeviceComms.Device
     [Flags()]
     public enum StateEnum
     {
+      Invalid = 0,
       Valid = 1,
     }
     public StateEnum state { get; set; }

@@ -5,6 +5,7 @@ using System.Linq;
 using DeviceComms;
 using GALLATRO.Extensions;
 using SerialPortTools;
+using eHex = SharedEhex.ehex;
 
 namespace DeviceComms.Structures
 {

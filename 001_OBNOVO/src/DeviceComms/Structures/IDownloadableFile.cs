@@ -8,7 +8,7 @@ namespace DeviceComms.Structures
     /// </summary>
     public interface IDownloadableFile
     {
-        MHEFile.TypeEnum Type { get; }
+        GALLATROFile.TypeEnum Type { get; }
         string FilePath { get; }
         byte[] Data { get; }        
     }

@@ -1,5 +1,4 @@
 using DeviceComms;
-using DeviceComms.StandardMessages;
 using OBNOVO.DeviceComms.Structures;
 using System;
 
