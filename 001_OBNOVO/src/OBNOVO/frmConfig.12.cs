@@ -11,7 +11,7 @@ using static OBNOVO.MemoryOperations;
 using static OBNOVO.ReadInSettingsFromDevice;
 using static OBNOVO.Program;
 using GALLATROLibrary;
-using static OBNOVO.modulePacketNamespace;
+using modulePacketNamespace;
 using System.IO;
 using System.Linq.Expressions;
 using static OBNOVO.Configuration;
@@ -110,7 +110,7 @@ namespace OBNOVO
             CheckAndWarnForGhostNodes();
         }
 
-        private IEnumerable<Module> Descendents(Module ancestor, Module[] exclusions)
+        private IEnumerable<Module> Descendents(Module ancestor, Module[] exclusions = null)
         {
             var result = new List<Module>();
             if (ancestor.Children != null)

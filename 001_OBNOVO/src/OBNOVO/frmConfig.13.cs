@@ -58,7 +58,7 @@ namespace OBNOVO
 				string warning = "This configuration contains modules/settings that this version of the configurator does not recognize.\n\nPlease update the software to the latest version to ensure the configuration is loaded correctly.";
 				if (ReadSettingsHelper.UnrecognizedModules.Count > 0)
 				{
-					var list = string.Join(", ", ReadSettingsHelper.UnrecognizedModules.Select(t => $"({t.moduleType},{t.moduleMode})"));
+					var list = string.Join(", ", ReadSettingsHelper.UnrecognizedModules.Select(t => $"({t.modtype},{t.modeType})"));
 					warning += $"\n\nUnrecognized modules: {list}";
 				}
 				if (ReadSettingsHelper.UnrecognizedSettingsBlocks > 0)

@@ -799,7 +799,7 @@ namespace OBNOVO
         /// </summary>
         private void DeviceInit()
         {
-            gallatroDevice = new DeviceComms.GALLATRODevice();
+            gallatroDevice = new global::DeviceComms.GALLATRODevice();
             gallatroDevice.InformationFeedback += GallatroDevice_InformationFeedback;
             gallatroDevice.OperationComplete += Device_OperationComplete;
             gallatroDevice.OverallProgressChanged += GallatroDevice_OverallProgressChanged;
@@ -866,7 +866,7 @@ namespace OBNOVO
                     // Unknown product codes return version 0xFF.0xFF instead of looking up
                     // firmware.
                     if (!Enum.IsDefined(typeof(eHexConst.prod), (ushort)app.Value) || !Enum.IsDefined(typeof(eHexConst.prod), (ushort)priboot.Value))
-                        return new DeviceComms.Device.Version(0xFF, 0xFF);
+                        return new global::DeviceComms.Device.Version(0xFF, 0xFF);
 
                     string firmwareFilename = null;
 
@@ -878,7 +878,7 @@ namespace OBNOVO
                     // firmwareFilename stays null when the app matches neither the NX S1 nor the
                     // NXE family.
                     var installedEh = eHex.load_si(firmwareFilename);
-                    return new DeviceComms.Device.Version(installedEh.App.Version); }
+                    return new global::DeviceComms.Device.Version(installedEh.App.Version); }
                 ,
                 (int)ConfigCRC
             );

@@ -67,7 +67,7 @@ namespace OBNOVO
             {
                 // Report fields are filled only when DeviceInfo is present. The whole row is
                 // rebuilt from the current device state and timestamped now.
-                if ((e.Operation == MHEDevice.Operation.ReadDeviceInfo) && (mheDevice.DeviceInfo != null))
+                if ((e.Operation == global::DeviceComms.GALLATRODevice.Operation.GetDeviceInfo) && (mheDevice.DeviceInfo != null))
                 {
                     report.DownloadDate = DateTime.Now;
                     report.SerialNumber = mheDevice.DeviceInfo.SerialNumber.ToString();
@@ -104,7 +104,7 @@ if (error.Length > 0)
     MessageBox.Show(error, "Error Creating Log", MessageBoxButtons.OK, MessageBoxIcon.Error);
 }
                 }
-                if (e.Operation == MHEDevice.Operation.WriteConfigFile)
+                if (e.Operation == global::DeviceComms.GALLATRODevice.Operation.WriteConfigFile)
                 {
                     // This inner catch means a failure while building the write report is shown in
                     // a dialog. It does not reach the outer handler's log.
@@ -153,7 +153,7 @@ if (error.Length > 0)
 
                 // Reading the config back loads it into the editor. Null ConfigData ends the
                 // handler silently with nothing loaded.
-                if ((e.Operation == MHEDevice.Operation.ReadConfigFile) && mheDevice.ConfigFile != null)
+                if ((e.Operation == global::DeviceComms.GALLATRODevice.Operation.ReadConfigFile) && mheDevice.ConfigFile != null)
                 {
                     if (mheDevice.ConfigFile.ConfigData == null)
                     {
@@ -238,13 +238,13 @@ if (error.Length > 0)
             FileOpened = true;
         }
 
-        private void MheDevice_OverallProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        private void GallatroDevice_OverallProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             if (progressBar_overall.InvokeRequired)
             {
                 // Invoke re-enters this handler on the UI thread, and the return stops the
                 // background thread from touching the control.
-                progressBar_overall.Invoke((MethodInvoker)(() => MheDevice_OverallProgressChanged(sender, e)));
+                progressBar_overall.Invoke((MethodInvoker)(() => GallatroDevice_OverallProgressChanged(sender, e)));
                 return;
             }
             // Values above 100 are skipped because ProgressBar.Value throws outside
@@ -265,7 +265,7 @@ if (error.Length > 0)
             }
         }
 
-        private void MheDevice_InformationFeedback(object sender, string e)
+        private void GallatroDevice_InformationFeedback(object sender, string e)
         {
             if (e != null)
             {

@@ -24,20 +24,6 @@ namespace OBNOVO
 {
     public partial class frmConfig : Form
     {
-        private int previousWarningCount = 0;
-        COMDevice connected;
-
-        // Tab controls for main area
-        private TabControl tabMain;
-        private TabPage tabUpDown;
-        private TabPage tabConfig;
-        private settingsViewUserControl settingsViewUserControl;
-        private TabPage tabWarnings;
-
-        public ModuleCollection modules;
-        public NoteDictionary noteDictionary { get; set; }
-        Newtonsoft.Json.JsonSerializerSettings settings;
-
         /// <summary>
         /// Analyzes the current configuration and populates the Warnings tab with any issues found
         /// </summary>

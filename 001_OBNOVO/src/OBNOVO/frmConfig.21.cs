@@ -28,7 +28,6 @@ using System.Linq;
 using OBNOVO.Classes;
 using DeviceComms.Devices.BRANELOR.SRTA.SRTA_PIC;
 using OBNOVO.helpers.SoundPlayer;
-using static OBNOVO.frmConfig.DeviceTypeSimple;
 using System.Threading.Channels;
 using System.Windows.Input;
 using Newtonsoft.Json;
@@ -41,7 +40,7 @@ namespace OBNOVO
     {
         #region Private Fields
         private SerialPortTools.GALLATROSerialPort serialPort;
-        private DeviceComms.GALLATRODevice gallatroDevice;
+        private global::DeviceComms.GALLATRODevice gallatroDevice;
         #endregion Private Fields
 
         
@@ -126,9 +125,9 @@ namespace OBNOVO
                         this.ConnectToDevice(devices.First());
                     }
                     ManualResetEvent info = new ManualResetEvent(false);
-                    EventHandler<DeviceComms.OperationCompleteEventArgs> comp = (snd, e) =>
+                    EventHandler<global::DeviceComms.OperationCompleteEventArgs> comp = (snd, e) =>
                     {
-                        if (e.Operation == DeviceComms.Operations.DeviceInfo
+                        if (e.Operation == global::DeviceComms.GALLATRODevice.Operation.GetDeviceInfo
                                     && this.gallatroDevice.DeviceInfo != null)
                         {
                             info.Set();

@@ -13,7 +13,7 @@ namespace OBNOVO
     public partial class frmConfig : Form
     {
         public static Module selectedModule = new Module();
-        public static List<(Rectangle rect, Module module)> controlRectangles = new List<(Rectangle, Module)>();
+        public static List<(Rectangle rect, Module buttonModule)> controlRectangles = new List<(Rectangle, Module)>();
         public static bool ptsButtonIsSelected = false;
 
         private class relationships

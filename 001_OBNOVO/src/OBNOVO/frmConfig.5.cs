@@ -685,7 +685,7 @@ namespace OBNOVO
             }
         }
 
-        public void diagnosticsAdd(int lamp, Module mod, MouseEventArgs e)
+        public void diagnosticsAdd(int lamp, Module mod, MouseEventArgs e = null)
         {
             // A null module falls back to lastCtrl. Reassigning a lamp replaces its earlier
             // module.

@@ -507,7 +507,7 @@ namespace OBNOVO
                         
 
 
-                        this.moveModuleNodeToNode(tmpNode, targetNode); //Move the module to the target node
+                        this.moveModuleNodeToNode(tmpNode, targetNode, targetNode.Nodes.Count); //Move the module to the target node
                         
 
                         SetModuleAndModuleNodeName(tmpNode, tmpNode.GetModule(), siblingsOfDroppedModule);

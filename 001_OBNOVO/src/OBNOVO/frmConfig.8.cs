@@ -77,14 +77,14 @@ namespace OBNOVO
                         }
                         else  if (mod.moduleType == (int)ModuleTypeEnum.Juluen_PWM && child.moduleType == (int)ModuleTypeEnum.OUTPUT)
                         {
-                            if (JuluenShowOutput(child, mod.Settings.SingleOrDefault(x => x.name == "channelMode")))
+                            if (SelvavexShowOutput(child, mod.Settings.SingleOrDefault(x => x.name == "channelMode")))
                             {
                                 showOutput = true;
                             }
                         }
                         else if (mod.moduleType == (int)ModuleTypeEnum.PCU22_JUEMLUEN_LIGHT && child.moduleType == (int)ModuleTypeEnum.OUTPUT)
                         {
-                            if (JuluenRunningLightShowOutput(child, mod.Settings.Where(x => x.name == "runningLightColor").ToList()))
+                            if (SelvavexRunningLightShowOutput(child, mod.Settings.Where(x => x.name == "runningLightColor").ToList()))
                             {
                                 showOutput = true;
                             }
@@ -191,7 +191,7 @@ namespace OBNOVO
                     modNode.Nodes.Add(consNode);
 
                     // Find and add child Connections not Filtered-Out yet                    
-                    foreach (var ac in GetConnectionCollection(cons.typeEnum.Value).Where(x => !IsFiltered(x)))
+                    foreach (var ac in GetConnectionCollection(cons.typeEnum.Value).Where(x => x.consumer == cons && !IsFiltered(x)))
                     {
                         var conNode = GetConsumerConnectionNode(ac, ac.producer.parentModule, ac.producer);
                         consNode.Nodes.Add(conNode);

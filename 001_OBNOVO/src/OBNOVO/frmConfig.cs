@@ -104,12 +104,11 @@ namespace OBNOVO
 
         private int oldParentVal;
 
-        private SerialPortTools.MHESerialPort serialPort;
-        private DeviceComms.MHEDevice mheDevice;
+        private global::DeviceComms.GALLATRODevice mheDevice => gallatroDevice;
 
         private List<IDownloadableFile> NXSIDownloadable { get; set; }
         private FirmwareFile NXSFirmwareFile { get; set; }
-        private MHEFile[] NXSFiles { get; set; }
+        private GALLATROFile[] NXSFiles { get; set; }
         private GALLATRO.UserControls.COMDevice connected;
         public uint ConfigCRC;
         private bool IsDownloading;
@@ -235,9 +234,6 @@ namespace OBNOVO
         public List<ToolTip> GlobalToolTipList = new List<ToolTip>();
 
         CSVReportLine report = new CSVReportLine();
-
-        private List<TreeNode> filteredModules = new List<TreeNode>();
-        private int currentIndex = -1;
 
         private System.ComponentModel.IContainer components;
         private TabControl tabMain;
@@ -579,7 +575,7 @@ namespace OBNOVO
             // hit would pick a button hidden underneath.
             foreach (var item in controlRectangles)
             {
-                if (item.rect.Contains(point) && item.ctrl != null && item.ctrl.moduleType == 86)
+                if (item.rect.Contains(point) && item.buttonModule != null && item.buttonModule.moduleType == 86)
                     result = item; // last match is topmost (drawn last)
             }
             return result;

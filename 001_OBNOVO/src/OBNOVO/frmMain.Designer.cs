@@ -330,7 +330,7 @@ namespace OBNOVO
             textProgressBar_update.OverlayFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             textProgressBar_update.Size = new System.Drawing.Size(150, 22);
             textProgressBar_update.TabIndex = 2;
-            textProgressBar_update.Text = null;
+            textProgressBar_update.Text = "";
             textProgressBar_update.Visible = false;
             // 
             // _textProgressSWBar_Update
@@ -342,7 +342,7 @@ namespace OBNOVO
             _textProgressSWBar_Update.OverlayFont = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             _textProgressSWBar_Update.Size = new System.Drawing.Size(150, 22);
             _textProgressSWBar_Update.TabIndex = 4;
-            _textProgressSWBar_Update.Text = null;
+            _textProgressSWBar_Update.Text = "";
             _textProgressSWBar_Update.Visible = false;
             // 
             // userLeveLbl

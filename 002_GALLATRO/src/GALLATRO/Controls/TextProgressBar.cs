@@ -61,7 +61,9 @@ namespace GALLATRO.Controls
             // Building the rectangle of the progressbar:
             var rect = this.ClientRectangle;
             var g = e.Graphics;
-            ProgressBarRenderer.DrawHorizontalBar(g, rect);
+            // The visual-style renderer is missing where visual styles are (Mono); the chunks are
+            // then filled plainly.
+            if (ProgressBarRenderer.IsSupported) ProgressBarRenderer.DrawHorizontalBar(g, rect);
             if (Value > 0)
             {
                 Rectangle progressRectangle = new Rectangle(
@@ -70,7 +72,8 @@ namespace GALLATRO.Controls
                     (int)Math.Round(((float)Value / (float)Maximum) * rect.Width), 
                     rect.Height);
 
-                ProgressBarRenderer.DrawHorizontalChunks(g, progressRectangle);
+                if (ProgressBarRenderer.IsSupported) ProgressBarRenderer.DrawHorizontalChunks(g, progressRectangle);
+                else g.FillRectangle(SystemBrushes.Highlight, progressRectangle);
             }
             // Calculating string location
             var stringSize = g.MeasureString(Text, _Font);

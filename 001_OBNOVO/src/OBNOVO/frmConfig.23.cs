@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+
+namespace OBNOVO
+{
+    public partial class frmConfig : Form
+    {
+        /// <summary>Ctrl+Z and Ctrl+Y undo and redo; Ctrl+F opens the search panel.</summary>
+        private void MainForm_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Control && e.KeyCode == Keys.Z && UndoRedoManager.CanUndo)
+            {
+                UndoRedoManager.Undo();
+                e.Handled = true;
+                e.SuppressKeyPress = true;
+            }
+            if (e.Control && e.KeyCode == Keys.Y && UndoRedoManager.CanRedo)
+            {
+                UndoRedoManager.Redo();
+                e.Handled = true;
+                e.SuppressKeyPress = true;
+            }
+            if (e.Control && e.KeyCode == Keys.F)
+            {
+                showSearchPanel();
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>After an undo or redo the settings grid and the handset view show the restored values.</summary>
+        private void UndoRedoManager_UndoRedoPerformed(object sender, EventArgs e)
+        {
+            ResetSavedFlag();
+            reloadSettingsView();
+            GraphicBox.Invalidate();
+        }
+
+        /// <summary>Lists every connection of every address collection in the connections list.</summary>
+        private void FillLvwConnections()
+        {
+            lvwConnections.BeginUpdate();
+            lvwConnections.Items.Clear();
+            foreach (var collection in new[] { Configuration.addresses, Configuration.addressU32s, Configuration.addressPWMs, Configuration.addressOLIs, Configuration.addressAudios, Configuration.addressColours })
+            {
+                foreach (AddressU32 connection in collection.Where(x => !IsFiltered(x)))
+                {
+                    lvwConnections.Items.Add(new ListViewItem(new[]
+                    {
+                        connection.producer.parentModule.FriendlyName, connection.producer.name,
+                        connection.consumer.parentModule.FriendlyName, connection.consumer.name,
+                        connection.Invert.ToString(), connection.Type.ToString(), connection.Logging.ToString(), connection.Index.ToString()
+                    }) { Tag = connection });
+                }
+            }
+            lvwConnections.EndUpdate();
+        }
+
+        /// <summary>A connection whose producer or consumer is not resolved to a module is left out of the views.</summary>
+        private bool IsFiltered(AddressU32 connection)
+        {
+            return connection.producer?.parentModule == null || connection.consumer?.parentModule == null;
+        }
+
+        /// <summary>Writes the summary tables into the Summary tab.</summary>
+        private void GenerateAndPreviewTable(List<Module> inputs, List<Module> outputs, List<Module> sieveSubmodules, List<editorScreen> screens, List<Module> motorFailures)
+        {
+            var html = new StringBuilder("<html><head><style>table{border-collapse:collapse;margin-bottom:12px}td,th{border:1px solid #999;padding:2px 6px}</style></head><body>");
+            html.Append("<h2>").Append(WebUtility.HtmlEncode(GetParentControllerFriendlyName(modules.FirstOrDefault(x => x.moduleType == 6)))).Append("</h2>");
+            void Table(string title, IEnumerable<Module> list)
+            {
+                html.Append("<h3>").Append(title).Append("</h3><table><tr><th>Name</th><th>Module</th><th>Hardware Index</th></tr>");
+                foreach (var m in list)
+                    html.Append("<tr><td>").Append(WebUtility.HtmlEncode(m.FriendlyName)).Append("</td><td>").Append(WebUtility.HtmlEncode(m.moduleName + " " + m.moduleModeName))
+                        .Append("</td><td>").Append(m.hardwareIndex).Append("</td></tr>");
+                html.Append("</table>");
+            }
+            Table("Inputs", inputs);
+            Table("Outputs", outputs);
+            Table("Sub modules", sieveSubmodules);
+            Table("Screens", screens.Select(s => s.Module));
+            Table("Motor failures", motorFailures);
+            html.Append("</body></html>");
+            SummaryTb.DocumentText = html.ToString();
+        }
+
+        /// <summary>Shows the configuration as JSON (module names, types and setting values) in the Summary tab for printing.</summary>
+        private void GenerateTeleJson()
+        {
+            var json = JsonConvert.SerializeObject(modules.Select(m => new
+            {
+                m.ID,
+                Name = m.FriendlyName,
+                m.moduleType,
+                m.moduleModeNum,
+                Parent = m.ParentModule?.ID,
+                Settings = m.Settings.ToDictionary(s => s.ID.ToString() + " " + s.name, s => s.value)
+            }), Formatting.Indented);
+            SummaryTb.DocumentText = "<html><body><pre>" + WebUtility.HtmlEncode(json) + "</pre></body></html>";
+        }
+
+        /// <summary>
+        /// Refuses a download when a lightbar output that its lamp code leaves unfitted still has a
+        /// PWM connection.
+        /// </summary>
+        private bool JuluenLightbarLampPWMCheck()
+        {
+            var unfitted = Configuration.addressPWMs
+                .Select(x => x.consumer?.parentModule)
+                .Where(output => output?.moduleType == (int)ModuleTypeEnum.OUTPUT && output.ParentModule?.moduleType == (int)ModuleTypeEnum.Juluen_PWM
+                    && !SelvavexShowOutput(output, output.ParentModule.Settings.SingleOrDefault(x => x.name == "channelMode")))
+                .Distinct()
+                .ToList();
+            if (unfitted.Count == 0)
+                return true;
+            MessageBox.Show("These lightbar outputs are not fitted but have a PWM connection:\r\n" + string.Join("\r\n", unfitted.Select(x => x.FriendlyName)),
+                            "Lightbar Lamp Check", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            return false;
+        }
+    }
+}
