@@ -21,7 +21,7 @@ namespace branelorSupportReport
         {
             using (Document doc = new Document())
             {
-                string reportPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\BRANELOR-NX Support Information.pdf";
+                string reportPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "BRANELOR-NX Support Information.pdf");
 
                 var fileInfo = new FileInfo(reportPath);
 
@@ -41,15 +41,15 @@ namespace branelorSupportReport
                 doc.AddTitle("BRANELOR-NX Tech Support Information");
 
                 // Define some Fonts
-                iTextSharp.text.Font TitleFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 16, 1);
-                iTextSharp.text.Font HeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 14, 1);
-                iTextSharp.text.Font SubHeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9);
-                iTextSharp.text.Font DateFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 6, 2);
-                iTextSharp.text.Font DescFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9, 4, iTextSharp.text.BaseColor.BLUE);
-                iTextSharp.text.Font WarningFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 0, BaseColor.RED);
-                iTextSharp.text.Font  GoodFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 0, new BaseColor(Color.DarkGreen));
-                iTextSharp.text.Font OtherFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 0, new BaseColor(Color.DarkOrange));
-                iTextSharp.text.Font NoteFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 2);
+                iTextSharp.text.Font TitleFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 16, 1);
+                iTextSharp.text.Font HeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 14, 1);
+                iTextSharp.text.Font SubHeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9);
+                iTextSharp.text.Font DateFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 6, 2);
+                iTextSharp.text.Font DescFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9, 4, new BaseColor(0, 0, 255));
+                iTextSharp.text.Font WarningFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 0, new BaseColor(255, 0, 0));
+                iTextSharp.text.Font  GoodFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 0, new BaseColor(Color.DarkGreen));
+                iTextSharp.text.Font OtherFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 0, new BaseColor(Color.DarkOrange));
+                iTextSharp.text.Font NoteFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 2);
 
                 // Create a Paragraph and set its alignment
                 Paragraph title = new Paragraph("GALLATRO Electronics", TitleFont)
@@ -265,7 +265,7 @@ namespace branelorSupportReport
             using (Document doc = new Document())
             {
 
-                string reportPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\BRANELOR CANLib Update Information.pdf";
+                string reportPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "BRANELOR CANLib Update Information.pdf");
 
                 var fileInfo = new FileInfo(reportPath);
 
@@ -281,10 +281,10 @@ namespace branelorSupportReport
                 doc.AddTitle("BRANELOR CANLib Update Information");
 
                 // Define some Fonts
-                iTextSharp.text.Font TitleFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 16, 1);
-                iTextSharp.text.Font HeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 14, 1);
-                iTextSharp.text.Font SubHeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9);
-                iTextSharp.text.Font DateFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 2);
+                iTextSharp.text.Font TitleFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 16, 1);
+                iTextSharp.text.Font HeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 14, 1);
+                iTextSharp.text.Font SubHeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9);
+                iTextSharp.text.Font DateFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 2);
 
                 // Create a Paragraph and set its alignment
                 Paragraph title = new Paragraph("GALLATRO Electronics", TitleFont)
@@ -375,7 +375,7 @@ namespace branelorSupportReport
             using (Document doc = new Document())
             {
 
-                string reportPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\BRANELOR-NX Support Information.pdf";
+                string reportPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "BRANELOR-NX Support Information.pdf");
 
                 var fileInfo = new FileInfo(reportPath);
 
@@ -391,16 +391,16 @@ namespace branelorSupportReport
                 doc.AddTitle("BRANELOR-NX Tech Support Information");
 
                 // Define some Fonts
-                iTextSharp.text.Font TitleFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 16, 1);
-                iTextSharp.text.Font HeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 14, 1);
-                iTextSharp.text.Font MakeFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9, 1);
-                iTextSharp.text.Font SubHeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9);
-                iTextSharp.text.Font DateFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 6, 2);
-                iTextSharp.text.Font DescFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9, 4, iTextSharp.text.BaseColor.BLUE);
-                iTextSharp.text.Font WarningFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 0, BaseColor.RED);
-                iTextSharp.text.Font GoodFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 0, new BaseColor(Color.DarkGreen));
-                iTextSharp.text.Font OtherFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 0, new BaseColor(Color.DarkOrange));
-                iTextSharp.text.Font NoteFont = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 8, 2);
+                iTextSharp.text.Font TitleFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 16, 1);
+                iTextSharp.text.Font HeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 14, 1);
+                iTextSharp.text.Font MakeFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9, 1);
+                iTextSharp.text.Font SubHeadingFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9);
+                iTextSharp.text.Font DateFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 6, 2);
+                iTextSharp.text.Font DescFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9, 4, new BaseColor(0, 0, 255));
+                iTextSharp.text.Font WarningFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 0, new BaseColor(255, 0, 0));
+                iTextSharp.text.Font GoodFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 0, new BaseColor(Color.DarkGreen));
+                iTextSharp.text.Font OtherFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 0, new BaseColor(Color.DarkOrange));
+                iTextSharp.text.Font NoteFont = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 8, 2);
 
                 // Create a Paragraph and set its alignment
                 title = new Paragraph("GALLATRO Electronics", TitleFont);
@@ -448,13 +448,13 @@ namespace branelorSupportReport
                                 // link in the contents points nowhere.
                                 link.SetLocalGoto("M" + m.ToString() + "CP" + cpID.ToString());
                                 list.Add(link);
-                                list.Add("\n");
+                                list.Add(new Chunk("\n"));
                             }
                             // Counted even for null entries so the numbering stays in step with
                             // the destination loop, which counts every point.
                             cpID++;
                         }
-                        list.Add("\n");
+                        list.Add(new Chunk("\n"));
                     }
                 }
                 doc.Add(list);
