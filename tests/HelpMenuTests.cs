@@ -1,0 +1,96 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Reflection;
+using NAudio.Wave;
+using Xunit;
+
+namespace OBNOVO.Tests
+{
+    public class HelpMenuTests
+    {
+        [Fact]
+        public void SupportReportIsWrittenAsPdfFromACanLibProfile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            string profile = Path.Combine(dir, "canlib_profile_BRANELOR_FDCAN.xml");
+            long stamp = new DateTime(2026, 4, 1).Ticks;
+            File.WriteAllText(profile,
+                $"<CANLIB TimeStamp=\"{stamp}\">" +
+                "<MAKE Name=\"Testmake\" ID=\"0x00\"/>" +
+                "<FLAG Name=\"Speed\" ID=\"0x41\" Unit=\"km/h\" Notes=\"\"/>" +
+                "<CONPOINT Name=\"OBD Port\" MHEID=\"1\" Make=\"0\" Details=\"Pin 6/14\" Binary=\"AQID\">" +
+                $"<FUNCTION ID=\"41\" Name=\"Speed\" Notes=\"!Check\" Stamp=\"{stamp}\"/>" +
+                "</CONPOINT></CANLIB>");
+            var canlib = new GALLATRO.CANLib.CANLib { CANLibFilePath = profile };
+            canlib.ReadXML();
+            Assert.Single(canlib.conpoints);
+
+            // The reports go to the user's documents folder; keep whatever was there.
+            string personal = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            string support = Path.Combine(personal, "BRANELOR-NX Support Information.pdf");
+            string updates = Path.Combine(personal, "BRANELOR CANLib Update Information.pdf");
+            byte[] oldSupport = File.Exists(support) ? File.ReadAllBytes(support) : null;
+            byte[] oldUpdates = File.Exists(updates) ? File.ReadAllBytes(updates) : null;
+            try
+            {
+                // As Help › CANLib Support Information and frmCanLibUpdate call them. With no PDF
+                // viewer here, Process.Start fails after the file is written.
+                var ex = Record.Exception(() => branelorSupportReport.branelorSupport.Report(canlib, "2.161.0.0", "Software Version: 2.161.0.0", null, null));
+                Assert.True(ex == null || ex is Win32Exception, ex?.ToString());
+                ex = Record.Exception(() => branelorSupportReport.branelorSupport.ReportUpdates(canlib, new DateTime(2026, 3, 1), new DateTime(2026, 4, 30)));
+                Assert.True(ex == null || ex is Win32Exception, ex?.ToString());
+
+                foreach (string pdf in new[] { support, updates })
+                {
+                    byte[] bytes = File.ReadAllBytes(pdf);
+                    Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+                    Assert.Contains("%%EOF", System.Text.Encoding.ASCII.GetString(bytes, bytes.Length - 8, 8));
+                }
+            }
+            finally
+            {
+                if (oldSupport != null) File.WriteAllBytes(support, oldSupport); else File.Delete(support);
+                if (oldUpdates != null) File.WriteAllBytes(updates, oldUpdates); else File.Delete(updates);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void StereoWavConvertsTo16kHzMonoBinAndANonWavIsRefused()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                // One second of 44.1 kHz 16-bit stereo.
+                string wav = Path.Combine(dir, "tone.wav");
+                using (var writer = new WaveFileWriter(wav, new WaveFormat(44100, 16, 2)))
+                    for (int i = 0; i < 44100; i++)
+                    {
+                        short s = (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 44100.0));
+                        writer.WriteSample(s / 32768f);
+                        writer.WriteSample(s / 32768f);
+                    }
+
+                using (var form = new frmWavToBinConverter())
+                {
+                    MethodInfo convert = typeof(frmWavToBinConverter).GetMethod("ConvertWavToBin", BindingFlags.NonPublic | BindingFlags.Instance);
+                    string bin = Path.Combine(dir, "tone.bin");
+                    convert.Invoke(form, new object[] { wav, bin, true });
+                    Assert.Equal(32000, new FileInfo(bin).Length);
+
+                    string text = Path.Combine(dir, "notes.wav");
+                    File.WriteAllText(text, "not a wave file");
+                    var ex = Assert.Throws<TargetInvocationException>(() => convert.Invoke(form, new object[] { text, Path.Combine(dir, "notes.bin"), true }));
+                    Assert.IsType<FormatException>(ex.InnerException);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
