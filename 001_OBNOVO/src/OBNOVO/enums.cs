@@ -105,7 +105,52 @@ namespace OBNOVO
         BRANELOR_PTS24SCREEN=85,
         BRANELOR_PTS24BUTTON=86,
         BRANELOR_PTS=87,
-        BRANELOR_PTS_TEXT=88
+        BRANELOR_PTS_TEXT=88,
+
+        // Names other pieces use for the kinds above.
+        HANDSET = mod_handset,
+        BUTTON = mod_button,
+        BRANELOR_HandsetButton = mod_button,
+        OUTPUT = mod_opbool,
+        CANLIB_MODULE = mod_vcan,
+        CAN_control = mod_vcan,
+        NX_STANDBYT4PAGE = STANDBYT4PAGE,
+        Juluen_PWM = JUJULIGHTBAR,
+        PCU22_JUEMLUEN_LIGHT = JUJURUNNINGLIGHT,
+        NX_PTS24 = BRANELOR_PTS24,
+        SCREEN = BRANELOR_PTS24SCREEN,
+        BRANELOR_SCREEN = BRANELOR_PTS24SCREEN,
+        BRANELOR_PTS_Screen = BRANELOR_PTS24SCREEN,
+        BRANELOR_BS_Screen_PTS = BRANELOR_PTS24SCREEN,
+        BRANELOR_BS_Screen_PTS24 = BRANELOR_PTS24SCREEN,
+        PTS_BUTTON = BRANELOR_PTS24BUTTON,
+        BRANELOR_PTS_BUTTON = BRANELOR_PTS24BUTTON,
+        BRANELOR_BS_PTS_Button = BRANELOR_PTS24BUTTON,
+
+        // Kinds of other product families that this one does not define; their codes are kept
+        // clear of the ones above.
+        NX_HANDSET_ADD = 200,
+        NX_HANDSET_WEAR_TEMPLATE,
+        NX_STANDBYS2,
+        NX_STANDBYS3,
+        BRANELOR_RECTANGLE,
+        ISLIDE_CTR,
+        BUTTON_GROUP_R1,
+        BUTTON_GROUP_R2,
+        Luxor_PCU,
+        COMBINATION_MIXER_OUTPUT,
+        MasterSlaveOutput,
+        MINIPLEX_INPUT,
+        MINIPLEX_LED,
+        BRANELOR_NX,
+        BRANELOR_REFILL,
+        BRANELOR_FS,
+        BRANELOR_FILL,
+        sensor,
+        serlcdswitch,
+
+        /// <summary>Marks the end of the modules in a saved configuration.</summary>
+        end = 255
 
 
 
@@ -213,7 +258,19 @@ namespace OBNOVO
         globalOPFuncIDs=52,
         globalOPFuncIDsChan=53,
         branelorScreenID=54,
-        branelorButtonIDs=55
+        branelorButtonIDs=55,
+
+        // Setting type codes of the saved (binary) configuration, where they differ from the
+        // definition types above.
+        Int32 = 100, Int320, SystemTime, minMax, Int32Rw,
+        Int16, Int160, UInt16, minMax16, Int16Rw,
+        Int8, int8, Int80, infomsgIn, files,
+        range, twotimes, range16, twotimes16, rangeSmall,
+        boolean, consumer, producerIm32u32, producerIm32oli32, citcomRGB,
+        consPoolIn, consumerU32In, consumerList16, producerList,
+        str8, pubid, hexId, dropDown8, dropDown8Rw, dropDown16, dropDown16Rw,
+        address, addressString, latComp, u32DropDown, int32_IP, comboBox,
+        Colour, multiColour, colour16, multiColour16, multiColourRw, img16, quad, data
         
 
 
