@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
 using System.Management;
 using System.Timers;
 
@@ -59,6 +61,15 @@ namespace SerialPortTools
                         continue;
                     }
                 }
+                catch (NotImplementedException)
+                {
+                    // No WMI (Mono): the timer polls once a second instead, and each monitor
+                    // diffs the port list it gets.
+                    ArrRemTimer = new System.Timers.Timer(1000);
+                    ArrRemTimer.Elapsed += new ElapsedEventHandler(ArrivedRemovedTimerHandler);
+                    ArrRemTimer.Start();
+                    isRunning = true;
+                }
             }
         }
 
@@ -68,8 +79,8 @@ namespace SerialPortTools
         /// </summary>
         public static void CleanUp()
         {
-            arrival.Stop();
-            removal.Stop();
+            arrival?.Stop();
+            removal?.Stop();
         }
 
         /// <summary>
@@ -77,10 +88,19 @@ namespace SerialPortTools
         /// </summary>
         public static PortInfo[] GetAvailableSerialPorts()
         {
-            ManagementObjectSearcher searcher =
-                new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid = '{4d36e978-e325-11ce-bfc1-08002be10318}'");
+            ManagementObjectCollection collection;
+            try
+            {
+                ManagementObjectSearcher searcher =
+                    new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid = '{4d36e978-e325-11ce-bfc1-08002be10318}'");
 
-            ManagementObjectCollection collection = searcher.Get();
+                collection = searcher.Get();
+            }
+            catch (NotImplementedException)
+            {
+                // No WMI (Mono): the runtime's own list of port names, without descriptions.
+                return SerialPort.GetPortNames().Select(n => new PortInfo { Caption = n, DeviceID = n, Name = n, PortName = n }).ToArray();
+            }
 
             List<long> memoryDevices = new List<long>();
             List<PortInfo> infolist = new List<PortInfo>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
+using System.Threading;
 
 namespace SerialPortTools
 {
@@ -21,6 +22,7 @@ namespace SerialPortTools
         private bool _saveConnected = false;
 
         public SafeSerialPort SerialPort;
+        private Thread PollThread;
         public String Port
         {
             get { return SerialPort.PortName; }
@@ -204,6 +206,9 @@ namespace SerialPortTools
                 SerialPort.Open();
                 if (SerialPort.IsOpen)
                 {
+                    // Mono never raises DataReceived, so there the port is polled for bytes.
+                    if (Type.GetType("Mono.Runtime") != null)
+                        (PollThread = new Thread(PollReceive) { IsBackground = true }).Start();
                     UpdateConnectionState();
                     return true;
                 }
@@ -298,6 +303,22 @@ namespace SerialPortTools
                 _saveConnected = SerialPort.IsOpen;
                 ConnectionChanged?.Invoke(this, new EventArgs());
             }
+        }
+
+        /// <summary>
+        /// Runs until the port closes or a newer poll thread replaces this one.
+        /// </summary>
+        private void PollReceive()
+        {
+            try
+            {
+                while (SerialPort.IsOpen && PollThread == Thread.CurrentThread)
+                    if (SerialPort.BytesToRead > 0)
+                        Receive(SerialPort, null);
+                    else
+                        Thread.Sleep(2);
+            }
+            catch { }
         }
 
         /// <summary>

@@ -1,0 +1,161 @@
+using System;
+using Version = DeviceComms.Device.Version;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Threading;
+using DeviceComms;
+using DeviceComms.Device;
+using DeviceComms.Structures;
+using modulePacketNamespace;
+using SerialPortTools;
+using Xunit;
+
+namespace OBNOVO.Tests
+{
+    /// <summary>
+    /// Device jobs against the stand-in device (stubs/devsim.py), with GALLATRODevice and
+    /// GALLATROSerialPort set up and called as frmConfig does. Needs root (the stand-in links its
+    /// port under /dev) and the pty shim preloaded (tests/device.runsettings).
+    /// </summary>
+    public class DeviceJobTests : IDisposable
+    {
+        readonly GALLATROSerialPort serialPort = new GALLATROSerialPort();
+        readonly GALLATRODevice device = new GALLATRODevice();
+        readonly BlockingCollection<OperationCompleteEventArgs> completed = new BlockingCollection<OperationCompleteEventArgs>();
+        readonly ConcurrentQueue<string> feedback = new ConcurrentQueue<string>();
+        readonly BlockingCollection<PortInfo> inserted = new BlockingCollection<PortInfo>();
+        readonly Process standIn;
+        readonly string port;
+
+        public DeviceJobTests()
+        {
+            // SerialPortInit and DeviceInit
+            serialPort.Parity = Parity.None;
+            serialPort.BaudRate = 115200;
+            serialPort.DataBits = 8;
+            serialPort.StopBits = StopBits.One;
+            serialPort.PortsChanged += (s, e) => { if (e.EventType == MonitorEvent.Insertion) foreach (var p in e.ChangePorts) inserted.Add(p); };
+            device.InformationFeedback += (s, text) => feedback.Enqueue(text);
+            device.OperationComplete += (s, e) => completed.Add(e);
+
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "devsim.py")))
+                dir = Path.GetDirectoryName(dir);
+            standIn = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "devsim.py") + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            port = standIn.StandardOutput.ReadLine();
+        }
+
+        public void Dispose()
+        {
+            device.Disconnect();
+            Signal("TERM");
+            Signal("CONT");
+            standIn.WaitForExit(5000);
+        }
+
+        void Signal(string name) => Process.Start("kill", "-" + name + " " + standIn.Id).WaitForExit();
+
+        OperationCompleteEventArgs Complete(GALLATRODevice.Operation operation)
+        {
+            Assert.True(completed.TryTake(out var e, 60000));
+            Assert.Equal(operation, e.Operation);
+            SpinWait.SpinUntil(() => device.CurrentOperation == null, 5000);   // cleared after the event
+            return e;
+        }
+
+        // The worker's progress lines arrive on the thread pool, possibly after its completion.
+        void Said(string line) => Assert.True(SpinWait.SpinUntil(() => feedback.Contains(line), 5000), line);
+
+        // ConnectToDevice: open the port, then the device information the tab shows. The stand-in
+        // reports a product code the program does not know, for which the callback gives 0xFF.0xFF.
+        void Connect()
+        {
+            serialPort.Port = port;
+            Assert.True(device.Connect(serialPort));
+            Assert.True(device.UpdateDeviceInfo(serialPort, (serial, app, boot) => new Version(0xFF, 0xFF), -1));
+            Complete(GALLATRODevice.Operation.GetDeviceInfo);
+        }
+
+        // A configuration as the program saves it: length, a system module, the device module with
+        // its name setting, checksum.
+        static byte[] Configuration()
+        {
+            byte[] name = new byte[] { 7, 20, 0, 0 }.Concat(System.Text.Encoding.ASCII.GetBytes("Name\0\0\x0BTest rig\0")).ToArray();
+            byte[] body = ModulePacket.EncodeModulePacket(new byte[] { 0, 0, 0, 0, 0, 0, 0 })
+                .Concat(ModulePacket.EncodeModulePacket(new byte[] { 6, 0, 1, 0, 0, 0 }.Concat(name).ToArray())).ToArray();
+            byte[] config = BitConverter.GetBytes(body.Length + 6).Concat(body).ToArray();
+            ushort crc = 0;
+            foreach (byte b in config) crc = GALLATROSerialPort.crc_ccitt_update(crc, b);
+            return config.Concat(new[] { (byte)crc, (byte)(crc >> 8) }).ToArray();
+        }
+
+        void WriteConfiguration(byte[] config)
+        {
+            Assert.True(device.WriteFiles(serialPort, new IDownloadableFile[] { new ConfigFile(config) }));
+            Assert.NotEqual(GALLATRODevice.PassFail.FAIL, Complete(GALLATRODevice.Operation.WriteFiles).PassFail);
+            Assert.False(serialPort.isOpen);   // restarted after the write
+        }
+
+        [Fact]
+        public void PortListShowsTheDeviceAndConnectingReadsItsInformation()
+        {
+            Assert.True(inserted.TryTake(out var listed, 10000));
+            Assert.Equal(port, listed.PortName);
+            Assert.Contains(ImprovedSerialPort.GetPortInfos(), p => p.PortName == port);
+
+            Connect();
+            Assert.Equal(123456, device.DeviceInfo.SerialNumber);
+            Assert.Equal(0xFE01, device.DeviceInfo.Application.ProductCode.Value);
+            Assert.Equal(0x800000, device.FlashInfo.Size);
+            Assert.Equal(ConfigInfo.StateEnum.Invalid, device.ConfigInfo.state);
+            Said("*I*Serial Number: 123456");
+            Said("*I*Firmware: 1V170");
+        }
+
+        [Fact]
+        public void AConfigurationWrittenIsReadBack()
+        {
+            byte[] config = Configuration();
+            Connect();
+            WriteConfiguration(config);
+
+            Assert.True(device.Connect(serialPort));
+            Assert.True(device.ReadConfigFile(serialPort));
+            Complete(GALLATRODevice.Operation.ReadConfigFile);
+            Assert.Equal(config, device.ConfigFile.ConfigData);
+            Assert.True(device.ConfigFile.IsChecksumValid);
+            Assert.Equal("Test rig", device.ConfigFile.ConfigName);
+        }
+
+        [Fact]
+        public void ClearingTheExternalFlashErasesTheConfigurationAndRestarts()
+        {
+            Connect();
+            WriteConfiguration(Configuration());
+            Connect();
+            Assert.Equal(ConfigInfo.StateEnum.Valid, device.ConfigInfo.state);
+
+            device.EraseEntireFlashDoWorkHandler((progress, text) => { }, new CancellationToken(), serialPort);
+            Assert.False(serialPort.isOpen);
+            Said("*O*Flash sectors erased");
+
+            Connect();
+            Assert.Equal(ConfigInfo.StateEnum.Invalid, device.ConfigInfo.state);
+        }
+
+        [Fact]
+        public void APortWhereNothingAnswersReportsTheDeviceUnresponsive()
+        {
+            Signal("STOP");
+            serialPort.Port = port;
+            Assert.True(device.Connect(serialPort));
+            device.UpdateDeviceInfo(serialPort, (serial, app, boot) => null, -1);
+            Complete(GALLATRODevice.Operation.GetDeviceInfo);
+            Assert.Null(device.DeviceInfo);
+            Said("*E*Device Unresponsive");
+        }
+    }
+}
