@@ -161,7 +161,31 @@ namespace OBNOVO
         LightBar,
         RunningLight,
         RunningLightLeft,
-        RunningLightRight
+        RunningLightRight,
+        Surface,
+        External
+    }
+    /// <summary>
+    /// The module types the Global Output Function Editor names, with the codes of ModuleTypeEnum:
+    /// the LED outputs (Controller), the output functions, and the lightbars it opens on.
+    /// </summary>
+    public enum ModuleType
+    {
+        Controller = ModuleTypeEnum.mod_opbool,
+        DigitalButton = ModuleTypeEnum.mod_W3Dynamic,
+        GlobalOutputFunction = ModuleTypeEnum.OUTPUTFUNCTION,
+        LightbarDisplay = ModuleTypeEnum.JUJULIGHTBAR,
+        SurfaceLightbarDisplay = ModuleTypeEnum.JUJURUNNINGLIGHT
+    }
+    public enum GlobalOutputFunctionMode
+    {
+        LightbarEditor = 4
+    }
+    /// <summary>IDs of the lightbar's flash pattern settings.</summary>
+    public enum lightbarSelect
+    {
+        singleLEDflashPattern = 5,
+        mutiLEDflashPattern = 6
     }
     /// <summary>
     /// Values are fixed category codes, not ordinals, so declaration order does not matter.
