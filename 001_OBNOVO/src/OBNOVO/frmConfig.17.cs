@@ -104,7 +104,7 @@ if (error.Length > 0)
     MessageBox.Show(error, "Error Creating Log", MessageBoxButtons.OK, MessageBoxIcon.Error);
 }
                 }
-                if (e.Operation == global::DeviceComms.GALLATRODevice.Operation.WriteConfigFile)
+                if (e.Operation == global::DeviceComms.GALLATRODevice.Operation.WriteFiles)
                 {
                     // This inner catch means a failure while building the write report is shown in
                     // a dialog. It does not reach the outer handler's log.

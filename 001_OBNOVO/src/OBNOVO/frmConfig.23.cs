@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using DeviceComms.Firmware;
+using DeviceComms.Structures;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -101,6 +105,35 @@ namespace OBNOVO
                 Settings = m.Settings.ToDictionary(s => s.ID.ToString() + " " + s.name, s => s.value)
             }), Formatting.Indented);
             SummaryTb.DocumentText = "<html><body><pre>" + WebUtility.HtmlEncode(json) + "</pre></body></html>";
+        }
+
+        /// <summary>
+        /// Sends the saved configuration to the connected device, with the newest firmware for
+        /// its application when "Load firmware" is ticked. Device_OperationComplete reports the end.
+        /// </summary>
+        private void WriteToDevice(string file)
+        {
+            if (!serialPort.isOpen || gallatroDevice.DeviceInfo == null)
+            {
+                TextBox_AppendLine("Please connect to a device before downloading", Color.Red);
+                return;
+            }
+            var files = new IDownloadableFile[] { new ConfigFile(File.ReadAllBytes(file)) };
+            string firmware = cb_loadFirmware.Checked
+                ? FirmwareTargetting.GetLatestNXFirmware((eHexConst.prod)(ushort)gallatroDevice.DeviceInfo.Application.ProductCode.Value, null, modules)
+                : null;
+            bool started = firmware != null
+                ? gallatroDevice.WriteFirmwareAndFiles(serialPort, new FirmwareFile(firmware), files)
+                : gallatroDevice.WriteFiles(serialPort, files);
+            if (!started)
+                TextBox_AppendLine("The device is busy", Color.Red);
+        }
+
+        /// <summary>Reads the device's configuration; Device_OperationComplete loads it into the form.</summary>
+        private void button_configRead_Click(object sender, EventArgs e)
+        {
+            if (!serialPort.isOpen || !gallatroDevice.ReadConfigFile(serialPort))
+                TextBox_AppendLine("Please connect to a device before reading its configuration", Color.Red);
         }
 
         /// <summary>

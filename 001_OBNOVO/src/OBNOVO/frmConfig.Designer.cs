@@ -242,6 +242,7 @@ namespace OBNOVO
             this.button_configRead.Name = "button_configRead";
             this.button_configRead.Size = new System.Drawing.Size(150, 28);
             this.button_configRead.Text = "Read Configuration";
+            this.button_configRead.Click += new System.EventHandler(this.button_configRead_Click);
             this.cb_loadFirmware.AutoSize = true;
             this.cb_loadFirmware.Location = new System.Drawing.Point(270, 46);
             this.cb_loadFirmware.Name = "cb_loadFirmware";
