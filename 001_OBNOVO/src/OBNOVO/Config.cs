@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Newtonsoft.Json;
 
 namespace OBNOVO
 {
@@ -10,7 +11,7 @@ namespace OBNOVO
     /// valueChanged, while SetValueSilent does neither. Setting typeEnum to a consumer type ties
     /// the setting to one shared address collection.
     /// </summary>
-    public class Config
+    public partial class Config
     {
         private string _value;
         private IJSONType _valueObject;
@@ -30,6 +31,7 @@ namespace OBNOVO
 
         // Reference to the module this config belongs to. Used during
         // load when using an old version of a .mhc file.
+        [JsonIgnore]
         public Module parentModule { get; set; }
 
         public string name { get; set; }        // Setting Name
@@ -184,11 +186,13 @@ namespace OBNOVO
             }
         }
 
+        [JsonIgnore]
         public TreeNode TreeNode { get; set; }
 
         public List<VisConditions> visConditions { get; set; } // List of conditions to make a setting visible or not
         public List<outputCombinations> outputCombinations { get; set; } // Used for reversing the outputCombinations from settings into configs for output, where there is no visConditions
 
+        [JsonIgnore]
         public IJSONType valueObject 
         {
             get => _valueObject;

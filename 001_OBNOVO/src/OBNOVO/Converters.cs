@@ -5,8 +5,6 @@ using System.Linq;
 using System.Net;
 using static System.Net.Mime.MediaTypeNames;
 using System.Globalization;
-using static OBNOVO.ModuleConfiguration;
-using static OBNOVO.Form1;
 using System.Security.AccessControl;
 using static OBNOVO.CustomStylesheetHelper;
 using System.Drawing;

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using System;
 using SevenZip.Compression.LZMA;
-using OpcAddressHandling;
 
 namespace OBNOVO
 {

@@ -191,12 +191,12 @@ namespace OBNOVO
 			CollectionChanged?.Invoke(this, new CollectionChangedEventArgs(null, oldModules));
 		}
 		
-		IEnumerator<Module>										IEnumerable<Module>.GetEnumerator()
+		public IEnumerator<Module>								GetEnumerator()
 		{
 			return modules.GetEnumerator();
 		}
 		
-		public IEnumerator										GetEnumerator()
+		IEnumerator												IEnumerable.GetEnumerator()
 		{
 			return modules.GetEnumerator();
 		}

@@ -133,7 +133,7 @@ namespace OBNOVO
             {
                 String line;
 
-                String file = IsSocketServer == false ? Globals.GetFilesDirectoryPath() + "\\json\\jsonres.txt" : @"SettingsChangeClasses\"+Globals.GetFilesDirectoryPath()+@"\json\jsonres.txt";
+                String file = IsSocketServer == false ? Path.Combine(Globals.GetFilesDirectoryPath(), "json", "jsonres.txt") : Path.Combine("SettingsChangeClasses", Globals.GetFilesDirectoryPath(), "json", "jsonres.txt");
                 String file1 = System.IO.Path.Combine(Globals.GetApplicationDirectory(), file);
                 if (!System.IO.File.Exists(file1))
                 {

@@ -193,7 +193,7 @@ namespace OBNOVO
                 conditions = config.conditions,
                 type = config.type,
                 preset = config.preset,
-                value = config.value,
+                value = config.valueObject?.ToString() ?? config.value,
                 max = config.max,
                 min = config.min,
                 units = config.units,
