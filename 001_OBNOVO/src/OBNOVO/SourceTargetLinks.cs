@@ -66,6 +66,11 @@ namespace OBNOVO
         /// its own value.
         /// </summary>
         public Int32 maximumCurrent { get; set; }           // maximum possible value related to the master/slave hardware combination.
+        public Int32 childModuleType { get; set; }          // child output (type, variant, sub type, sub variant) that this combination hides
+        public Int32 childModuleVariant { get; set; }
+        public Int32 childModuleSubType { get; set; }
+        public Int32 childModuleSubVariant { get; set; }
+        public Int32 outputModuleMode { get; set; }         // mode of the combination output child whose "in use" setting hides it
     }
 
     // ------------------------------------------------------------------------------------------------------------------
