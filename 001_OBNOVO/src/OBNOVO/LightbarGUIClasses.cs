@@ -1,5 +1,4 @@
 using ICSharpCode.SharpZipLib.Zip;
-using OBNOVO.Layout.Library;
 using Svg;
 using System;
 using System.Collections;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Security.Policy;
 using System.Timers;
 using System.Windows.Forms;
-using static OBNOVO.DataStructs;
 
 namespace OBNOVO
 {

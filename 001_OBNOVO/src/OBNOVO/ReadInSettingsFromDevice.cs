@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using static OBNOVO.XP.DB;
+
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Windows.Forms.VisualStyles;

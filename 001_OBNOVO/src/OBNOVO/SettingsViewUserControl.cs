@@ -1,7 +1,6 @@
 using ListViewEx;
 using DALVIREX;
 using GALLATRO.CANLib;
-using GALLATROLibrary;
 using Newtonsoft.Json;
 using Standby;
 using System;

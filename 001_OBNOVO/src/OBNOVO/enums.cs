@@ -176,8 +176,8 @@ namespace OBNOVO
         Logic = 16,
         ControllerSubModule = 8,
         Area = 5,
-        GlobalOutputFunction = 6
-
+        GlobalOutputFunction = 6,
+        Switches = 3
     }
 
     /// <summary>

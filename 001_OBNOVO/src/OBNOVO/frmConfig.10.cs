@@ -1,11 +1,5 @@
 using ICSharpCode.SharpZipLib.Zip;
 using ListViewEx;
-using OBNOVO.ErrorList;
-using OBNOVO.StandbyT4;
-using OBNOVO.Transfer_Function;
-using OBNOVO.ValveDriver;
-using OBNOVO.Visualizer;
-using GALLATROLibrary;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Deployment.Application;
 using System.Linq;
 using System.Media;
 using System.Reflection;
@@ -8,12 +7,8 @@ using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ListViewEx;
-using OBNOVO.ValidationAdapters;
-using GALLATROLibrary;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using NX_CONFIG.Extensions;
-using NX_CONFIG.Services;
 using static OBNOVO.frmConfigExtensions;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 

@@ -10,13 +10,11 @@ using System.Drawing.Drawing2D;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlTypes;
 using System.Runtime.InteropServices;
-using OBNOVO.DataGridViewControls;
 using System.Security.AccessControl;
 using System.Runtime.InteropServices.ComTypes;
 using System.IO.Compression;
 using System.Resources;
 using OBNOVO.Properties;
-using MHELibrary;
 
 namespace OBNOVO
 {

@@ -1,4 +1,3 @@
-using GALLATRO.Ext;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using eHex = SharedEhex.ehex;
 using GALLATRO.UserControls;
 using DeviceComms;
 using DeviceComms.Firmware;
-using AppLocalisation;
 using GALLATRO;
 
 namespace OBNOVO

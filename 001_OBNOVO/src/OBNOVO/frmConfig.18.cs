@@ -5,13 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Resources;
 using System.Text.RegularExpressions;
-using MHE;
-using MHE.Resources;
 using GALLATRO.UserControls;
-using GALLATRO.UserControls.TreeNodes;
-using MHE2;
-using MHELib;
-using MHELib.Serialization;
 using Newtonsoft.Json;
 using System.ComponentModel;
 
@@ -68,16 +62,16 @@ namespace OBNOVO
             int warningCount = 0;
 
             // 0. Check for modules with no connections
-            foreach (var item in modules.Where(m => m is HandsetModule).ToList())
+            foreach (var item in modules.Where(m => m.moduleType == (int)ModuleTypeEnum.NX_HANDSET).ToList())
             {
                 // Counts are taken across the whole connection and swap collections for every
                 // module, so the cost grows with modules times connections.
                 int consumerCount = GetConnectionCollection(DataTypeEnum.consumerList)
-                    .Where(addr => addr.module == item)
+                    .Where(addr => addr.consumer?.parentModule == item)
                     .Count();
 
                 int producerCount = GetSwapCollection(DataTypeEnum.producer)
-                    .Where(addr => addr.module == item)
+                    .Where(addr => addr.consumer?.parentModule == item)
                     .Count();
 
                 string warningText = "";
@@ -111,14 +105,14 @@ namespace OBNOVO
             }
 
             // 0b. Check for CAN modules with no connections
-            foreach (var item in modules.Where(m => m is CANModule).ToList())
+            foreach (var item in modules.Where(m => m.moduleType == (int)ModuleTypeEnum.CANLIB_MODULE).ToList())
             {
                 int consumerCount = GetConnectionCollection(DataTypeEnum.consumerList)
-                    .Where(addr => addr.module == item)
+                    .Where(addr => addr.consumer?.parentModule == item)
                     .Count();
 
                 int producerCount = GetSwapCollection(DataTypeEnum.producer)
-                    .Where(addr => addr.module == item)
+                    .Where(addr => addr.consumer?.parentModule == item)
                     .Count();
 
                 string warningText = "";
@@ -166,7 +160,7 @@ namespace OBNOVO
             }
 
             // 1b. Check for buttons with clear connections AND using groups
-            foreach (var item in modules.Where(m => m is HandsetModule).ToList())
+            foreach (var item in modules.Where(m => m.moduleType == (int)ModuleTypeEnum.NX_HANDSET).ToList())
             {
                 var usesGroups = item.Settings?.FirstOrDefault(c => c.name == "Uses Groups")?.value;
                 // Only handsets whose "Uses Groups" setting is present and not "0" are checked; a
@@ -174,7 +168,7 @@ namespace OBNOVO
                 if (string.IsNullOrEmpty(usesGroups) || usesGroups == "0")
                     continue;
 
-                var buttonClearConfigs = item.Configs?.Where(c => c.friendlyName == "Button Clear" || c.friendlyName == "Button Clear (Secondary)").ToList();
+                var buttonClearConfigs = item.Configs?.Where(c => c.name == "Button Clear" || c.name == "Button Clear (Secondary)").ToList();
                 if (buttonClearConfigs != null)
                 {
                     foreach (var clearConfig in buttonClearConfigs)
@@ -182,7 +176,7 @@ namespace OBNOVO
                         // Matching is by constByData alone, so any consumer entry sharing that
                         // data counts as connected, whichever module it belongs to.
                         var connectedAddresses = GetConnectionCollection(DataTypeEnum.consumerList)
-                            .Where(addr => addr.constByData == clearConfig.constByData)
+                            .Where(addr => addr.consumer == clearConfig)
                             .ToList();
 
                         if (connectedAddresses.Count > 0)
@@ -204,7 +198,7 @@ namespace OBNOVO
 
             // 2. Check for Tele device issues
             var node = modules.FirstOrDefault(m => m.moduleType == 24); // Node module
-            var tele = modules.FirstOrDefault(m => m is TeleModule);
+            var tele = modules.FirstOrDefault(m => m.moduleType == (int)ModuleTypeEnum.TELE);
             var teleStatuses = new List<Module>();
 
             if (node != null)
@@ -232,7 +226,7 @@ namespace OBNOVO
             var addresses = new List<Config>();
             if (node != null)
             {
-                foreach (var child in node.Modules.Where(m => m is HandsetModule))
+                foreach (var child in node.Modules.Where(m => m.moduleType == (int)ModuleTypeEnum.NX_HANDSET))
                 {
                     // FirstOrDefault yields null for a handset without an "Address" setting, and
                     // that null is still added to the list.
@@ -249,17 +243,17 @@ namespace OBNOVO
                 // Because this list already holds only entries equal to i, the grouping below
                 // produces a single group, and filteredDuplicates equals duplicates whenever two
                 // or more share the address.
-                var duplicates = addresses.Where(a => a.mhExData == i).ToList();
-                var dupValues = duplicates.GroupBy(a => a.mhExData)
+                var duplicates = addresses.Where(a => a?.value == i.ToString()).ToList();
+                var dupValues = duplicates.GroupBy(a => a.value)
                     .Where(g => g.Count() > 1)
                     .Select(g => g.Key)
                     .ToHashSet();
 
-                var filteredDuplicates = duplicates.Where(a => dupValues.Contains(a.mhExData)).ToList();
+                var filteredDuplicates = duplicates.Where(a => dupValues.Contains(a.value)).ToList();
 
                 if (filteredDuplicates.Count > 1)
                 {
-                    var names = string.Join(", ", filteredDuplicates.Select(a => a.Item.FriendlyName));
+                    var names = string.Join(", ", filteredDuplicates.Select(a => a.parentModule.FriendlyName));
                     var warningItem = new ListViewItem("Address Conflict");
                     warningItem.SubItems.Add("Multiple Handsets");
                     warningItem.SubItems.Add($"Handsets have duplicate address {i}: {names}. Fix before downloading");
@@ -272,17 +266,17 @@ namespace OBNOVO
             }
 
             // 4. Check for CAN port conflicts
-            var canModules = modules.Where(m => m is CANModule).ToList();
+            var canModules = modules.Where(m => m.moduleType == (int)ModuleTypeEnum.CANLIB_MODULE).ToList();
             var conflicts = new List<Tuple<string, string>>();
 
             foreach (var item in canModules)
             {
-                var currentCanPort = item.Settings.FirstOrDefault(s => s.friendlyName == "CAN Port");
+                var currentCanPort = item.Settings.FirstOrDefault(s => s.name == "CAN Port");
                 var nonCanModules = canModules.Where(m => m != item).ToList();
 
                 foreach (var checkItem in nonCanModules)
                 {
-                    var compareCanPort = checkItem.Settings.FirstOrDefault(s => s.friendlyName == "CAN Port");
+                    var compareCanPort = checkItem.Settings.FirstOrDefault(s => s.name == "CAN Port");
 
                     // The conflict list records ordered FriendlyName pairs. A pair is skipped only
                     // when the same order was already recorded. Ports are compared as raw setting
@@ -325,14 +319,14 @@ namespace OBNOVO
                 m.moduleType == 44 || // PTS20
                 m.moduleType == 45 || // Innovation Upgrade
                 m.moduleType == 46 || // Floor lifter
-                m.IsVirtualCAN        // Virtual CAN module
+                m.moduleType == (int)ModuleTypeEnum.mod_vcan        // Virtual CAN module
             ));
 
             foreach (var module in canRequiredModules)
             {
                 // Settings may be null here; the null-conditional then leaves canPortConfig null,
                 // which counts as unallocated.
-                var canPortConfig = module.Settings?.FirstOrDefault(s => s.friendlyName == "CAN Port");
+                var canPortConfig = module.Settings?.FirstOrDefault(s => s.name == "CAN Port");
                 bool hasAllocation = false;
 
                 if (canPortConfig != null && !string.IsNullOrEmpty(canPortConfig.value))
@@ -381,7 +375,7 @@ namespace OBNOVO
                     // Each child is matched to the PTS module's own ioDetails by index; a child
                     // with no matching entry, or with a blank connector, adds nothing to any
                     // total.
-                    var ioDetail = ptsModule.ioDetails.FirstOrDefault(io => io.index == hwIndex);
+                    var ioDetail = ptsModule.ioDetails.FirstOrDefault(io => io.hardwareIndex == hwIndex);
                     if (ioDetail != null && !string.IsNullOrEmpty(ioDetail.connector))
                     {
                         // Normalize connector to uppercase for consistency

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Data;
-using MHELibrary;
 using ListViewEx;
 using System.Net.Http;
 using System.Drawing.Text;
@@ -34,12 +33,12 @@ namespace OBNOVO
                 return;
 
             // PTS Screen...
-            if (!ptsButtonIsSelected && (selectedModule.moduleType == ModuleTypeEnum.BRANELOR_PTS || selectedModule.moduleType == ModuleTypeEnum.NX_PTS24 || selectedModule.IsDescendantOf(ModuleTypeEnum.BRANELOR_PTS) || selectedModule.IsDescendantOf(ModuleTypeEnum.BRANELOR_PTS24)))
+            if (!ptsButtonIsSelected && (selectedModule.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS || selectedModule.moduleType == (int)ModuleTypeEnum.NX_PTS24 || selectedModule.IsDescendantOf(ModuleTypeEnum.BRANELOR_PTS) || selectedModule.IsDescendantOf(ModuleTypeEnum.BRANELOR_PTS24)))
             {
                 int off = 0;
                 // A SCREEN can be selected directly or be an ancestor of the selected item. The
                 // first case is checked so the module itself is used.
-                var oScreen = selectedModule.moduleType == ModuleTypeEnum.SCREEN ? selectedModule : selectedModule.AncestorWhere(x => x.moduleType == ModuleTypeEnum.SCREEN);
+                var oScreen = selectedModule.moduleType == (int)ModuleTypeEnum.SCREEN ? selectedModule : selectedModule.AncestorWhere(x => x.moduleType == (int)ModuleTypeEnum.SCREEN);
 
                 if (oScreen != null)
                 {
@@ -47,26 +46,26 @@ namespace OBNOVO
                     LastUsedScreen = oScreen;
 
                     var ptsModule = oScreen.ParentModule;
-                    if (ptsModule != null && (ptsModule.moduleType == ModuleTypeEnum.BRANELOR_PTS || ptsModule.moduleType == ModuleTypeEnum.NX_PTS24))
+                    if (ptsModule != null && (ptsModule.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS || ptsModule.moduleType == (int)ModuleTypeEnum.NX_PTS24))
                     {
                         DrawPtsScreenAndButtons(e, pb, ptsModule, off, oScreen);
                         return;
                     }
                 }
-                else if (selectedModule.moduleType == ModuleTypeEnum.BRANELOR_SCREEN)
+                else if (selectedModule.moduleType == (int)ModuleTypeEnum.BRANELOR_SCREEN)
                 {
-                    var parentBRANELORScreen = selectedModule.AncestorWhere(x => x.moduleType == ModuleTypeEnum.BRANELOR_PTS || x.moduleType == ModuleTypeEnum.NX_PTS24);
+                    var parentBRANELORScreen = selectedModule.AncestorWhere(x => x.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS || x.moduleType == (int)ModuleTypeEnum.NX_PTS24);
                     if (parentBRANELORScreen != null)
                     {
                         DrawPtsScreenAndButtons(e, pb, parentBRANELORScreen, off);
                         return;
                     }
                 }
-                else if (selectedModule.moduleType == ModuleTypeEnum.PTS_BUTTON)
+                else if (selectedModule.moduleType == (int)ModuleTypeEnum.PTS_BUTTON)
                 {
                     // If we are selecting on of the PTS_BUTTON elements, we need to draw the PTS screen with the buttons that belong to it.
                     var ptsModule = selectedModule.ParentModule;
-                    if (ptsModule != null && (ptsModule.moduleType == ModuleTypeEnum.BRANELOR_PTS || ptsModule.moduleType == ModuleTypeEnum.NX_PTS24))
+                    if (ptsModule != null && (ptsModule.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS || ptsModule.moduleType == (int)ModuleTypeEnum.NX_PTS24))
                     {
                         // Where we have not explicitly selected a screen, we need to find
                         // first ptsModule child with moduleType = SCREEN
@@ -75,13 +74,13 @@ namespace OBNOVO
                         // the first SCREEN child is shown, which may be null.
                         if (selectedBranelorScreen == null || selectedBranelorScreen.ParentModule != ptsModule)
                         {
-                            selectedBranelorScreen = ptsModule.Children?.FirstOrDefault(x => x.moduleType == ModuleTypeEnum.SCREEN);
+                            selectedBranelorScreen = ptsModule.Children?.FirstOrDefault(x => x.moduleType == (int)ModuleTypeEnum.SCREEN);
                         }
                         DrawPtsScreenAndButtons(e, pb, ptsModule, off, selectedBranelorScreen);
                         return;
                     }
                 }
-                else if (selectedModule.moduleType == ModuleTypeEnum.BRANELOR_PTS || selectedModule.moduleType == ModuleTypeEnum.NX_PTS24)
+                else if (selectedModule.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS || selectedModule.moduleType == (int)ModuleTypeEnum.NX_PTS24)
                 {
                     DrawPtsScreenAndButtons(e, pb, selectedModule, off);
                     return;
@@ -141,17 +140,17 @@ namespace OBNOVO
             }
 
             // If not PTS, then handle NX Handsets with fixed size buttons, if the selected module is a NX Handset or part of a NX Handset (and not part of a NX PTS)...
-            else if (selectedModule.moduleType == ModuleTypeEnum.NX_HANDSET || (selectedModule.IsDescendantOf(ModuleTypeEnum.NX_HANDSET) && !ptsButtonIsSelected))
+            else if (selectedModule.moduleType == (int)ModuleTypeEnum.NX_HANDSET || (selectedModule.IsDescendantOf(ModuleTypeEnum.NX_HANDSET) && !ptsButtonIsSelected))
             {
                 // Pick off NX Handset module
                 Module handset = null;
-                if (selectedModule.moduleType == ModuleTypeEnum.NX_HANDSET)
+                if (selectedModule.moduleType == (int)ModuleTypeEnum.NX_HANDSET)
                 {
                     handset = selectedModule;
                 }
                 else
                 {
-                    handset = selectedModule.AncestorWhere(x => x.moduleType == ModuleTypeEnum.NX_HANDSET);
+                    handset = selectedModule.AncestorWhere(x => x.moduleType == (int)ModuleTypeEnum.NX_HANDSET);
                 }
 
                 // FirstOrDefault is dereferenced directly, so the handset must have an
@@ -176,7 +175,7 @@ namespace OBNOVO
                 Module handset = selectedModule;
                 if (handset != null)
                 {
-                    if (handset.moduleType == ModuleTypeEnum.BRANELOR_SCREEN || handset.moduleType == ModuleTypeEnum.PTS_BUTTON)
+                    if (handset.moduleType == (int)ModuleTypeEnum.BRANELOR_SCREEN || handset.moduleType == (int)ModuleTypeEnum.PTS_BUTTON)
                     {
                         handset = selectedModule.ParentModule;
                     }
@@ -184,7 +183,7 @@ namespace OBNOVO
 
                 if (handset != null)
                 {
-                    if (handset.moduleType == ModuleTypeEnum.BRANELOR_PTS || handset.moduleType == ModuleTypeEnum.NX_PTS24)
+                    if (handset.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS || handset.moduleType == (int)ModuleTypeEnum.NX_PTS24)
                     {
                         DrawPtsScreenAndButtons(e, pb, handset, 0);
                         // The flag is cleared after one paint, so the next paint goes back to
@@ -198,7 +197,7 @@ namespace OBNOVO
                 {
                     // Get the style index
                     // Use PTS style setting for PTS
-                    bool isPts = handset.moduleType == ModuleTypeEnum.BRANELOR_PTS || handset.moduleType == ModuleTypeEnum.NX_PTS24;
+                    bool isPts = handset.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS || handset.moduleType == (int)ModuleTypeEnum.NX_PTS24;
                     // isPts is always false here, because PTS modules already returned above, so
                     // the handset style setting is the one used.
                     int styleSettingId = isPts ? (int)SettingEnum.PTS_BTN_STYLE_ID : (int)SettingEnum.HS_BTN_STYLE_ID;
@@ -240,7 +239,7 @@ namespace OBNOVO
             // Find the BRANELOR screen to draw, prefer provided selectedScreen
             var branelorScreen = selectedScreen != null
                 ? selectedScreen
-                : ptsModule.Children.Where(x => x.moduleType == ModuleTypeEnum.SCREEN).FirstOrDefault();
+                : ptsModule.Children.Where(x => x.moduleType == (int)ModuleTypeEnum.SCREEN).FirstOrDefault();
 
             // Draw the screen template
             if (branelorScreen != null)
@@ -272,7 +271,7 @@ namespace OBNOVO
 
             // An BRANELOR_PTS in mode 2 gets no button cover, and neither does a module without button
             // details. Those cases fall through to drawing the screen alone.
-            if (!(ptsModule.moduleType == ModuleTypeEnum.BRANELOR_PTS && ptsModule.moduleModeNum == 2) && ptsModule.buttonDetails != null && ptsModule.buttonDetails.Count > 0)
+            if (!(ptsModule.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS && ptsModule.moduleModeNum == 2) && ptsModule.buttonDetails != null && ptsModule.buttonDetails.Count > 0)
             {
                 // Draw the PTS cover
                 // Determine selected style index (safe)

@@ -37,7 +37,7 @@ namespace OBNOVO
                 // The handset menu takes priority over the PTS menus, and right-click also cancels
                 // edits and swaps before any hit test.
                 if (!handsetBtnRect.IsEmpty && handsetBtn != null
-                    && handsetBtn.moduleType == ModuleTypeEnum.BRANELOR_HandsetButton)
+                    && handsetBtn.moduleType == (int)ModuleTypeEnum.BRANELOR_HandsetButton)
                 {
                     ShowHandsetButtonContextMenu(mousePoint, handsetBtn);
                     return;
@@ -45,8 +45,8 @@ namespace OBNOVO
 
                 // Second: PTS button context menu
                 bool isInPtsContext = selectedModule != null &&
-                    (selectedModule.moduleType == ModuleTypeEnum.BRANELOR_BS_Screen_PTS ||
-                     selectedModule.moduleType == ModuleTypeEnum.BRANELOR_BS_Screen_PTS24 ||
+                    (selectedModule.moduleType == (int)ModuleTypeEnum.BRANELOR_BS_Screen_PTS ||
+                     selectedModule.moduleType == (int)ModuleTypeEnum.BRANELOR_BS_Screen_PTS24 ||
                      selectedModule.IsDescendantOf(ModuleTypeEnum.BRANELOR_PTS) ||
                      selectedModule.IsDescendantOf(ModuleTypeEnum.BRANELOR_PTS24));
 
@@ -55,17 +55,17 @@ namespace OBNOVO
                 {
                     // Get the PTS module (PTS screen or PTS24 screen)
                     var ptsModule = selectedModule;
-                    if (ptsModule.moduleType != ModuleTypeEnum.BRANELOR_BS_Screen_PTS && 
-                        ptsModule.moduleType != ModuleTypeEnum.BRANELOR_BS_Screen_PTS24)
+                    if (ptsModule.moduleType != (int)ModuleTypeEnum.BRANELOR_BS_Screen_PTS && 
+                        ptsModule.moduleType != (int)ModuleTypeEnum.BRANELOR_BS_Screen_PTS24)
                     {
                         // For a module nested under a PTS screen, the nearest matching ancestor is
                         // used; a null result leaves ptsScreen null through the null-conditional
                         // operators.
                         ptsModule = selectedModule.AncestorWhere(x => 
-                            x.moduleType == ModuleTypeEnum.BRANELOR_BS_Screen_PTS || 
-                            x.moduleType == ModuleTypeEnum.BRANELOR_BS_Screen_PTS24);
+                            x.moduleType == (int)ModuleTypeEnum.BRANELOR_BS_Screen_PTS || 
+                            x.moduleType == (int)ModuleTypeEnum.BRANELOR_BS_Screen_PTS24);
                     }
-                    var ptsScreen = ptsModule?.Children?.FirstOrDefault(x => x.moduleType == ModuleTypeEnum.BRANELOR_PTS_Screen);
+                    var ptsScreen = ptsModule?.Children?.FirstOrDefault(x => x.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS_Screen);
                     if (ptsScreen != null)
                     {
                         Screen = new editorScreen(ptsScreen);
@@ -96,7 +96,7 @@ namespace OBNOVO
                 {
                     var (swapBtnRect, swapBtnMod) = GetTopmostControlAtPoint(mousePoint);
                     if (!swapBtnRect.IsEmpty && swapBtnMod != null
-                        && swapBtnMod.moduleType == ModuleTypeEnum.BRANELOR_HandsetButton)
+                        && swapBtnMod.moduleType == (int)ModuleTypeEnum.BRANELOR_HandsetButton)
                     {
                         // Comparison is by reference, so only the same module object counts as the
                         // source.
@@ -403,7 +403,7 @@ namespace OBNOVO
                 {
                     // Only PTS button entries from the screen's context list are offered, and a
                     // type and mode with no template is skipped without notice.
-                    if (menuItem.moduleType == ModuleTypeEnum.BRANELOR_BS_PTS_Button)
+                    if (menuItem.moduleType == (int)ModuleTypeEnum.BRANELOR_BS_PTS_Button)
                     {
                         var module = TextAsset.GetModuleByModuleTypeAndMode(menuItem.moduleType, menuItem.moduleMode);
                         if (module != null)
@@ -780,7 +780,7 @@ namespace OBNOVO
             if (screen == null) return;
 
             // PTS buttons of this screen
-            List<Module> ptsButtons = screen.Children.Where(m => m.moduleType == ModuleTypeEnum.BRANELOR_BS_PTS_Button).ToList();
+            List<Module> ptsButtons = screen.Children.Where(m => m.moduleType == (int)ModuleTypeEnum.BRANELOR_BS_PTS_Button).ToList();
             // With fewer than two PTS buttons there is nothing to reorder, so the saved flag is
             // left untouched.
             if (ptsButtons.Count < 2) return;

@@ -1,11 +1,3 @@
-using OBNOVO.Implementations.Config_Classes;
-using OBNOVO.Implementations.Config_Classes.Base_Modules;
-using OBNOVO.Implementations.Config_Classes.CConfigCalIO;
-using OBNOVO.Implementations.Config_Classes.CWS301;
-using OBNOVO.Implementations.Config_Classes.Base_Modules.Module_Info;
-using OBNOVO.Implementations.Config_Classes.Base_Modules.Module_Info.Screen_Info;
-using OBNOVO.Implementations.Config_Classes.ENUM_Classes;
-using OBNOVO.XML_Reader;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,18 +5,10 @@ using System.Media;
 using System.Windows.Forms;
 using System.Text.Json;
 using System.Drawing;
-using Config_Classes;
-using Config_Classes.Base_Module_Types;
 using System.Reflection;
-using OBNOVO.Implementations.Config_Classes.CDEF3;
-using OBNOVO.Implementations.Tools.CDEF3_Firmware_Upgrade;
-using OBNOVO.Implementations.Config_Classes.NX_Module_Types;
 using System.Drawing.Drawing2D;
-using OBNOVO.Implementations.Config_Classes.CSCU;
-using OBNOVO.Supporting_Info.Authentication;
 using System.Net.Http;
 using System.Diagnostics.Eventing.Reader;
-using OBNOVO.eGPU;
 using Svg;
 
 namespace OBNOVO

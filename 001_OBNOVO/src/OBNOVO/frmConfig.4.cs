@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using System.Text.Json;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using MHELibrary;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ListViewEx;

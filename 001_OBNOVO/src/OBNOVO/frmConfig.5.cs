@@ -1,4 +1,3 @@
-using GALLATROLibrary;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Drawing2D;
@@ -9,7 +8,6 @@ using Pen = System.Drawing.Pen;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
 using System.Linq;
-using System.Deployment.Application;
 using System.Windows.Forms;
 using System.Drawing;
 using Svg;

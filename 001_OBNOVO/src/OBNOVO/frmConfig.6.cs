@@ -4,16 +4,11 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
-using OBNOVO.Forms;
-using static OBNOVO.Forms.NamingHelpers;
 using System.Drawing.Drawing2D;
-using static GALLATROLibrary.JSONModule;
+using static OBNOVO.NamingHelpers;
 using System.Net.Sockets;
 using System.Collections;
 using System.Media;
-using GALLATROLibrary;
-using OBNOVO.Support;
-using OBNOVO.Support_Classes;
 
 namespace OBNOVO
 {

@@ -1,5 +1,4 @@
 using ICSharpCode.SharpZipLib.Zip;
-using MHELibrary;
 using System;
 using System.Collections.Generic;
 using System.Data;

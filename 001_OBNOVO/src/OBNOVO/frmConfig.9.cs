@@ -6,12 +6,10 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Linq;
-using MHENXLib;
 using System.Runtime.CompilerServices;
 using GALLATRO.CANLib;
 using System.Data.OleDb;
 using System.Security.Policy;
-using MHENXControls;
 using System.Net.Http;
 
 namespace OBNOVO;
@@ -470,12 +468,12 @@ public partial class frmConfig : Form
 				// FirstOrDefault(...).value throws if the setting is absent.
 				if (int.TryParse(module.Settings.FirstOrDefault((Config x) => x.name == "Base Colour").value, out var conPntId))
 				{
-					canlib_conpoint canlib_conpoint = Globals.CANLib.conpoints.FirstOrDefault((canlib_conpoint x) => x.Id == conPntId);
+					canlib_conpoint canlib_conpoint = Globals.CANLib.conpoints.FirstOrDefault((canlib_conpoint x) => x.ID == conPntId);
 					if (canlib_conpoint != null)
 					{
 						foreach (Config config in module.Configs.Where((Config x) => x.numAttribute < enumNumAttribute.CustomAnimationInputAttribute))
 						{
-							canlib_const canlib_const = canlib_conpoint.Functions.FirstOrDefault((canlib_const x) => x.Value == config.numAttribute);
+							canlib_const canlib_const = canlib_conpoint.Functions.FirstOrDefault((canlib_const x) => x.ID == (int)config.numAttribute);
 							if (canlib_const != null)
 							{
 								Color color = Color.Black;

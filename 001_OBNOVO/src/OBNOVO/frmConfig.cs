@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using SerialPortTools;
-using regLib;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using ListViewEx;

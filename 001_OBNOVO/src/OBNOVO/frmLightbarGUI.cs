@@ -1,6 +1,5 @@
 namespace OBNOVO
 {
-    using GALLATROLibrary;
     using System;
     using System.Collections.Generic;
     using System.Drawing;

@@ -16,6 +16,7 @@ namespace OBNOVO.DeviceComms
         public enum StateTypeEnum
         {
             None,
+            Unknown = None,
             OperationInfo,
             Comms,
             Error,

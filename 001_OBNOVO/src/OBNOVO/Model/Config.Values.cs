@@ -9,6 +9,10 @@ namespace OBNOVO
         [JsonIgnore]
         public int id => ID;
 
+        /// <summary>The attribute number a CAN connection point's functions are matched on: the config's ID.</summary>
+        [JsonIgnore]
+        public enumNumAttribute numAttribute => (enumNumAttribute)ID;
+
         public IJSONType GetTypeValueObject(ModuleCollection modules, ErrorList errors)
         {
             return GetTypeValueObject(value, modules, errors);

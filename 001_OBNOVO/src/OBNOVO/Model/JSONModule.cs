@@ -86,6 +86,8 @@ namespace OBNOVO
         public string format { get; set; }
         /// <summary>Menu path, levels split by '|'.</summary>
         public string category { get; set; }
+        /// <summary>Connector letter of the pin on the module's housing.</summary>
+        public string connector { get; set; }
     }
 
     /// <summary>
