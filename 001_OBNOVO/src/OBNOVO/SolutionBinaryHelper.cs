@@ -46,30 +46,30 @@ namespace OBNOVO
             for (var i = name.Length + 1; i < file.Length; i += (5 + payladLength))
             {
                 payladLength = 0;
-                switch ((MHEFile.TypeEnum)file[i])
+                switch ((GALLATROFile.TypeEnum)file[i])
                 {
-                    case MHEFile.TypeEnum.FirmwareEbin:
+                    case GALLATROFile.TypeEnum.FirmwareEbin:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] data = new byte[payladLength];
                         Array.Copy(file, i + 5, data, 0, payladLength);
                         L_file.Add(new FirmwareEbinFile(data));
                         break;
 
-                    case MHEFile.TypeEnum.T4Firmware:
+                    case GALLATROFile.TypeEnum.T4Firmware:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataT4 = new byte[payladLength];
                         Array.Copy(file, i + 5, dataT4, 0, payladLength);
                         L_file.Add(new T4FirmwareFile(dataT4));
                         break;
 
-                    case MHEFile.TypeEnum.Audio:
+                    case GALLATROFile.TypeEnum.Audio:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataAudio = new byte[payladLength];
                         Array.Copy(file, i + 5, dataAudio, 0, payladLength);
                         L_file.Add(new AudioEbinFile(dataAudio));
                         break;
 
-                    case MHEFile.TypeEnum.Configuration:
+                    case GALLATROFile.TypeEnum.Configuration:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataConfiguration = new byte[payladLength];
                         Array.Copy(file, i + 5, dataConfiguration, 0, payladLength);
@@ -77,7 +77,7 @@ namespace OBNOVO
                         L_file.Add(new ConfigFile(dataConfiguration));
                         break;
 
-                    case MHEFile.TypeEnum.FirmwareEhex:
+                    case GALLATROFile.TypeEnum.FirmwareEhex:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataF = new byte[payladLength];
                         Array.Copy(file, i + 5, dataF, 0, payladLength);
@@ -96,28 +96,28 @@ namespace OBNOVO
                             DateTime.Now);
                         break;
 
-                    case MHEFile.TypeEnum.FilesInfo:
+                    case GALLATROFile.TypeEnum.FilesInfo:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataInformation = new byte[payladLength];
                         Array.Copy(file, i + 5, dataInformation, 0, payladLength);
                         L_file.Add(new InformationFile(dataInformation));
                         break;
 
-                    case MHEFile.TypeEnum.SirenTones:
+                    case GALLATROFile.TypeEnum.SirenTones:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataSirenTones = new byte[payladLength];
                         Array.Copy(file, i + 5, dataSirenTones, 0, payladLength);
                         L_file.Add(new SirenTonesEbinFile(dataSirenTones));
                         break;
 
-                    case MHEFile.TypeEnum.Image:
+                    case GALLATROFile.TypeEnum.Image:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataImage = new byte[payladLength];
                         Array.Copy(file, i + 5, dataImage, 0, payladLength);
                         L_file.Add(new ImageFile(dataImage));
                         break;
 
-                    case MHEFile.TypeEnum.DeviceConfig:
+                    case GALLATROFile.TypeEnum.DeviceConfig:
                         payladLength = ReadPayloadLength(file, i + 1);
                         byte[] dataDeviceConfig = new byte[payladLength];
                         Array.Copy(file, i + 5, dataDeviceConfig, 0, payladLength);
@@ -130,9 +130,9 @@ namespace OBNOVO
             return true;
         }
 
-        public static bool ReadV2(string path, out string name, out MHEFile[] files)
+        public static bool ReadV2(string path, out string name, out GALLATROFile[] files)
         {
-            List<MHEFile> L_file = new List<MHEFile>();
+            List<GALLATROFile> L_file = new List<GALLATROFile>();
             byte[] file = File.ReadAllBytes(path);
             int index = 0;
             for (index = 0; index < file.Length; index++)
@@ -154,7 +154,7 @@ namespace OBNOVO
                 // The 255 entry of size 1 is the version marker that BuildV2 writes first, so it
                 // is skipped and never returned as a file.
                 if (type != 255 || size != 1)
-                    L_file.Add(new MHEFile(data));
+                    L_file.Add(new GALLATROFile(data));
             }
             files = L_file.ToArray();
             return true;
@@ -198,7 +198,7 @@ namespace OBNOVO
                 // then advances through the new space.
                 Array.Resize(ref file, file.Length + 4 + 1 + f.Data.Length);
                 file[index++] = (byte)f.Type;
-                if (f.Type == MHEFile.TypeEnum.FirmwareEhex)
+                if (f.Type == GALLATROFile.TypeEnum.FirmwareEhex)
                 {
                     // Firmware entries get two extra bytes for the product code, and the stored
                     // length includes them. 100 data bytes are written with length 102.
@@ -232,7 +232,7 @@ namespace OBNOVO
         /// Writes the name, then a marker entry of type 255 with length 1 holding the format
         /// version 2, then every file as a 255-typed entry.
         /// </summary>
-        public static byte[] BuildV2(string name, IEnumerable<MHEFile> MHEFiles)
+        public static byte[] BuildV2(string name, IEnumerable<GALLATROFile> MHEFiles)
         {
             List<byte> file = new List<byte>();
 
