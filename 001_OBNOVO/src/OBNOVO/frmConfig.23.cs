@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.IO.Compression;
 using DeviceComms.Firmware;
 using DeviceComms.Structures;
 using System.Linq;
@@ -134,6 +135,97 @@ namespace OBNOVO
         {
             if (!serialPort.isOpen || !gallatroDevice.ReadConfigFile(serialPort))
                 TextBox_AppendLine("Please connect to a device before reading its configuration", Color.Red);
+        }
+
+        /// <summary>File › Export Solution File: the saved configuration with a description, in the V2 container.</summary>
+        public void ExportNXSFileV2() => ExportSolution(2);
+
+        /// <summary>Help › Export Solution V1: the same in the first solution format.</summary>
+        public void ExportNXSFile() => ExportSolution(1);
+
+        private void ExportSolution(int version)
+        {
+            if (!saved || fileName.Length == 0)
+                Save();
+            if (!saved)
+                return;
+            using (var description = new frmAddSolutionDescription())
+            {
+                if (description.ShowDialog(this) != DialogResult.OK)
+                    return;
+                curSolutionDesc = description.UserInput;
+            }
+            using (var dialog = new SaveFileDialog { Filter = "Solution files (*.nxs)|*.nxs", FileName = Path.GetFileNameWithoutExtension(fileName) })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    WriteSolution(dialog.FileName, version);
+            }
+        }
+
+        /// <summary>Writes the saved configuration file and curSolutionDesc as a solution.</summary>
+        internal void WriteSolution(string path, int version)
+        {
+            byte[] config = File.ReadAllBytes(fileName);
+            File.WriteAllBytes(path, version == 1
+                ? SolutionBinaryHelper.BuildV1(curSolutionDesc, new IDownloadableFile[] { new ConfigFile(config) })
+                : SolutionBinaryHelper.BuildV2(curSolutionDesc, new[] { new GALLATROFile(config, GALLATROFile.TypeEnum.Configuration) }));
+        }
+
+        /// <summary>File › Open Solution File.</summary>
+        public void ImportNXSFile()
+        {
+            using (var dialog = new OpenFileDialog { Filter = "Solution files (*.nxs)|*.nxs|All files (*.*)|*.*" })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    ReadSolution(dialog.FileName);
+            }
+        }
+
+        /// <summary>Takes the description and files of a solution and loads its configuration into the form.</summary>
+        internal void ReadSolution(string path)
+        {
+            byte[] config;
+            try
+            {
+                string description;
+                if (SolutionBinaryHelper.GetVersion(path) == 2)
+                {
+                    SolutionBinaryHelper.ReadV2(path, out description, out GALLATROFile[] files);
+                    NXSFiles = files;
+                    config = files.First(f => f.Type == GALLATROFile.TypeEnum.Configuration).UnencodedData;
+                }
+                else
+                {
+                    SolutionBinaryHelper.ReadV1(path, out description, out FirmwareFile firmware, out IDownloadableFile[] files);
+                    NXSFirmwareFile = firmware;
+                    NXSIDownloadable = files.ToList();
+                    config = files.First(f => f.Type == GALLATROFile.TypeEnum.Configuration).Data;
+                }
+                curSolutionDesc = description;
+            }
+            catch (Exception ex) when (ex is InvalidDataException || ex is ArgumentException || ex is IndexOutOfRangeException || ex is InvalidOperationException)
+            {
+                MessageBox.Show(ex.Message, "Open Solution File", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            LoadUploadedConfigIntoProgram(config);
+        }
+
+        /// <summary>File › Export As Zip: a zip holding the saved configuration file.</summary>
+        public void ExportAsZip()
+        {
+            if (!saved || fileName.Length == 0)
+                Save();
+            if (!saved)
+                return;
+            using (var dialog = new SaveFileDialog { Filter = "Zip files (*.zip)|*.zip", FileName = Path.GetFileNameWithoutExtension(fileName) })
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                File.Delete(dialog.FileName);
+                using (ZipArchive zip = ZipFile.Open(dialog.FileName, ZipArchiveMode.Create))
+                    zip.CreateEntryFromFile(fileName, Path.GetFileName(fileName));
+            }
         }
 
         /// <summary>
