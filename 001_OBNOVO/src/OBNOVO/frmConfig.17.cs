@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
-using MHELibrary;
 using System.IO;
 using System.Xml.Serialization;
 using System.IO.Ports;
@@ -13,10 +12,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
 using GALLATRO.Controls;
 using System.IO.Compression;
-using OBNOVO.Controls;
-using OBNOVO.ConfigFileContent.General;
 using System.ComponentModel;
-using OBNOVO.ConfigFileContent.Blinders;
 using CsvHelper;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -30,22 +26,14 @@ using System.Media;
 using Svg;
 using Microsoft.Win32;
 using System.Text.Json;
-using OBNOVO.Controls.CAN;
-using OBNOVO.ConfigFileContent.CAN;
-using OBNOVO.ConfigFileContent.CAN.General;
 using System.Security.Cryptography.X509Certificates;
-using OBNOVO.ConfigFileContent.CAN.Modules;
 using OBNOVO.DeviceComms;
-using MHE;
 using NAudio.Wave;
-using MHE.Storage;
 using System.Text.Json.Serialization;
 using System.Diagnostics.Eventing.Reader;
-using OBNOVO.ConfigFileContent.General.ConveyorItemSimulator;
 using System.Security.Cryptography.Xml;
 using DeviceComms;
 using DeviceComms.Structures;
-using OBNOVO.Forms;
 using System.Drawing.Imaging;
 using System.Resources;
 using System.Configuration;
@@ -104,7 +92,7 @@ if (error.Length > 0)
     MessageBox.Show(error, "Error Creating Log", MessageBoxButtons.OK, MessageBoxIcon.Error);
 }
                 }
-                if (e.Operation == global::DeviceComms.GALLATRODevice.Operation.WriteConfigFile)
+                if (e.Operation == global::DeviceComms.GALLATRODevice.Operation.WriteFiles)
                 {
                     // This inner catch means a failure while building the write report is shown in
                     // a dialog. It does not reach the outer handler's log.
