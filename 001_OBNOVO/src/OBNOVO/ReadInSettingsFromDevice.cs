@@ -447,7 +447,7 @@ namespace OBNOVO
                         break;
                     }
                 }
-                if (!found)
+                if (!found && currentObject.Settings.Exists(x => x.ID == 25))
                 {
                     currentObject.Settings.SingleOrDefault(x => x.ID == 25).value = "1";
                 }

@@ -39,9 +39,9 @@ namespace OBNOVO
 
 			var moduleBins = modulePacketNamespace.ModulePacket.GetModules(byteModuleList);
 			int originalFileVersion = -1, sysmemHWCode = -1, sysmemSWCode = -1;
-			// The block whose first byte is 250 supplies the file version, the low version and the
+			// The sysmem block (first byte 0) supplies the file version, the settings start and the
 			// hardware code. If no block matches, BIN_SYSMEM is null and the helper receives null.
-			var BIN_SYSMEM = moduleBins.Find(m => m[0] == 250);
+			var BIN_SYSMEM = moduleBins.Find(m => m[0] == (byte)ModuleTypeEnum.mod_sysmem);
 			int intLowVers;
 			int intFileVersion = ReadSettingsHelper.GetFileVersionFromSysmem(BIN_SYSMEM, out intLowVers, out int intHardwareCode);
 			// The versions are recorded only when the hardware code is 0. Otherwise they stay at
@@ -655,7 +655,8 @@ namespace OBNOVO
 				tvDevice.BeginUpdate();
 			if (tvDevice.Nodes["DeviceRoot"] == null)			
 				tvDevice.Nodes.Add(CreateBaseDeviceNode());
-			tvDevice.Nodes["DeviceRoot"].Nodes.Add(GetTreeForModule(modules.FirstOrDefault(m => m.FriendlyName == "Front Panel"),false));
+			if (modules.FirstOrDefault(m => m.FriendlyName == "Front Panel") is Module frontPanel)
+				tvDevice.Nodes["DeviceRoot"].Nodes.Add(GetTreeForModule(frontPanel,false));
 			tvDevice.Nodes["DeviceRoot"].Expand();
 			foreach (Module module in modules.Where(m => m.ParentModule == null && m.FriendlyName != "Front Panel"))
 				tvDevice.Nodes["DeviceRoot"].Nodes.Add(GetTreeForModule(module, false));
