@@ -42,7 +42,6 @@ namespace OBNOVO
         private Control[] Editors;
         private Button buttonNewNote;
         private List<Config> OrderedSettings;
-        private frmLightbarGUI frmLightbarGUI = null;
         private bool allowFiltering = true;
 
         /// <summary>
@@ -55,8 +54,6 @@ namespace OBNOVO
         /// Raised after the row and list are refreshed, and only when the change was not declined.
         /// </summary>
         public event EventHandler<Config> SettingValueChanged;
-
-        private frmConfig parent;
 
         private System.ComponentModel.IContainer components;
         private MaskedTextBox txtMask;
@@ -1573,8 +1570,9 @@ namespace OBNOVO
             if(string.IsNullOrWhiteSpace(noteTextBox.Text))
             {
                 // Blank text removes the entry and hides the box. Clearing Text raises this
-                // handler again, which repeats the removal and ends in the same state.
-                noteTextBox.Text = null;
+                // handler again, which repeats the removal and ends in the same state; already
+                // empty text is not set again, as Mono raises TextChanged even for the same text.
+                if (noteTextBox.Text.Length > 0) noteTextBox.Text = null;
                 bottomGroupBox.Visible = false;
                 buttonNewNote.Visible = true;
                 noteTextBox.Enabled = false;
