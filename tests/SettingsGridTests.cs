@@ -165,6 +165,83 @@ namespace OBNOVO.Tests
             });
         }
 
+        /// <summary>
+        /// The shipped definitions hold no channel set or time setting, so one is added to a
+        /// button as a definition would give it. The dialog the grid opens is worked from a timer.
+        /// </summary>
+        static void EditInDialog(settingsViewUserControl grid, Form host, string name, Action<Form> work)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != host);
+                if (dialog == null) return;
+                timer.Stop();
+                work(dialog);
+            };
+            timer.Start();
+            PressEnterOn(grid, name);
+        }
+
+        static Config AddSetting(Module module, string name, DataTypeEnum type, string value, IJSONType valueObject = null)
+        {
+            var setting = new Config { ID = 90, parent = 255, name = name, parentModule = module, min = "0", max = "86400", preset = value, units = "" };
+            setting.typeEnum = type;
+            setting.SetValueSilent(value);
+            if (valueObject != null) setting.valueObject = valueObject;
+            module.Settings.Add(setting);
+            return setting;
+        }
+
+        [Fact]
+        public void ChannelSetChosenInTheDialogReachesTheSetting()
+        {
+            OnSta((grid, form) =>
+            {
+                var modules = new ModuleCollection();
+                Module button = Button(modules), gof = ShippedDefinitions.New(43, 4, modules);
+                modules.Add(button);
+                modules.Add(gof);
+                Config set = AddSetting(button, "Outputs", DataTypeEnum.globalOPFuncIDsChan, "", new globalOPFuncIDChanType(new globalOPFuncIDChanType.opFuncModChan[0]));
+                grid.SetModule(button, Globals.CANLib, modules, new Dictionary<Module, string>());
+
+                EditInDialog(grid, form, "Outputs", dialog =>
+                {
+                    var cells = dialog.Controls.OfType<DataGridView>().Single();
+                    cells.Rows[0].Cells[3].Value = true;   // channel C
+                    dialog.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == "Save and Close").PerformClick();
+                });
+
+                var chosen = ((globalOPFuncIDChanType)set.valueObject).GroupModChans.Single();
+                Assert.Same(gof, chosen.module);
+                Assert.Equal(2, chosen.channel);
+                Assert.Equal("[Lightbar Function, C]", Row(grid, "Outputs").SubItems[1].Text);
+            });
+        }
+
+        [Fact]
+        public void DayTimeDialogWritesSecondsWithinTheLimits()
+        {
+            OnSta((grid, form) =>
+            {
+                var modules = new ModuleCollection();
+                Module button = Button(modules);
+                Config delay = AddSetting(button, "Delay", DataTypeEnum.daySecsU32, "3661");
+                grid.SetModule(button, Globals.CANLib, modules, new Dictionary<Module, string>());
+
+                EditInDialog(grid, form, "Delay", dialog =>
+                {
+                    NumericUpDown[] fields = dialog.Controls.OfType<NumericUpDown>().ToArray();
+                    Assert.Equal(new decimal[] { 0, 1, 1, 1 }, fields.Select(f => f.Value));
+                    fields[0].Value = 2;   // two days is past the max of 86400 s
+                    dialog.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == "OK").PerformClick();
+                });
+
+                Assert.Equal("86400", delay.value);
+                Assert.Equal("01.00:00:00", Row(grid, "Delay").SubItems[1].Text);
+            });
+        }
+
         [Fact]
         public void NotesBoxKeepsANotePerModule()
         {
