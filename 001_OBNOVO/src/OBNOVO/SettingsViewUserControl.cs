@@ -42,6 +42,7 @@ namespace OBNOVO
         private Control[] Editors;
         private Button buttonNewNote;
         private List<Config> OrderedSettings;
+        private frmLightbarGUI frmLightbarGUI = null;
         private bool allowFiltering = true;
 
         /// <summary>
@@ -54,6 +55,8 @@ namespace OBNOVO
         /// Raised after the row and list are refreshed, and only when the change was not declined.
         /// </summary>
         public event EventHandler<Config> SettingValueChanged;
+
+        private frmConfig parent;
 
         private System.ComponentModel.IContainer components;
         private MaskedTextBox txtMask;
