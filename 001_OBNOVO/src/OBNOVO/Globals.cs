@@ -38,7 +38,8 @@ namespace OBNOVO
             }
         }
 
-        public static string GetApplicationDirectory() => Path.GetDirectoryName(Application.ExecutablePath);
+        /// <summary>The program's folder, which holds the shipped Files folder.</summary>
+        public static string GetApplicationDirectory() => AppDomain.CurrentDomain.BaseDirectory;
 
         private static string workingDirectory = Directory.GetCurrentDirectory();
         public static void SetWorkingDirectory()
