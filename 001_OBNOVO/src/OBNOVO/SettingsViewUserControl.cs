@@ -1573,8 +1573,9 @@ namespace OBNOVO
             if(string.IsNullOrWhiteSpace(noteTextBox.Text))
             {
                 // Blank text removes the entry and hides the box. Clearing Text raises this
-                // handler again, which repeats the removal and ends in the same state.
-                noteTextBox.Text = null;
+                // handler again, which repeats the removal and ends in the same state; already
+                // empty text is not set again, as Mono raises TextChanged even for the same text.
+                if (noteTextBox.Text.Length > 0) noteTextBox.Text = null;
                 bottomGroupBox.Visible = false;
                 buttonNewNote.Visible = true;
                 noteTextBox.Enabled = false;
