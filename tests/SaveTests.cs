@@ -2,15 +2,65 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using modulePacketNamespace;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace OBNOVO.Tests
 {
+    /// <summary>File › Save and File › Open through the configuration form.</summary>
     public class SaveTests
     {
-        [Fact]
-        public void SavedConfigurationReadsBackWithItsModulesSettingsAndConnection()
+        /// <summary>
+        /// Runs body on an STA thread. Message boxes raised meanwhile are answered with answer and
+        /// their captions collected.
+        /// </summary>
+        static void OnSta(DialogResult answer, List<string> captions, Action body)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    ShippedDefinitions.New(6, 0, new ModuleCollection());
+                    Globals.CANLib = Globals.CANLib ?? new GALLATRO.CANLib.CANLib();
+                    using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                    {
+                        timer.Tick += (s, e) =>
+                        {
+                            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
+                            {
+                                captions.Add(box.Text);
+                                box.DialogResult = answer;
+                            }
+                        };
+                        timer.Start();
+                        body();
+                    }
+                }
+                catch (Exception e) { error = e; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null) throw new Exception(error.ToString(), error);
+        }
+
+        static void WithForm(DialogResult answer, List<string> captions, Action<frmConfig> body)
+        {
+            OnSta(answer, captions, () =>
+            {
+                using (var form = new frmConfig(null, ""))
+                {
+                    form.Show();
+                    body(form);
+                }
+            });
+        }
+
+        /// <summary>A controller with an input and an output ("Beacon"), written as a file to open.</summary>
+        static string StartingFile()
         {
             var modules = new ModuleCollection();
             Module controller = ShippedDefinitions.New(6, 0, modules);
@@ -18,64 +68,69 @@ namespace OBNOVO.Tests
             foreach (Module m in new[] { controller, input, output }) modules.Add(m);
             controller.AddChild(input);
             controller.AddChild(output);
-            controller.Settings.Single(s => s.name == "Configuration Name").value = "Fire Truck";
             output.FriendlyName = "Beacon";
+            string path = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N") + ".wcf");
+            var none = new AddressU32Collection(MemoryTypes.NotAllocated);
+            MemoryOperations.WriteExportBinary(modules, path, false, Globals.OutPutFileVersion, none, none, none, none, none, none, "", "", null, null, false);
+            return path;
+        }
 
-            // As AddConnectionToConsumer makes it, in the collections ResetVariables starts with.
-            Configuration.addresses = new AddressU32Collection(MemoryTypes.AddressList);
-            Config producer = input.Configs.Single(c => c.name == "Input Active"), consumer = output.Configs.Single(c => c.name == "Output Trigger");
-            Assert.True(Configuration.addresses.Add(new AddressU32(producer, consumer, producer.parentModule.loggingModule > 0, false)));
+        static Config Find(frmConfig form, string module, string config) =>
+            form.modules.Single(m => m.FriendlyName == module).Settings.Concat(form.modules.Single(m => m.FriendlyName == module).Configs).Single(c => c.name == config);
 
-            string path = Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid().ToString("N") + ".mcs");
-            Globals.password = "5E884898DA28047151D0E56F8DC6292773603D0D6AABBDD62A11EF721D1542D8";
-            uint crc;
-            try
+        [Fact]
+        public void SavedConfigurationOpensWithItsModulesSettingAndConnection()
+        {
+            var captions = new List<string>();
+            string path = Path.Combine(Path.GetTempPath(), "saved-" + Guid.NewGuid().ToString("N") + ".wcf");
+            WithForm(DialogResult.OK, captions, form =>
             {
-                // The arguments in the order RunTheExport passes them.
-                crc = MemoryOperations.WriteExportBinary(modules, path, false, Globals.OutPutFileVersion, Configuration.addressU32s, Configuration.addresses,
-                    Configuration.addressPWMs, Configuration.addressOLIs, Configuration.addressAudios, Configuration.addressColours,
-                    Globals.getAppDataDirectory(), DateTime.Now.ToString(), null, new RawNoteDictionary(), false);
-            }
-            finally { Globals.password = null; }
+                form.LoadConfigFile(StartingFile());
+                Find(form, "Front Panel", "Configuration Name").value = "Fire Truck";
+                // Add Connection from the input's producer to the output's trigger.
+                typeof(frmConfig).GetMethod("AddConnectionToConsumer", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(form, new object[] { Find(form, "Input", "Input Active"), Find(form, "Beacon", "Output Trigger"), false });
+                string[] names = form.modules.Select(m => m.FriendlyName).ToArray();
 
-            // LoadConfigFile → LoadSettingsFile: the CRC shown, then the packet walk up to the length header less 2.
-            byte[] result = ReadInSettingsFromDevice.getByteArrayFromFile(path, false);
-            Assert.Equal(0, MemoryOperations.CheckCRC(result));
-            Assert.Equal(crc, BitConverter.ToUInt16(MemoryOperations.CalcCRC(result.Take(result.Length - 2).ToArray()), 0));
-            Assert.Equal(crc, ModulePacket.CalcCRC(result));
-            var packets = new List<byte[]>();
-            for (int i = 4, len; i < BitConverter.ToInt32(result, 0) - 2; i += len)
+                // Ctrl+S on a configuration that has a file name, then File › Open as frmMain does it.
+                form.fileName = path;
+                form.Save();
+                uint savedCRC = form.ConfigCRC;
+                form.ResetVariables();
+                Assert.Empty(form.modules);
+                form.LoadConfigFile(path);
+
+                Assert.Equal(names, form.modules.Select(m => m.FriendlyName));
+                Assert.Equal("Fire Truck", Find(form, "Front Panel", "Configuration Name").value);
+                AddressU32 link = Assert.Single(Configuration.addresses);
+                Assert.Same(Find(form, "Input", "Input Active"), link.producer);
+                Assert.Same(Find(form, "Beacon", "Output Trigger"), link.consumer);
+                Assert.Equal(savedCRC, form.ConfigCRC);
+                Assert.True(form.saved);
+            });
+            Assert.Empty(captions);
+            // RunTheExport leaves a numbered backup of the file it saved.
+            Assert.True(File.Exists(Path.Combine(Globals.getAppDataDirectory(), "SAVE", Path.GetFileName(path) + ".BKP0")));
+        }
+
+        [Fact]
+        public void FileWithABadCrcIsRefusedAndNothingIsOpened()
+        {
+            string path = StartingFile();
+            byte[] bytes = File.ReadAllBytes(path);
+            bytes[bytes.Length / 2] ^= 0x55;
+            File.WriteAllBytes(path, bytes);
+
+            var captions = new List<string>();
+            WithForm(DialogResult.No, captions, form =>
             {
-                len = BitConverter.ToInt32(new byte[] { result[i + 1], result[i + 2], result[i + 3], 0 }, 0);
-                packets.Add(result.Skip(i).Take(len).ToArray());
-            }
-
-            // ProcessAddModuleFromBin2: the sysmem block gives the version and settings start, then each module loads.
-            var reader = new ReadInSettingsFromDevice();
-            List<byte[]> bins = ModulePacket.GetModules(packets);
-            byte[] sysmem = bins.Find(m => m[0] == (byte)ModuleTypeEnum.mod_sysmem);
-            int version = reader.GetFileVersionFromSysmem(sysmem, out int start, out int hardwareCode);
-            Assert.Equal((0, Globals.OutPutFileVersion), (hardwareCode, version));
-            Assert.Equal("5E884898DA28047151D0E56F8DC6292773603D0D6AABBDD62A11EF721D1542D8", reader.getPassword(sysmem));
-            Assert.Equal((byte)ModuleTypeEnum.end, bins.Last()[0]);
-            var loaded = bins.Where(b => b[0] != 0).Select(b => reader.LoadSettingsIntoObject(b, start, version)).Where(m => m != null).ToList();
-
-            Assert.Equal(new[] { "Front Panel", "Input", "Beacon" }, loaded.Select(m => m.FriendlyName));
-            Assert.Equal(new[] { 65535, controller.ID, controller.ID }, loaded.Select(m => m.parent));
-            Assert.Equal("Fire Truck", loaded[0].Settings.Single(s => s.name == "Configuration Name").value);
-            Assert.Equal(0, reader.UnrecognizedSettingsBlocks);
-
-            // GetAddressesFromModules pairs the producer and consumer buckets by equal addresses.
-            ConfigForAddressing prod = Assert.Single(reader.AddressCollection.configList);
-            ConfigForAddressing cons = Assert.Single(reader.AddressListCollection.configList);
-            Assert.Equal((input.ID, producer.ID, output.ID, consumer.ID), (prod.ModuleID, prod.ConfigID, cons.ModuleID, cons.ConfigID));
-            address consAddress = Converters.FromHexString(cons.config.value).Value;
-            Assert.True(consAddress.IsAddressValid(DataTypeEnum.consumerList));
-            Assert.True(consAddress == Converters.FromHexString(prod.config.value).Value);
-
-            // A file whose bytes changed is refused by its CRC.
-            result[result.Length / 2] ^= 0x55;
-            Assert.NotEqual(0, MemoryOperations.CheckCRC(result));
+                form.LoadConfigFile(path);
+                Assert.Empty(form.modules);
+                Assert.Equal("", form.fileName);
+                Assert.False((bool)typeof(frmConfig).GetField("FileOpened", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
+            });
+            // The read's CRC error, then "Bad File CRC. Would you like to continue anyway?" answered No.
+            Assert.Equal(new[] { "Error reading file", "Error" }, captions);
         }
     }
 }

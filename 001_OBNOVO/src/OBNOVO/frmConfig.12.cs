@@ -453,7 +453,8 @@ namespace OBNOVO
                     if (result.Length != 0)
                     {
                         PostloadTriggerFieldVisible = true;
-                        LoadSettingsFile(result);
+                        if (!LoadSettingsFile(result))
+                            return;
 
                         //remove controller modules, we will always default them in from schema
                         var modules = new List<JSONModule>(TextAsset.GetAllModules().Where(x => x.moduleClassName != ModuleClassEnum.ControllerSubModule.ToString()));
@@ -475,7 +476,8 @@ namespace OBNOVO
             }
         }
 
-        private void LoadSettingsFile(byte[] result)
+        /// <summary>False when the user refuses a file whose CRC is bad.</summary>
+        private bool LoadSettingsFile(byte[] result)
         {
             ResetSavedFlag();
 
@@ -495,7 +497,7 @@ namespace OBNOVO
                         if (MessageBox.Show("Bad File CRC. Would you like to continue anyway?", "Error", MessageBoxButtons.YesNo, MessageBoxIcon.Hand) == DialogResult.No)
                         {
                             ResetVariables();
-                            return;
+                            return false;
                         }
                     }
 
@@ -543,6 +545,7 @@ namespace OBNOVO
                 MessageBox.Show(e.ToString(), "Load Settings File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Logging.WriteLogAsync(e, 2);
             }
+            return true;
         }
         #endregion Load and Save
 
