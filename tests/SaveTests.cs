@@ -132,5 +132,25 @@ namespace OBNOVO.Tests
             // The read's CRC error, then "Bad File CRC. Would you like to continue anyway?" answered No.
             Assert.Equal(new[] { "Error reading file", "Error" }, captions);
         }
+    
+        [Fact]
+        public void RecentEntryWhoseFileIsGoneIsRemovedWithTheProgramsMessage()
+        {
+            string gone = Path.Combine(Path.GetTempPath(), "gone-" + Guid.NewGuid().ToString("N") + ".wcf");
+            var captions = new List<string>();
+            OnSta(DialogResult.OK, captions, () =>
+            {
+                // A Recent list left by an earlier session.
+                new MRU(Path.Combine(Globals.getAppDataDirectory(), "mru.xml"), 10).addPath(gone);
+                using (var main = new frmMain(""))
+                {
+                    var recent = (ToolStripMenuItem)typeof(frmMain).GetField("mnuRecent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+                    recent.DropDownItems.Cast<ToolStripItem>().Single(i => (string)i.Tag == gone).PerformClick();
+                    Assert.DoesNotContain(recent.DropDownItems.Cast<ToolStripItem>(), i => (string)i.Tag == gone);
+                }
+            });
+            Assert.Equal(new[] { "File Not Found" }, captions);
+            Assert.DoesNotContain(gone, new MRU(Path.Combine(Globals.getAppDataDirectory(), "mru.xml"), 10).Paths);
+        }
     }
 }
