@@ -112,7 +112,7 @@ namespace OBNOVO
         private void FillLstCSS()
         {
             lvwTemplate.Items.Clear();
-            DirectoryInfo d = new DirectoryInfo(System.IO.Path.Combine(Globals.GetFilesDirectoryPath() + @"templates"));
+            DirectoryInfo d = new DirectoryInfo(System.IO.Path.Combine(Globals.GetFilesDirectoryPath(), @"templates"));
 
             // Built-in templates are numbered from 1 in the order GetFiles returns them. A saved
             // index points at a position, so adding, removing or renaming files in the templates
