@@ -975,8 +975,8 @@ namespace OBNOVO
                             if (color1Config != null && color2Config != null)
                             {
                                 // Parse ARGB color strings
-                                int color1Argb = Convert.ToInt32(color1Config.valueObject.ToString(), 16);
-                                int color2Argb = Convert.ToInt32(color2Config.valueObject.ToString(), 16);
+                                int color1Argb = Convert.ToInt32(color1Config.valueObject.ToString().TrimStart('#'), 16);
+                                int color2Argb = Convert.ToInt32(color2Config.valueObject.ToString().TrimStart('#'), 16);
                                 // color1 is forced opaque. color2Dark is built from RGB only, so
                                 // it is opaque too. Each channel is darkened by 50 and held at 0.
                                 // For example, 30 becomes 0.
@@ -1083,8 +1083,8 @@ namespace OBNOVO
                             {
                                 try
                                 {
-                                    int color1Argb = Convert.ToInt32(color1Config.valueObject.ToString(), 16);
-                                    int color2Argb = Convert.ToInt32(color2Config.valueObject.ToString(), 16);
+                                    int color1Argb = Convert.ToInt32(color1Config.valueObject.ToString().TrimStart('#'), 16);
+                                    int color2Argb = Convert.ToInt32(color2Config.valueObject.ToString().TrimStart('#'), 16);
                                     Color color1 = Color.FromArgb(color1Argb);
                                     Color color2 = Color.FromArgb(color2Argb);
                                     
