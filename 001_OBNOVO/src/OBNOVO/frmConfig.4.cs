@@ -358,6 +358,9 @@ namespace OBNOVO
             {
                 handsetButtonContextMenu.Items.Clear();
             }
+            var swapItem = new ToolStripMenuItem("Swap Button") { Tag = button };
+            swapItem.Click += HandsetSwapMenuItem_Click;
+            handsetButtonContextMenu.Items.Add(swapItem);
 
             handsetButtonContextMenu.Show(GraphicBox, screenLocation);
         }

@@ -534,7 +534,7 @@ namespace OBNOVO
             // A MouseClick still fires after a drag ends on the same control, so the click is
             // ignored when a drag has just moved a button. Without this, every drop would also
             // select whatever lies under the cursor.
-            if (ptsButtonDragOccurred) return;
+            if (ptsButtonDragOccurred || ptsButtonResizeOccurred) return;
 
             Point mousePosition = e.Location;
             var (clickedRectangle, clickedControl) = GetTopmostControlAtPoint(mousePosition);
