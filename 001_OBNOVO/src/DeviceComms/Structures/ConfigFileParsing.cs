@@ -109,7 +109,7 @@ namespace DeviceComms.Structures
             header.parent = (UInt16)(data[4] + (data[5] << 8));
             header.userLevel = data[6];
 
-            if (configVersion >= 4)
+            if (configVersion >= 3)
             {
                 header.version = data[7];
             }
@@ -186,7 +186,7 @@ namespace DeviceComms.Structures
 
         private static UInt16 GetHeaderLength(byte version)
         {
-            if (version >= 4)
+            if (version >= 3)
             {
                 return 8;
             }

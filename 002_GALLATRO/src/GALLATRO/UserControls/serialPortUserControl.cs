@@ -52,6 +52,7 @@ namespace GALLATRO.UserControls
 
 			portsMonitor = new ImprovedSerialPort();
 			portsMonitor.PortsChanged += SerialPort_HandlePortsChanged;
+			UpdateAvailableSerialPorts(ImprovedSerialPort.GetPortInfos());
 		}
 
 		void SerialPort_HandlePortsChanged(object sender, PortsChangedArgs e)
