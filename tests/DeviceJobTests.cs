@@ -1,16 +1,19 @@
 using System;
 using Version = DeviceComms.Device.Version;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using DeviceComms;
 using DeviceComms.Device;
 using DeviceComms.Structures;
 using modulePacketNamespace;
 using SerialPortTools;
+using GALLATRO.UserControls;
 using Xunit;
 
 namespace OBNOVO.Tests
@@ -128,6 +131,51 @@ namespace OBNOVO.Tests
             Assert.Equal(config, device.ConfigFile.ConfigData);
             Assert.True(device.ConfigFile.IsChecksumValid);
             Assert.Equal("Test rig", device.ConfigFile.ConfigName);
+        }
+
+        // The Upload/Download tab as frmConfig runs it: the port picked from its list, Write
+        // Configuration, then (reconnected after the restart) Read Configuration loads the
+        // device's configuration over an unsaved edit, the user declining to save it.
+        [Fact]
+        public void TheTabWritesTheSavedConfigurationAndReadsItBackIntoTheForm()
+        {
+            var captions = new List<string>();
+            SaveTests.WithForm(DialogResult.No, captions, form =>
+            {
+                var ops = new List<GALLATRODevice.Operation>();
+                ((GALLATRODevice)typeof(frmConfig).GetField("gallatroDevice", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form))
+                    .OperationComplete += (s, e) => ops.Add(e.Operation);
+                void Await(GALLATRODevice.Operation op)
+                {
+                    var clock = Stopwatch.StartNew();
+                    while (!ops.Remove(op))
+                    {
+                        Assert.True(clock.ElapsedMilliseconds < 60000, op.ToString());
+                        Application.DoEvents();
+                        Thread.Sleep(5);
+                    }
+                }
+                T Find<T>(string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+                var ports = Find<serialPortUserControl>("serialPortUserControl");
+                COMDevice standInPort() => ports.AvailablePorts.Single(p => p.PortInfo.PortName == port);
+                Find<TabControl>("tabMain").SelectedTab = Find<TabPage>("tabUpDown");
+
+                form.LoadConfigFile(SaveTests.StartingFile());
+                string[] written = form.modules.Select(m => m.FriendlyName).ToArray();
+                ports.SelectedDevice = standInPort();
+                Await(GALLATRODevice.Operation.GetDeviceInfo);
+                Find<Button>("button_download").PerformClick();
+                Await(GALLATRODevice.Operation.WriteFiles);
+
+                ports.SelectedDevice = null;           // disconnects
+                ports.SelectedDevice = standInPort();
+                Await(GALLATRODevice.Operation.GetDeviceInfo);
+                form.modules.Single(m => m.FriendlyName == "Beacon").FriendlyName = "Siren";
+                Find<Button>("button_configRead").PerformClick();
+                Await(GALLATRODevice.Operation.ReadConfigFile);
+                Assert.Equal(written, form.modules.Select(m => m.FriendlyName));
+            });
+            Assert.Equal(new[] { "Save and Load" }, captions);
         }
 
         [Fact]
