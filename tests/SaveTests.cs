@@ -16,7 +16,7 @@ namespace OBNOVO.Tests
         /// Runs body on an STA thread. Message boxes raised meanwhile are answered with answer and
         /// their captions collected.
         /// </summary>
-        static void OnSta(DialogResult answer, List<string> captions, Action body)
+        internal static void OnSta(DialogResult answer, List<string> captions, Action body)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -47,7 +47,7 @@ namespace OBNOVO.Tests
             if (error != null) throw new Exception(error.ToString(), error);
         }
 
-        static void WithForm(DialogResult answer, List<string> captions, Action<frmConfig> body)
+        internal static void WithForm(DialogResult answer, List<string> captions, Action<frmConfig> body)
         {
             OnSta(answer, captions, () =>
             {
@@ -60,7 +60,7 @@ namespace OBNOVO.Tests
         }
 
         /// <summary>A controller with an input and an output ("Beacon"), written as a file to open.</summary>
-        static string StartingFile()
+        internal static string StartingFile()
         {
             var modules = new ModuleCollection();
             Module controller = ShippedDefinitions.New(6, 0, modules);

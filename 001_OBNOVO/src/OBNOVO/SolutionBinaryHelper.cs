@@ -171,10 +171,9 @@ namespace OBNOVO
                 if (file[index] == 0)
                     break;
             index += 1;
-            // No bounds check is done here, so a file with no zero byte or a short header throws
-            // IndexOutOfRangeException.
+            // A file with no zero byte or a short header ends in "Unexpected end of solution file.".
+            uint size = (uint)ReadPayloadLength(file, index + 1);
             var part = file[index++];
-            uint size = ((uint)file[index + 0]) << 0 | ((uint)file[index + 1]) << 8 | (uint)file[index + 2] << 16 | (uint)file[index + 3] << 24;
             index += 4;
             if (file[index] != 255 && size != 1)
                 return 1;

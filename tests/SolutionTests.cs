@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace OBNOVO.Tests
+{
+    /// <summary>Solution files (File › Export Solution File, Help › Export Solution V1).</summary>
+    public class SolutionTests
+    {
+        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+
+        static object Call(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, Private).Invoke(target, args);
+
+        [Theory]
+        [InlineData(2)]
+        [InlineData(1)]
+        public void SolutionOpensWithTheSavedConfigurationAndItsDescription(int version)
+        {
+            string saved = Path.Combine(Path.GetTempPath(), "sol-" + Guid.NewGuid().ToString("N") + ".wcf"), solution = Path.ChangeExtension(saved, ".nxs");
+            var captions = new List<string>();
+            SaveTests.WithForm(DialogResult.OK, captions, form =>
+            {
+                form.LoadConfigFile(SaveTests.StartingFile());
+                form.modules.Single(m => m.FriendlyName == "Front Panel").Settings.Single(c => c.name == "Configuration Name").value = "Fire Truck";
+                form.fileName = saved;
+                form.Save();
+                string[] names = form.modules.Select(m => m.FriendlyName).ToArray();
+                // What the description dialog gives ExportSolution, then the file its Save dialog names.
+                typeof(frmConfig).GetProperty("curSolutionDesc", Private).SetValue(form, "Pump 2, rev B");
+                form.WriteSolution(solution, version);
+                Assert.Equal((byte)version, SolutionBinaryHelper.GetVersion(solution));
+
+                form.ResetVariables();
+                typeof(frmConfig).GetProperty("curSolutionDesc", Private).SetValue(form, null);
+                form.ReadSolution(solution);
+                Assert.Equal(names, form.modules.Select(m => m.FriendlyName));
+                Assert.Equal("Fire Truck", form.modules.Single(m => m.FriendlyName == "Front Panel").Settings.Single(c => c.name == "Configuration Name").value);
+                Assert.Equal("Pump 2, rev B", typeof(frmConfig).GetProperty("curSolutionDesc", Private).GetValue(form));
+            });
+            Assert.Empty(captions);
+        }
+
+        [Fact]
+        public void FileThatIsNotASolutionIsRefusedWithTheProgramsMessage()
+        {
+            string text = Path.GetTempFileName();
+            File.WriteAllText(text, "not a solution");
+            var messages = new List<string>();
+            SaveTests.WithForm(DialogResult.OK, new List<string>(), form =>
+            {
+                using (var timer = new Timer { Interval = 20 })
+                {
+                    // Mono's message box keeps its text in msgbox_text.
+                    timer.Tick += (s, e) => messages.AddRange(Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox"))
+                        .Select(f => f.Text + ": " + f.GetType().GetField("msgbox_text", Private).GetValue(f)).Except(messages).ToList());
+                    timer.Start();
+                    form.ReadSolution(text);
+                }
+                Assert.Empty(form.modules);
+            });
+            Assert.Equal(new[] { "Open Solution File: Unexpected end of solution file." }, messages);
+        }
+    }
+}
