@@ -8,7 +8,7 @@ using Xunit;
 
 namespace OBNOVO.Tests
 {
-    /// <summary>Solution files (File › Export Solution File, Help › Export Solution V1).</summary>
+    /// <summary>Solution files (File › Export Solution File, Help › Export Solution V1) and the lock.</summary>
     public class SolutionTests
     {
         const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -64,6 +64,49 @@ namespace OBNOVO.Tests
                 Assert.Empty(form.modules);
             });
             Assert.Equal(new[] { "Open Solution File: Unexpected end of solution file." }, messages);
+        }
+
+        [Fact]
+        public void LockedConfigurationOpensLockedAndOnlyItsPasswordUnlocksIt()
+        {
+            string path = SaveTests.StartingFile();
+            var captions = new List<string>();
+            try
+            {
+                SaveTests.OnSta(DialogResult.OK, captions, () =>
+                {
+                    using (var main = new frmMain(path))
+                    {
+                        main.Show();
+                        var form = (frmConfig)typeof(frmMain).GetField("childForm", Private).GetValue(main);
+                        var tabs = (TabControl)typeof(frmConfig).GetField("tabMain", Private).GetValue(form);
+                        string[] unlocked = tabs.TabPages.Cast<TabPage>().Select(t => t.Name).ToArray();
+                        var error = new Label();
+                        // File › Lock Configuration's dialog: password, confirmation, Lock.
+                        Call(main, "LockAction", new TextBox { Text = "pump" }, new TextBox { Text = "pump" }, error, new Form());
+                        form.Save();
+                        Globals.password = null;   // as at a fresh start
+                        Call(main, "LoadFrmConfig", path);   // File › Open
+
+                        Assert.True(Globals.configLocked);
+                        Assert.Equal(new[] { "tabUpDown" }, tabs.TabPages.Cast<TabPage>().Select(t => t.Name));
+                        Assert.True(((ToolStripMenuItem)typeof(frmMain).GetField("UnlockMenuItem", Private).GetValue(main)).Enabled);
+                        // File › Unlock Configuration's dialog.
+                        Call(main, "UnlockAction", new TextBox { Text = "pumps" }, error, new Form());
+                        Assert.Equal("Incorrect password.", error.Text);
+                        Assert.True(Globals.configLocked);
+                        Call(main, "UnlockAction", new TextBox { Text = "pump" }, error, new Form());
+                        Assert.False(Globals.configLocked);
+                        Assert.Equal(unlocked, tabs.TabPages.Cast<TabPage>().Select(t => t.Name));
+                    }
+                });
+            }
+            finally
+            {
+                Globals.password = null;
+                Globals.configLocked = false;
+            }
+            Assert.Equal(new[] { "Configuration Locked", "Configuration Locked" }, captions);
         }
     }
 }

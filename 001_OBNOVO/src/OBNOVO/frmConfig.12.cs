@@ -562,7 +562,6 @@ namespace OBNOVO
             tabMain.TabPages.Remove(tabUpDown);
             tabMain.TabPages.Add(tabConfig);
             tabMain.TabPages.Add(tabUpDown);
-            tabMain.TabPages.Add(tabConsole);
             tabMain.TabPages.Add(tabSummary);
             tabMain.TabPages.Add(tabWarnings);
         }
