@@ -16,7 +16,7 @@ namespace OBNOVO.Tests
         /// Runs body on an STA thread. Message boxes raised meanwhile are answered with answer and
         /// their captions collected.
         /// </summary>
-        static void OnSta(DialogResult answer, List<string> captions, Action body)
+        internal static void OnSta(DialogResult answer, List<string> captions, Action body)
         {
             Exception error = null;
             var thread = new Thread(() =>
