@@ -39,7 +39,6 @@ namespace DeviceComms.Structures
         {
             var parseInfo = new ConfigParseInfo();
             byte configVersion = 0;
-            ushort headerLength = 6;
             var index = 0;
             var configDataSize = configData[index + 0] + (configData[index + 1] << 8) + (configData[index + 2] << 16) + (configData[index + 3] << 24);
             index += 4;
@@ -57,25 +56,23 @@ namespace DeviceComms.Structures
                     {
                         configVersion = 0;
                     }
-                    // As GetFileVersionFromSysmem: a system block of 17 bytes or more puts settings at 8.
-                    headerLength = moduleData.Length > 0x10 ? (ushort)8 : GetHeaderLength(configVersion);
                 }
                 else if (moduleData[0] == 6)
                 {
                     ParseModuleHeader(moduleData, configVersion);
-                    ParseDeviceModule(configVersion, moduleData, parseInfo, headerLength);
+                    ParseDeviceModule(configVersion, moduleData, parseInfo);
                     break;
                 }
             }
             return parseInfo;
         }
 
-        private static void ParseDeviceModule(byte configVersion, byte[] data, ConfigParseInfo parseInfo, ushort headerLength)
+        private static void ParseDeviceModule(byte configVersion, byte[] data, ConfigParseInfo parseInfo)
         {
             ParseModuleHeader(data, configVersion);
 
             var index = 0;
-            index += headerLength;
+            index += GetHeaderLength(configVersion);
             while (index < data.Length)
             {
                 var setting = ParseBaseSetting(configVersion, data, index);
