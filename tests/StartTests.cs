@@ -29,6 +29,14 @@ namespace OBNOVO.Tests
             return timer;
         }
 
+        /// <summary>Makes the main window as the program does, without the update check its Shown starts.</summary>
+        static frmMain MainWithoutUpdates()
+        {
+            var main = new frmMain("");
+            typeof(Form).GetEvent("Shown").RemoveEventHandler(main, Delegate.CreateDelegate(typeof(EventHandler), main, "FrmMain_Shown"));
+            return main;
+        }
+
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
         [Fact]
@@ -75,6 +83,70 @@ namespace OBNOVO.Tests
             });
             Assert.Equal("WDCNX Configuration Editor RELEASE VERSION: Build 2.161.0.0", title);
             Assert.Equal("Controller", root);
+        }
+
+        [Fact]
+        public void UserLevelSetInPreferencesShowsInTheLabelClearOfTheUpdateBar()
+        {
+            ShippedDefinitions.New(6, 0, new ModuleCollection());
+            string label = null;
+            bool clear = false;
+            int before = 0, stored = 0;
+            OnSta(() =>
+            {
+                Globals.SetWorkingDirectory();
+                using (var timer = CloseReleaseNotes())
+                {
+                    var main = MainWithoutUpdates();
+                    main.Shown += (s, e) =>
+                    {
+                        var lbl = Field<Label>(main, "userLeveLbl");
+                        clear = !Field<Control>(main, "textProgressBar_update").Bounds.IntersectsWith(lbl.Bounds);
+                        before = Preferences.CheckUserlevel;
+                        using (var prefs = new frmPreferences())
+                        {
+                            Field<ComboBox>(prefs, "cmbUserLevel").SelectedItem = UserLevels.Essential;
+                            prefs.Shown += (s2, e2) => prefs.AcceptButton.PerformClick();
+                            prefs.ShowDialog(main);
+                        }
+                        label = lbl.Text;
+                        stored = Preferences.CheckUserlevel;
+                        Preferences.CheckUserlevel = before;
+                        Globals.selUserLevel = (UserLevels)before;
+                        main.BeginInvoke((Action)main.Close);
+                    };
+                    Application.Run(main);
+                }
+            });
+            Assert.Equal("User Level: Essential", label);
+            Assert.Equal((int)UserLevels.Essential, stored);
+            Assert.True(clear, "the update bar covers the user-level label");
+        }
+
+        [Fact]
+        public void ExitKeepsTheWindowSizeForTheNextStart()
+        {
+            ShippedDefinitions.New(6, 0, new ModuleCollection());
+            var old = Properties.Settings.Default.Size;
+            var opened = new System.Collections.Generic.List<System.Drawing.Size>();
+            OnSta(() =>
+            {
+                Globals.SetWorkingDirectory();
+                using (var timer = CloseReleaseNotes())
+                    foreach (var size in new[] { new System.Drawing.Size(900, 600), old })
+                    {
+                        Properties.Settings.Default.Reload();
+                        var main = MainWithoutUpdates();
+                        main.Shown += (s, e) =>
+                        {
+                            opened.Add(main.Size);
+                            main.Size = size;
+                            main.BeginInvoke((Action)Field<ToolStripMenuItem>(main, "exitToolStripMenuItem").PerformClick);
+                        };
+                        Application.Run(main);
+                    }
+            });
+            Assert.Equal(new System.Drawing.Size(900, 600), opened[1]);
         }
     }
 }

@@ -331,7 +331,6 @@ namespace OBNOVO
             textProgressBar_update.Size = new System.Drawing.Size(150, 22);
             textProgressBar_update.TabIndex = 2;
             textProgressBar_update.Text = "";
-            textProgressBar_update.Visible = false;
             // 
             // _textProgressSWBar_Update
             // 
