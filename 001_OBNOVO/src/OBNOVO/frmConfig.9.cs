@@ -516,9 +516,9 @@ public partial class frmConfig : Form
 			}
 			else
 			{
-				// Only outputs whose data type matches the input being linked are offered, so
+				// Only producers of the type paired with the input being linked are offered, so
 				// incompatible links never appear. consumer must hold at least one entry.
-				List<Config> list4 = module.Configs.Where((Config x) => x.typeEnum == consumer[0].typeEnum).ToList();
+				List<Config> list4 = module.Configs.Where((Config x) => x.typeEnum == consumer[0].typeEnum.GetProducerPair()).ToList();
 				if (consumer[0].parentModule.moduleType == 59)
 				{
 					if (consumer[0].parentModule.moduleModeNum == 0)
