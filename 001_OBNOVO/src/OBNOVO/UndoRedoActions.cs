@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace OBNOVO
@@ -201,6 +202,65 @@ namespace OBNOVO
 
                 // Update data structure if needed
                 _newParentModule?.AddChild(_movedModule);
+            }
+            finally
+            {
+                UndoRedoManager.IsUndoRedoInProgress = false;
+            }
+        }
+    }
+
+    // Concrete action: Module removed from tree view, with its sub modules and connections
+    public class ModuleRemovedAction : IUndoableAction
+    {
+        private readonly Module _removedModule;
+        private readonly List<(Module module, Module parent, int index, TreeNode node, TreeNode parentNode, int nodeIndex)> _removed;
+        private readonly List<(AddressU32 connection, int index, TreeNode consumerNode, int nodeIndex)> _connections;
+        private readonly ModuleCollection _modules;
+        private readonly Action<Module> _remove;
+
+        public string Description => $"Remove module '{_removedModule?.moduleName}'";
+
+        // Taken before the removal: where each module, tree node and connection sits.
+        public ModuleRemovedAction(Module removedModule, IEnumerable<Module> removed, IEnumerable<AddressU32> connections,
+                                   ModuleCollection modules, Action<Module> remove)
+        {
+            _removedModule = removedModule;
+            _removed = removed.Select(m => (m, m.ParentModule, modules.IndexOf(m), m.TreeNode, m.TreeNode?.Parent, m.TreeNode?.Index ?? -1)).ToList();
+            _connections = connections.Distinct().Select(c => (c, c.Parent.IndexOf(c), c.TreeNode?.Parent, c.TreeNode?.Index ?? -1)).ToList();
+            _modules = modules;
+            _remove = remove;
+        }
+
+        public void Undo()
+        {
+            UndoRedoManager.IsUndoRedoInProgress = true;
+            try
+            {
+                // Put back in ascending order of the recorded positions, so each lands where it was
+                foreach (var r in _removed.OrderBy(x => x.index))
+                    _modules.Insert(r.index, r.module);
+                foreach (var r in _removed)
+                    r.parent?.AddChild(r.module);
+                foreach (var r in _removed.Where(x => x.parentNode != null).OrderBy(x => x.nodeIndex))
+                    r.parentNode.Nodes.Insert(Math.Min(r.nodeIndex, r.parentNode.Nodes.Count), r.node);
+                foreach (var c in _connections.OrderBy(x => x.index))
+                    c.connection.Parent.Insert(c.index, c.connection);
+                foreach (var c in _connections.Where(x => x.consumerNode != null).OrderBy(x => x.nodeIndex))
+                    c.consumerNode.Nodes.Insert(Math.Min(c.nodeIndex, c.consumerNode.Nodes.Count), c.connection.TreeNode);
+            }
+            finally
+            {
+                UndoRedoManager.IsUndoRedoInProgress = false;
+            }
+        }
+
+        public void Redo()
+        {
+            UndoRedoManager.IsUndoRedoInProgress = true;
+            try
+            {
+                _remove(_removedModule);
             }
             finally
             {

@@ -640,7 +640,9 @@ namespace OBNOVO
                     return;
                 }
 
+                var removal = new ModuleRemovedAction(module, Descendents(module), Descendents(module).SelectMany(GetModuleConnections), modules, RemoveModule);
                 RemoveModule(module);
+                UndoRedoManager.RecordAction(removal);
 
                 // The connection list is refreshed after removal so deleted producers no longer
                 // appear.
