@@ -1,0 +1,172 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace OBNOVO.Tests
+{
+    /// <summary>
+    /// frmConfig built as frmMain.LoadFrmConfig builds it; the device tree is changed through the
+    /// handlers its drag and drop, context menu and keys call.
+    /// </summary>
+    public class DeviceTreeTests
+    {
+        static void OnForm(Action<frmConfig> body)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    ShippedDefinitions.New(6, 0, new ModuleCollection());
+                    UndoRedoManager.Clear();
+                    Globals.CANLib = Globals.CANLib ?? new GALLATRO.CANLib.CANLib();
+                    using (var form = new frmConfig(null, ""))
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        body(form);
+                    }
+                }
+                catch (Exception e) { error = e; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            if (!thread.Join(TimeSpan.FromMinutes(1)))
+                throw new TimeoutException("A modal window stayed open");
+            if (error != null) throw new Exception(error.ToString(), error);
+        }
+
+        static T Call<T>(frmConfig form, string name, params object[] args) =>
+            (T)typeof(frmConfig).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(form, args);
+
+        /// <summary>Drops a palette definition on a device tree node as Tree_DragDrop receives it.</summary>
+        static void Drop(frmConfig form, int type, int mode, TreeNode target)
+        {
+            var palette = new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(type, mode) };
+            var at = form.tvDevice.PointToScreen(new System.Drawing.Point(target.Bounds.X + target.Bounds.Width / 2, target.Bounds.Y + target.Bounds.Height / 2));
+            form.Tree_DragDrop(form.tvDevice, new DragEventArgs(new DataObject(palette), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+        }
+
+        static Module Controller(frmConfig form)
+        {
+            Drop(form, 6, 0, form.tvDevice.Nodes["DeviceRoot"]);
+            return form.modules.Single(m => m.moduleType == 6);
+        }
+
+        [Fact]
+        public void ModuleDroppedOnTheControllerIsAddedUnderIt()
+        {
+            OnForm(form =>
+            {
+                Module controller = Controller(form);
+                Assert.Equal(2, controller.Children.Count(m => m.moduleType == 3));
+
+                Drop(form, 3, 0, controller.TreeNode);
+
+                Module added = controller.Children.Last(m => m.moduleType == 3);
+                Assert.Equal(3, controller.Children.Count(m => m.moduleType == 3));
+                Assert.Same(controller.TreeNode, added.TreeNode.Parent);
+                Assert.Contains(added, form.modules);
+            });
+        }
+    
+        /// <summary>Builds the node's context menu as a right click does and clicks the item on the given path.</summary>
+        static void Menu(frmConfig form, TreeNode node, params string[] path)
+        {
+            Call<object>(form, "BuildContextMenu", node, 0, 0);
+            var menu = (ContextMenuStrip)typeof(frmConfig).GetField("mnuAllocate2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            ToolStripItemCollection items = menu.Items;
+            ToolStripMenuItem item = null;
+            foreach (string text in path)
+            {
+                item = items.OfType<ToolStripMenuItem>().SingleOrDefault(i => i.Text == text) ?? throw new Exception(string.Join("|", items.OfType<ToolStripItem>().Select(i => i.Text)));
+                items = item.DropDownItems;
+            }
+            menu.Close();
+            item.PerformClick();
+        }
+
+        /// <summary>Presses a button of the next message box from a timer, as the user would.</summary>
+        static void Answer(string button)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Button b = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<Button>()).FirstOrDefault(x => x.Text.Replace("&", "") == button);
+                if (b == null) return;
+                timer.Stop();
+                b.PerformClick();
+            };
+            timer.Start();
+        }
+
+        static TreeNode Node(TreeNode parent, string text) => parent.Nodes.Cast<TreeNode>().Single(n => n.Text == text);
+
+        [Fact]
+        public void CopyThenPasteMakesASecondModuleWithAUniqueName()
+        {
+            OnForm(form =>
+            {
+                Controller(form);
+                Module area = form.modules.Single(m => m.moduleClassNum == ModuleClassEnum.Area);
+                Drop(form, 3, 0, area.TreeNode);
+                Module input = area.Children.Single();
+
+                Menu(form, input.TreeNode, "Copy");
+                Assert.Contains("\"moduleType\": 3", Clipboard.GetText());
+                Menu(form, area.TreeNode, "Paste");
+
+                Assert.Equal(2, area.Children.Count());
+                Module pasted = area.Children.Last();
+                Assert.Equal(3, pasted.moduleType);
+                Assert.NotEqual(input.FriendlyName, pasted.FriendlyName);
+                Assert.Same(area.TreeNode, pasted.TreeNode.Parent);
+            });
+        }
+
+        [Fact]
+        public void RemovedModuleComesBackOnUndo()
+        {
+            OnForm(form =>
+            {
+                Controller(form);
+                Module area = form.modules.Single(m => m.moduleClassNum == ModuleClassEnum.Area);
+                Drop(form, 3, 0, area.TreeNode);
+                Drop(form, 3, 0, area.TreeNode);
+                Module input = area.Children.First();
+
+                Answer("Yes");
+                Menu(form, input.TreeNode, "Remove");
+                Assert.DoesNotContain(input, form.modules);
+                Assert.Null(input.TreeNode.Parent);
+
+                Call<object>(form, "MainForm_KeyDown", form, new KeyEventArgs(Keys.Control | Keys.Z));
+
+                Assert.Contains(input, form.modules);
+                Assert.Same(area, input.ParentModule);
+                Assert.Same(area.TreeNode, input.TreeNode.Parent);
+                Assert.Equal(0, input.TreeNode.Index);
+            });
+        }
+
+        [Fact]
+        public void ConnectionFromAnInputToAnOutputIsListedUnderTheOutput()
+        {
+            OnForm(form =>
+            {
+                Module controller = Controller(form);
+                TreeNode trigger = Node(Node(Node(controller.TreeNode, "Outputs"), "Output 1"), "Output Trigger");
+
+                Menu(form, trigger, "Front Panel", "Inputs", "Input 2", "Input Active");
+
+                var link = Assert.IsType<ConnectionTreeNode>(trigger.Nodes.Cast<TreeNode>().Single());
+                Assert.Equal("Input 2", link.Connection.producer.parentModule.FriendlyName);
+                Assert.Same(Configuration.addresses, link.Connection.Parent);
+            });
+        }
+    }
+}
