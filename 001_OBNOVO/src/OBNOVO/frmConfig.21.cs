@@ -51,14 +51,17 @@ namespace OBNOVO
         }
         
         
+        // Mono's WebBrowser implements neither dialog; the user is told instead of the program ending.
         private void btn_SumPrint_Click(object sender, EventArgs e)
         {
-            this.SummaryTb.ShowPrintDialog();
+            try { this.SummaryTb.ShowPrintDialog(); }
+            catch (NotImplementedException ex) { MessageBox.Show(ex.Message, "Print", MessageBoxButtons.OK, MessageBoxIcon.Information); }
         }
 
         private void btn_Preview_Click(object sender, EventArgs e)
         {
-            this.SummaryTb.ShowPrintPreviewDialog();
+            try { this.SummaryTb.ShowPrintPreviewDialog(); }
+            catch (NotImplementedException ex) { MessageBox.Show(ex.Message, "Print Preview", MessageBoxButtons.OK, MessageBoxIcon.Information); }
         }
 
         private void pictureBox1_Click(object sender, EventArgs e)
