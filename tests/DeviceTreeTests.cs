@@ -11,6 +11,7 @@ namespace OBNOVO.Tests
     /// frmConfig built as frmMain.LoadFrmConfig builds it; the device tree is changed through the
     /// handlers its drag and drop, context menu and keys call.
     /// </summary>
+    [Collection("WinForms")] // one form test class at a time: they look for each other's windows in OpenForms
     public class DeviceTreeTests
     {
         static void OnForm(Action<frmConfig> body)

@@ -13,6 +13,7 @@ namespace OBNOVO.Tests
     /// The settings grid hosted in a form and given a module as frmConfig gives it one; edits go
     /// through the list's own Enter handling and the in-place editor.
     /// </summary>
+    [Collection("WinForms")]
     public class SettingsGridTests
     {
         static void OnSta(Action<settingsViewUserControl, Form> body)
