@@ -71,7 +71,7 @@ namespace OBNOVO.Tests
                 Globals.SetWorkingDirectory();
                 using (var timer = CloseReleaseNotes())
                 {
-                    var main = new frmMain("");
+                    var main = MainWithoutUpdates();
                     main.Shown += (s, e) =>
                     {
                         title = main.Text;
