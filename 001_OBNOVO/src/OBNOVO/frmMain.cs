@@ -159,6 +159,9 @@ namespace OBNOVO
         private void FrmMain_Shown(object sender, EventArgs e)
         {
             // Defer update check until after the window is shown and the UI thread is idle
+            // The bar's handle is made here, on the UI thread: Mono's InvokeRequired is false before
+            // it exists, so ThreadSafe would otherwise create it on the worker thread.
+            var progressBarHandle = textProgressBar_update.Handle;
             Task.Run(() => UpdatesAsync());
         }
 
@@ -390,7 +393,8 @@ namespace OBNOVO
                             dlProg(sender, e);
                         }
                     };
-                    if (Globals.CANLib.GetUpdate(callBack))
+                    // Off this thread: under Mono it may be the UI thread, which GetUpdate's wait would block.
+                    if (await Globals.CANLib.GetUpdateAsync(callBack))
                     {
                         // Remember the current timestamp to show a meaningful difference later
                         canLibPreviousTimestamp = Preferences.LastCanLibUpdateTime ?? Globals.CANLib.LibraryTimeStamp;
