@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Concurrent;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using OBNOVO.Updating;
 using Xunit;
 
@@ -9,6 +15,92 @@ namespace OBNOVO.Tests
 {
     public class UpdateTests
     {
+        /// <summary>Starts the stand-in update server (stubs/update-server), which answers for updates.example.</summary>
+        static Process StartServer(string served)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "update-server", "start.sh")))
+                dir = Path.GetDirectoryName(dir);
+            var server = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(dir, "stubs", "update-server", "start.sh")}\" \"{served}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.NotNull(server.StandardOutput.ReadLine());
+            return server;
+        }
+
+        [Fact]
+        public void CheckForUpdatesFindsTheSameVersionUpToDateAndOffersANewerVersionsInstaller()
+        {
+            string served = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string folder = Path.Combine(served, "mcsnx-config-update");
+            Directory.CreateDirectory(folder);
+            var mine = Version.Parse(Globals.GetThisVersion());
+            string newer = new Version(mine.Major, mine.Minor + 1, 0, 0).ToString();
+            File.WriteAllText(Path.Combine(folder, "filename.txt"), "mcsnx-config-install-" + newer + ".exe");
+            File.WriteAllBytes(Path.Combine(folder, "mcsnx-config-install-" + newer + ".exe"), new byte[] { 0x4d, 0x5a, 7 });
+            string installer = Path.Combine(Path.GetTempPath(), "mcsnx-config-install-" + newer + ".exe");
+            File.Delete(installer);
+            var texts = new ConcurrentQueue<string>();
+            var captions = new ConcurrentQueue<string>();
+            ProgressChangedEventHandler progress = (s, e) => texts.Enqueue(e.UserState as string);
+            var server = StartServer(served);
+            try
+            {
+                ShippedDefinitions.New(6, 0, new ModuleCollection());
+                string[] results = new string[2];
+                Exception error = null;
+                var thread = new Thread(() =>
+                {
+                    try
+                    {
+                        using (var main = new frmMain(""))
+                        using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                        {
+                            // The question is answered Yes; the install prompt is cancelled.
+                            timer.Tick += (s, e) =>
+                            {
+                                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox") || f.Text == "Install Software Update").ToList())
+                                {
+                                    captions.Enqueue(box.Text);
+                                    box.DialogResult = box.Text == "Install Software Update" ? DialogResult.Cancel : DialogResult.Yes;
+                                }
+                            };
+                            timer.Start();
+                            var check = typeof(frmMain).GetMethod("DoCheckForUpdates", BindingFlags.Instance | BindingFlags.NonPublic);
+                            for (int i = 0; i < 2; i++)
+                            {
+                                File.WriteAllText(Path.Combine(folder, "version.txt"), i == 0 ? Globals.GetThisVersion() : newer);
+                                // As UpdatesAsync runs it, on a worker thread.
+                                var task = Task.Factory.StartNew(() => (Task)check.Invoke(main, new object[] { progress, false }));
+                                while (!task.IsCompleted || !task.Result.IsCompleted)
+                                    Application.DoEvents();
+                                results[i] = task.Result.GetType().GetProperty("Result").GetValue(task.Result).ToString();
+                            }
+                            // The install prompt comes from the download's completion, which the check does not wait for.
+                            for (var until = DateTime.Now.AddSeconds(10); !captions.Contains("Install Software Update") && DateTime.Now < until;)
+                                Application.DoEvents();
+                        }
+                    }
+                    catch (Exception e) { error = e; }
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                thread.Join();
+                if (error != null) throw new Exception(error.ToString(), error);
+
+                Assert.Equal("OK", results[0]);
+                Assert.Contains("Software: Up to date", texts);
+                Assert.Equal("Downloaded", results[1]);
+                Assert.Equal(new[] { "Update WDC-NX-CONFIG?", "Install Software Update" }, captions.Distinct());
+                Assert.Equal(new byte[] { 0x4d, 0x5a, 7 }, File.ReadAllBytes(installer));
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit(5000);
+                Directory.Delete(served, true);
+                File.Delete(installer);
+            }
+        }
+
         [Fact]
         public async Task FolderUpdatorBringsANewerManifestsFilesFromTheUpdateServer()
         {
@@ -22,15 +114,9 @@ namespace OBNOVO.Tests
             File.WriteAllBytes(Path.Combine(folder, "horn.bin"), new byte[] { 1, 2, 3 });
             File.WriteAllText(Path.Combine(local, "manifest.json"), "{\"TIMESTAMP\":\"20260301\",\"CURRENT\":[]}");
 
-            // The stand-in update server (stubs/update-server) answers for updates.example.
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "update-server", "start.sh")))
-                dir = Path.GetDirectoryName(dir);
-            var server = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(dir, "stubs", "update-server", "start.sh")}\" \"{served}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            var server = StartServer(served);
             try
             {
-                Assert.NotNull(server.StandardOutput.ReadLine());
-
                 // As frmMain.UpdatesAsync does for the audio folder; frmMain then copies the files
                 // from the folder DownloadAsync returns.
                 var audioUpdate = new FolderUpdator(url, local);
