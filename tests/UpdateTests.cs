@@ -64,6 +64,13 @@ namespace OBNOVO.Tests
                                 }
                             };
                             timer.Start();
+                            // Mono posts every WinForms continuation to one control, made on the first thread
+                            // that needed it, which may be an ended test's; this thread stands in as the
+                            // program's UI thread while the check runs (no such field on .NET).
+                            var posts = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
+                            object before = posts?.GetValue(null);
+                            var uiHandle = main.Handle;
+                            posts?.SetValue(null, main);
                             var check = typeof(frmMain).GetMethod("DoCheckForUpdates", BindingFlags.Instance | BindingFlags.NonPublic);
                             for (int i = 0; i < 2; i++)
                             {
@@ -77,6 +84,7 @@ namespace OBNOVO.Tests
                             // The install prompt comes from the download's completion, which the check does not wait for.
                             for (var until = DateTime.Now.AddSeconds(10); !captions.Contains("Install Software Update") && DateTime.Now < until;)
                                 Application.DoEvents();
+                            posts?.SetValue(null, before);
                         }
                     }
                     catch (Exception e) { error = e; }
