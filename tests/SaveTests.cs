@@ -54,7 +54,14 @@ namespace OBNOVO.Tests
                 using (var form = new frmConfig(null, ""))
                 {
                     form.Show();
-                    body(form);
+                    // Mono posts WinForms continuations (the device's completion events) to one
+                    // control made on the first thread that needed it, maybe an ended test's; the
+                    // form's thread stands in for the program's UI thread here (no such field on .NET).
+                    var posts = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                    object before = posts?.GetValue(null);
+                    posts?.SetValue(null, form);
+                    try { body(form); }
+                    finally { posts?.SetValue(null, before); }
                 }
             });
         }

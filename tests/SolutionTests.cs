@@ -75,7 +75,7 @@ namespace OBNOVO.Tests
             {
                 SaveTests.OnSta(DialogResult.OK, captions, () =>
                 {
-                    using (var main = new frmMain(path))
+                    using (var main = StartTests.MainWithoutUpdates(path))
                     {
                         main.Show();
                         var form = (frmConfig)typeof(frmMain).GetField("childForm", Private).GetValue(main);

@@ -30,9 +30,9 @@ namespace OBNOVO.Tests
         }
 
         /// <summary>Makes the main window as the program does, without the update check its Shown starts.</summary>
-        static frmMain MainWithoutUpdates()
+        internal static frmMain MainWithoutUpdates(string file = "")
         {
-            var main = new frmMain("");
+            var main = new frmMain(file);
             typeof(Form).GetEvent("Shown").RemoveEventHandler(main, Delegate.CreateDelegate(typeof(EventHandler), main, "FrmMain_Shown"));
             return main;
         }
