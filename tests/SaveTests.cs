@@ -16,7 +16,7 @@ namespace OBNOVO.Tests
         /// Runs body on an STA thread. Message boxes raised meanwhile are answered with answer and
         /// their captions collected.
         /// </summary>
-        static void OnSta(DialogResult answer, List<string> captions, Action body)
+        internal static void OnSta(DialogResult answer, List<string> captions, Action body)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -47,20 +47,27 @@ namespace OBNOVO.Tests
             if (error != null) throw new Exception(error.ToString(), error);
         }
 
-        static void WithForm(DialogResult answer, List<string> captions, Action<frmConfig> body)
+        internal static void WithForm(DialogResult answer, List<string> captions, Action<frmConfig> body)
         {
             OnSta(answer, captions, () =>
             {
                 using (var form = new frmConfig(null, ""))
                 {
                     form.Show();
-                    body(form);
+                    // Mono posts WinForms continuations (the device's completion events) to one
+                    // control made on the first thread that needed it, maybe an ended test's; the
+                    // form's thread stands in for the program's UI thread here (no such field on .NET).
+                    var posts = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+                    object before = posts?.GetValue(null);
+                    posts?.SetValue(null, form);
+                    try { body(form); }
+                    finally { posts?.SetValue(null, before); }
                 }
             });
         }
 
         /// <summary>A controller with an input and an output ("Beacon"), written as a file to open.</summary>
-        static string StartingFile()
+        internal static string StartingFile()
         {
             var modules = new ModuleCollection();
             Module controller = ShippedDefinitions.New(6, 0, modules);
