@@ -34,6 +34,9 @@ namespace OBNOVO.Tests
                                 captions.Add(box.Text);
                                 box.DialogResult = answer;
                             }
+                            // A first start also shows the release notes; they are closed as a user would.
+                            foreach (var notes in Application.OpenForms.OfType<ReleaseNotesForm>().ToList())
+                                notes.Close();
                         };
                         timer.Start();
                         body();
