@@ -24,7 +24,7 @@ namespace OBNOVO
     /// <summary>Module kinds that connections between functions and outputs are checked against.</summary>
     public enum GALLATROModuleId
     {
-        BUTTONS = ModuleTypeEnum.mod_button,
+        BUTTONS = ModuleTypeEnum.BRANELOR_PTS24BUTTON,
         SOURCES = ModuleTypeEnum.OUTPUTFUNCTION,
         OUTPUTS = ModuleTypeEnum.mod_opbool
     }
