@@ -54,8 +54,8 @@ namespace OBNOVO
         public event EventHandler ParentChanged;
 
         [JsonIgnore] public Module ParentModule { get; private set; }
-        /// <summary>A copy of the child list, so callers may re-parent while they walk it.</summary>
-        [JsonIgnore] public IEnumerable<Module> Children => children.ToArray();
+        /// <summary>A copy of the child list in the module collection's order (the order saved and drawn), so callers may re-parent while they walk it.</summary>
+        [JsonIgnore] public IEnumerable<Module> Children => children.OrderBy(c => Modules?.IndexOf(c) ?? 0).ToArray();
         [JsonIgnore] public ModuleCollection Modules { get; set; }
         [JsonIgnore] public TreeNode TreeNode { get; set; }
         [JsonIgnore] public bool IsEnabled { get; set; } = true;
