@@ -471,13 +471,14 @@ namespace OBNOVO
             
             btnClearSearch.Text = "✖";
             btnClearSearch.Font = new System.Drawing.Font("Segoe UI", 9, System.Drawing.FontStyle.Bold);
-            btnClearSearch.Size = new System.Drawing.Size(21, 21);
+            // 23 high: Mono draws no line of a 9 pt glyph in a button 21 pixels high.
+            btnClearSearch.Size = new System.Drawing.Size(21, 23);
             btnClearSearch.FlatStyle = FlatStyle.Flat;
             btnClearSearch.Cursor = Cursors.Hand;
-            // The search buttons are placed relative to the search box width, at offsets +20, +50,
-            // +70 and +100, so they line up to the right of the box in that order: clear, up,
-            // down, close.
-            btnClearSearch.Location = new System.Drawing.Point(searchBox.Width + 20, 11);
+            // The search buttons are placed relative to the search box's right edge, at offsets
+            // +20, +50, +70 and +100, so they line up to the right of the box in that order:
+            // clear, up, down, close.
+            btnClearSearch.Location = new System.Drawing.Point(searchBox.Right + 20, 11);
             btnClearSearch.TabStop = false;
             btnClearSearch.Visible = true;
             btnClearSearch.FlatAppearance.BorderSize = 0;
@@ -486,10 +487,10 @@ namespace OBNOVO
 
             btnCloseSearch.Text = "✖";
             btnCloseSearch.Font = new System.Drawing.Font("Segoe UI", 9, System.Drawing.FontStyle.Bold);
-            btnCloseSearch.Size = new System.Drawing.Size(21, 21);
+            btnCloseSearch.Size = new System.Drawing.Size(21, 23);
             btnCloseSearch.FlatStyle = FlatStyle.Flat;
             btnCloseSearch.Cursor = Cursors.Hand;
-            btnCloseSearch.Location = new System.Drawing.Point(searchBox.Width + 100, 11);
+            btnCloseSearch.Location = new System.Drawing.Point(searchBox.Right + 100, 11);
             btnCloseSearch.TabStop = false;
             btnCloseSearch.Visible = true;
             btnCloseSearch.FlatAppearance.BorderSize = 0;
@@ -498,10 +499,10 @@ namespace OBNOVO
 
             btnUpSearch.Text = "↑";
             btnUpSearch.Font = new System.Drawing.Font("Segoe UI", 9, System.Drawing.FontStyle.Bold);
-            btnUpSearch.Size = new System.Drawing.Size(21, 21);
+            btnUpSearch.Size = new System.Drawing.Size(21, 23);
             btnUpSearch.FlatStyle = FlatStyle.Flat;
             btnUpSearch.Cursor = Cursors.Hand;
-            btnUpSearch.Location = new System.Drawing.Point(searchBox.Width + 50, 11);
+            btnUpSearch.Location = new System.Drawing.Point(searchBox.Right + 50, 11);
             btnUpSearch.TabStop = false;
             btnUpSearch.Visible = true;
             btnUpSearch.FlatAppearance.BorderSize = 0;
@@ -510,10 +511,10 @@ namespace OBNOVO
 
             btnDownSearch.Text = "↓";
             btnDownSearch.Font = new System.Drawing.Font("Segoe UI", 9, System.Drawing.FontStyle.Bold);
-            btnDownSearch.Size = new System.Drawing.Size(21, 21);
+            btnDownSearch.Size = new System.Drawing.Size(21, 23);
             btnDownSearch.FlatStyle = FlatStyle.Flat;
             btnDownSearch.Cursor = Cursors.Hand;
-            btnDownSearch.Location = new System.Drawing.Point(searchBox.Width + 70, 11);
+            btnDownSearch.Location = new System.Drawing.Point(searchBox.Right + 70, 11);
             btnDownSearch.TabStop = false;
             btnDownSearch.Visible = true;
             btnDownSearch.FlatAppearance.BorderSize = 0;
