@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -31,6 +33,86 @@ namespace OBNOVO.Tests
         {
             Field<PictureBox>(form, "GraphicBox").Refresh();
             return frmConfig.controlRectangles.Single(r => r.buttonModule == button).rect;
+        }
+
+        /// <summary>A controller and a PTS dropped on the Controller root, two buttons added to the PTS's screen.</summary>
+        static Module ScreenWithTwoButtons(frmConfig form, out Module a, out Module b)
+        {
+            form.Size = new Size(1400, 1000);
+            Add(form, 6, form.tvDevice.Nodes["DeviceRoot"]);
+            Module screen = Add(form, 87, form.tvDevice.Nodes["DeviceRoot"]).Children.Single(m => m.moduleType == 85);
+            a = Add(form, 86, screen.TreeNode);
+            b = Add(form, 86, screen.TreeNode);
+            form.tvDevice.SelectedNode = screen.TreeNode;
+            return screen;
+        }
+
+        static Module TopmostAt(frmConfig form, Point at) =>
+            (((Rectangle, Module))typeof(frmConfig).GetMethod("GetTopmostPtsButtonAtPoint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { at })).Item2;
+
+        [Fact]
+        public void ButtonGroupsTickedInTheGridsEditorAreDrawnOnTheScreen()
+        {
+            SaveTests.WithForm(DialogResult.OK, new List<string>(), form =>
+            {
+                ScreenWithTwoButtons(form, out Module a, out Module b);
+                var list = Field<settingsViewUserControl>(form, "settingsViewUserControl").Controls.OfType<ListViewEx.ListViewEx>().Single();
+                Func<ListViewItem> row = () => list.Items.Cast<ListViewItem>().Single(i => i.Text == "Button Groups");
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    frmGroupEdit dialog = Application.OpenForms.OfType<frmGroupEdit>().FirstOrDefault();
+                    if (dialog == null) return;
+                    timer.Stop();
+                    CheckedListBox offered = dialog.Controls.OfType<CheckedListBox>().Single();
+                    for (int i = 0; i < offered.Items.Count; i++) offered.SetItemChecked(i, true);
+                    dialog.Controls.OfType<System.Windows.Forms.Button>().Single(x => x.Text == "OK").PerformClick();
+                };
+                timer.Start();
+                list.SelectedItems.Clear();
+                row().Selected = true;
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { new KeyEventArgs(Keys.Return) });
+
+                Assert.Equal("[Button, Button 2]", row().SubItems[1].Text);
+                Field<PictureBox>(form, "GraphicBox").Refresh();
+                // The screen's own buttons, then the group's on top of them.
+                Assert.Equal(new[] { a, b, a, b }, frmConfig.controlRectangles.Select(r => r.buttonModule).Where(m => m?.moduleType == 86));
+            });
+        }
+
+        [Fact]
+        public void PtsConfigurationSavedAndOpenedHasTheSameModulesOnce()
+        {
+            var captions = new List<string>();
+            string path = Path.Combine(Path.GetTempPath(), "pts-" + Guid.NewGuid().ToString("N") + ".wcf");
+            SaveTests.WithForm(DialogResult.OK, captions, form =>
+            {
+                ScreenWithTwoButtons(form, out _, out _);
+                string[] names = form.modules.Select(m => m.FriendlyName).ToArray();
+                form.fileName = path;
+                form.Save();
+                form.ResetVariables();
+                form.LoadConfigFile(path);
+                Assert.Equal(names, form.modules.Select(m => m.FriendlyName));
+            });
+            Assert.Empty(captions);
+        }
+
+        [Fact]
+        public void BringToFrontChangesTheButtonTheScreensHitTestReturns()
+        {
+            SaveTests.WithForm(DialogResult.OK, new List<string>(), form =>
+            {
+                ScreenWithTwoButtons(form, out Module a, out Module b);
+                Rectangle both = Painted(form, a);
+                Point centre = new Point(both.X + both.Width / 2, both.Y + both.Height / 2);
+                Assert.Same(b, TopmostAt(form, centre));
+
+                typeof(frmConfig).GetMethod("PtsButtonBringToFront_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(form, new object[] { new ToolStripMenuItem("Bring to Front") { Tag = a }, EventArgs.Empty });
+                Painted(form, a);
+                Assert.Same(a, TopmostAt(form, centre));
+            });
         }
 
         [Fact]
