@@ -25,7 +25,9 @@ FW_INFO_REQ, FW_INFO = 0x50, 0x51
 
 SIZE, PAGE, SECTOR = 0x800000, 256, 0x1000
 SERIAL = 123456
-CLIENT, PRODUCT = 0xFE, 0x01          # an application code the program does not know
+# sysinfo's NXE: the application BRANELOR_NXE_APP over the primary bootloader
+# BRANELOR_NXE_12_A0_PRIBOOT; no secondary bootloader (0xFFFF)
+APP, PRI_BOOT, SEC_BOOT = 0x0DB8, 0x0DB9, 0xFFFF
 CONFIG, FILES_INFO_TYPE = 0, 1        # GALLATROFile.TypeEnum
 
 
@@ -101,8 +103,8 @@ class Device:
         code = d[0]
         if code == DEV_INFO_REQ:
             stamp = b'Dec 14 2025' + b'12:00:00'
-            block = lambda prod, major, minor: bytes([CLIENT, prod, major, minor]) + stamp
-            self.send(DEV_INFO, 1, bytes(range(1, 13)), block(0x02, 1, 4), block(0x03, 1, 4), block(PRODUCT, 1, 170),
+            block = lambda code, major, minor: bytes([code >> 8, code & 0xFF, major, minor]) + stamp
+            self.send(DEV_INFO, 1, bytes(range(1, 13)), block(PRI_BOOT, 1, 4), block(SEC_BOOT, 1, 4), block(APP, 1, 170),
                       struct.pack('<I', SERIAL)[:3], 0)
         elif code == FLASH_INFO_REQ:
             self.send(FLASH_INFO, 3, struct.pack('<I', 0x1740EF)[:3], struct.pack('<IHI', SIZE, PAGE, SECTOR),
@@ -120,7 +122,8 @@ class Device:
             self.send(LOGS_INFO, struct.pack('<I', 0))
         elif code == FW_INFO_REQ:
             addr, size = self.parts[0][0], self.file_at(self.parts[0][0])
-            self.send(FW_INFO, 1 if size else 2, 0, 0, 0, 0, struct.pack('<I', size),
+            head = self.data_of(addr, size)[:4] if size else bytes(4)     # major, minor, client, product
+            self.send(FW_INFO, 1 if size else 2, head, struct.pack('<I', size),
                       bytes(self.flash[addr + size - 2:addr + size]) if size else b'\0\0')
         elif code == FILES_INFO_REQ:
             files, idx = self.files(), d[1] if len(d) > 1 else 0

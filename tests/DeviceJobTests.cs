@@ -73,7 +73,7 @@ namespace OBNOVO.Tests
         void Said(string line) => Assert.True(SpinWait.SpinUntil(() => feedback.Contains(line), 5000), line);
 
         // ConnectToDevice: open the port, then the device information the tab shows. The stand-in
-        // reports a product code the program does not know, for which the callback gives 0xFF.0xFF.
+        // reports sysinfo's NXE; the callback answers for the firmware folder with 0xFF.0xFF.
         void Connect()
         {
             serialPort.Port = port;
@@ -111,7 +111,7 @@ namespace OBNOVO.Tests
 
             Connect();
             Assert.Equal(123456, device.DeviceInfo.SerialNumber);
-            Assert.Equal(0xFE01, device.DeviceInfo.Application.ProductCode.Value);
+            Assert.Equal((int)eHexConst.prod.BRANELOR_NXE_APP, device.DeviceInfo.Application.ProductCode.Value);
             Assert.Equal(0x800000, device.FlashInfo.Size);
             Assert.Equal(ConfigInfo.StateEnum.Invalid, device.ConfigInfo.state);
             Said("*I*Serial Number: 123456");
@@ -176,6 +176,62 @@ namespace OBNOVO.Tests
                 Assert.Equal(written, form.modules.Select(m => m.FriendlyName));
             });
             Assert.Equal(new[] { "Save and Load" }, captions);
+        }
+
+        // An image in the stand-in reader's layout (stubs/SharedEhex): the marker, a version 3
+        // information block (client, product, version, time, date), then one line of data.
+        static void Image(string name, eHexConst.prod product, byte minor) => File.WriteAllBytes(Path.Combine(Globals.GetFirmwareDirectory(), name),
+            eHexConst.AppMagic.Concat(new byte[] { 3, (byte)((ushort)product >> 8), (byte)product, 0, 0, 1, minor, 0, 0 })
+                .Concat(System.Text.Encoding.ASCII.GetBytes("12:00:00Dec 14 2025\n[E] [0x00020000] 01 02 03 04\n")).ToArray());
+
+        // Write Configuration with "Load firmware" ticked: of the firmware folder, the newest image
+        // for the device's product goes to the stand-in before the configuration (a file that is
+        // no image and an image for another product are passed over); the next connect finds both.
+        [Fact]
+        public void LoadFirmwareWritesTheDevicesNewestImageAndThenTheConfiguration()
+        {
+            SaveTests.WithForm(DialogResult.No, new List<string>(), form =>
+            {
+                var tabDevice = (GALLATRODevice)typeof(frmConfig).GetField("gallatroDevice", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+                var ops = new List<OperationCompleteEventArgs>();
+                tabDevice.OperationComplete += (s, e) => ops.Add(e);
+                OperationCompleteEventArgs Await(GALLATRODevice.Operation op)
+                {
+                    var clock = Stopwatch.StartNew();
+                    while (!ops.Any(e => e.Operation == op))
+                    {
+                        Assert.True(clock.ElapsedMilliseconds < 60000, op.ToString());
+                        Application.DoEvents();
+                        Thread.Sleep(5);
+                    }
+                    var done = ops.First(e => e.Operation == op);
+                    ops.Remove(done);
+                    return done;
+                }
+                T Find<T>(string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+                var ports = Find<serialPortUserControl>("serialPortUserControl");
+                void Connect()
+                {
+                    ports.SelectedDevice = null;
+                    ports.SelectedDevice = ports.AvailablePorts.Single(p => p.PortInfo.PortName == port);
+                    Await(GALLATRODevice.Operation.GetDeviceInfo);
+                }
+                Image("older.ehex", eHexConst.prod.BRANELOR_NXE_APP, 98);
+                Image("device.ehex", eHexConst.prod.BRANELOR_NXE_APP, 99);
+                Image("other.ehex", eHexConst.prod.BRANELOR_LPF10_APP1, 100);
+                File.WriteAllText(Path.Combine(Globals.GetFirmwareDirectory(), "readme.txt"), "not an image");
+                Find<TabControl>("tabMain").SelectedTab = Find<TabPage>("tabUpDown");
+                form.LoadConfigFile(SaveTests.StartingFile());
+                Connect();
+                Find<CheckBox>("cb_loadFirmware").Checked = true;
+                Find<Button>("button_download").PerformClick();
+                Assert.NotEqual(GALLATRODevice.PassFail.FAIL, Await(GALLATRODevice.Operation.WriteFirmwareAndFiles).PassFail);
+
+                Connect();
+                Assert.Equal(new Version(1, 99), tabDevice.FlashFirmwareInfo.Version);
+                Assert.Equal((int)eHexConst.prod.BRANELOR_NXE_APP, tabDevice.FlashFirmwareInfo.Product.Value);
+                Assert.Equal(ConfigInfo.StateEnum.Valid, tabDevice.ConfigInfo.state);
+            });
         }
 
         [Fact]

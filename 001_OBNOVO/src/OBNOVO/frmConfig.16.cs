@@ -874,9 +874,9 @@ namespace OBNOVO
                         firmwareFilename = FirmwareTargetting.GetLatestNXEFirmware((eHexConst.prod)app.Value, null, modules);
 
                     // firmwareFilename stays null when the app matches neither the NX S1 nor the
-                    // NXE family.
+                    // NXE family or the firmware folder holds no image for it: no version then.
                     var installedEh = eHex.load_si(firmwareFilename);
-                    return new global::DeviceComms.Device.Version(installedEh.App.Version); }
+                    return installedEh == null ? (global::DeviceComms.Device.Version?)null : new global::DeviceComms.Device.Version(installedEh.App.Version); }
                 ,
                 (int)ConfigCRC
             );
