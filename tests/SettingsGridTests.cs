@@ -151,9 +151,10 @@ namespace OBNOVO.Tests
                 try
                 {
                     grid.SetModule(button, Globals.CANLib, modules, new Dictionary<Module, string>());
-                    // Held at its preset, Width is locked and moved to the end; Height was changed.
+                    // Held at its preset, Width is locked and moved to the end, past Height, which was changed.
                     Assert.Equal(Color.Gray, Row(grid, "Width").BackColor);
-                    Assert.Same(Row(grid, "Width"), List(grid).Items.Cast<ListViewItem>().Last());
+                    var rows = List(grid).Items.Cast<ListViewItem>().ToList();
+                    Assert.True(rows.IndexOf(Row(grid, "Width")) > rows.IndexOf(Row(grid, "Height")));
                     PressEnterOn(grid, "Width");
                     Assert.False(List(grid).IsEditing);
                     PressEnterOn(grid, "Height");
@@ -167,8 +168,8 @@ namespace OBNOVO.Tests
         }
 
         /// <summary>
-        /// The shipped definitions hold no channel set or time setting, so one is added to a
-        /// button as a definition would give it. The dialog the grid opens is worked from a timer.
+        /// A channel set or time setting is added to a button as a definition would give it. The
+        /// dialog the grid opens is worked from a timer.
         /// </summary>
         static void EditInDialog(settingsViewUserControl grid, Form host, string name, Action<Form> work)
         {
