@@ -126,30 +126,26 @@ namespace OBNOVO
             switch (setting.typeEnum)
             {
                 case DataTypeEnum.u32: case DataTypeEnum.deciU32: case DataTypeEnum.schU32: case DataTypeEnum.daySecsU32:
-                case DataTypeEnum.timeSecsU32: case DataTypeEnum.conPoint: case DataTypeEnum.canlibCode:
+                case DataTypeEnum.timeSecsU32: case DataTypeEnum.conPoint: case DataTypeEnum.canlibCode: case DataTypeEnum.hexU32:
                     code = (byte)DataTypeEnum.Int32;
                     return Numbers(4, value, preset, setting);
                 case DataTypeEnum.s32: case DataTypeEnum.deciS32:
                     code = (byte)DataTypeEnum.range;
                     return Numbers(4, value, preset, setting);
                 case DataTypeEnum.u16: case DataTypeEnum.deciU16: case DataTypeEnum.timeSecsU16: case DataTypeEnum.timeSecsDeciU16:
-                case DataTypeEnum.areaID: case DataTypeEnum.branelorScreenID: case DataTypeEnum.consumerAudio:
+                case DataTypeEnum.areaID: case DataTypeEnum.branelorScreenID: case DataTypeEnum.consumerAudio: case DataTypeEnum.hexU16:
                     code = (byte)DataTypeEnum.UInt16;
                     return Numbers(2, value, preset, setting);
                 case DataTypeEnum.s16: case DataTypeEnum.deciS16:
                     code = (byte)DataTypeEnum.range16;
                     return Numbers(2, value, preset, setting);
                 case DataTypeEnum.u8: case DataTypeEnum.deciU8: case DataTypeEnum.enum_t: case DataTypeEnum.bool_t:
-                case DataTypeEnum.msUserLevel: case DataTypeEnum.msStyleGroup:
+                case DataTypeEnum.msUserLevel: case DataTypeEnum.msStyleGroup: case DataTypeEnum.hexU8:
                     code = (byte)DataTypeEnum.Int8;
                     return Numbers(1, value, preset, setting);
                 case DataTypeEnum.s8: case DataTypeEnum.deciS8:
                     code = (byte)DataTypeEnum.Int80;
                     return Numbers(1, value, preset, setting);
-                case DataTypeEnum.hexU32: case DataTypeEnum.hexU16: case DataTypeEnum.hexU8:
-                    // A one-entry u32DropDown reads back as "0x" and 8 hex digits, which the hex types parse.
-                    code = (byte)DataTypeEnum.u32DropDown;
-                    return new byte[] { 1 }.Concat(BitConverter.GetBytes(Hex(value))).Concat(BitConverter.GetBytes(Hex(preset))).ToArray();
                 case DataTypeEnum.ipAddress:
                     code = (byte)DataTypeEnum.address;
                     return IP(value).Concat(IP(preset)).ToArray();
@@ -160,9 +156,14 @@ namespace OBNOVO
                 case DataTypeEnum.arrU16: case DataTypeEnum.arrU8:
                     code = (byte)DataTypeEnum.colour16;
                     return List(value, 2);
-                case DataTypeEnum.arrU32: case DataTypeEnum.arrSchU32L: case DataTypeEnum.arrSchU32E:
+                case DataTypeEnum.arrU32:
                     code = (byte)DataTypeEnum.latComp;
                     return List(value, 4);
+                case DataTypeEnum.arrSchU32L: case DataTypeEnum.arrSchU32E:
+                    // Read back as "0x" and 8 hex digits a word, as frmScheduleEdit writes them; as many preset words follow.
+                    code = (byte)DataTypeEnum.u32DropDown;
+                    byte[] words = List(value, 4);
+                    return words.Concat(List(preset, 4).Skip(1).Concat(new byte[4 * words[0]]).Take(4 * words[0])).ToArray();
                 default:
                     // Text, and values kept as text such as "module:channel" lists.
                     code = (byte)DataTypeEnum.str8;
@@ -227,12 +228,6 @@ namespace OBNOVO
             return new[] { value, preset, setting.min ?? "", setting.max ?? "" }
                 .SelectMany(n => BitConverter.GetBytes(n.ToInt(width)).Take(width))
                 .Concat(Encoding.ASCII.GetBytes((setting.units ?? "") + "\0")).ToArray();
-        }
-
-        private static uint Hex(string value)
-        {
-            uint.TryParse(value.ToUpper().Replace("0X", ""), System.Globalization.NumberStyles.HexNumber, null, out uint result);
-            return result;
         }
 
         private static byte[] IP(string value)
