@@ -103,7 +103,7 @@ namespace OBNOVO
                 m.moduleType,
                 m.moduleModeNum,
                 Parent = m.ParentModule?.ID,
-                Settings = m.Settings.ToDictionary(s => s.ID.ToString() + " " + s.name, s => s.value)
+                Settings = m.Settings.ToDictionary(s => s.ID.ToString() + " " + s.name, s => s.valueObject?.ToString() ?? s.value)
             }), Formatting.Indented);
             SummaryTb.DocumentText = "<html><body><pre>" + WebUtility.HtmlEncode(json) + "</pre></body></html>";
         }
