@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace OBNOVO
 {
     /// <summary>
-    /// Picks the members of a button group (buttons modules) or of a global output function list
+    /// Picks the members of a button group (PTS buttons or handset keys) or of a global output function list
     /// (global output function modules). OK stores the ticked modules in the setting as a new value
     /// object.
     /// </summary>
@@ -26,7 +26,8 @@ namespace OBNOVO
 
             bool opFunc = setting.typeEnum == DataTypeEnum.globalOPFuncIDs;
             IEnumerable<Module> members = opFunc ? ((globalOPFuncIDType)setting.valueObject).GetGlobalOPFunc() : ((buttonGroupType)setting.valueObject).GetGroups();
-            int type = opFunc ? (int)GALLATROModuleId.SOURCES : (int)GALLATROModuleId.BUTTONS;
+            // A buttonGroup holds the PTS buttons its screen draws; branelorButtonIDs the handset keys.
+            int type = opFunc ? (int)GALLATROModuleId.SOURCES : setting.typeEnum == DataTypeEnum.branelorButtonIDs ? (int)ModuleTypeEnum.mod_button : (int)GALLATROModuleId.BUTTONS;
             foreach (Module module in modules.Where(m => m.moduleType == type && m != setting.parentModule))
             {
                 lstModules.Items.Add(new ModuleItem(module), members.Contains(module));
