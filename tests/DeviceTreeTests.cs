@@ -45,11 +45,15 @@ namespace OBNOVO.Tests
             (T)typeof(frmConfig).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(form, args);
 
         /// <summary>Drops a palette definition on a device tree node as Tree_DragDrop receives it.</summary>
-        static void Drop(frmConfig form, int type, int mode, TreeNode target)
+        static void Drop(frmConfig form, int type, int mode, TreeNode target) =>
+            Drop(form, new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(type, mode) }, target);
+
+        /// <summary>Drops a palette or device tree node on the middle of a device tree node.</summary>
+        static void Drop(frmConfig form, TreeNode dragged, TreeNode target)
         {
-            var palette = new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(type, mode) };
+            target.EnsureVisible();
             var at = form.tvDevice.PointToScreen(new System.Drawing.Point(target.Bounds.X + target.Bounds.Width / 2, target.Bounds.Y + target.Bounds.Height / 2));
-            form.Tree_DragDrop(form.tvDevice, new DragEventArgs(new DataObject(palette), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+            form.Tree_DragDrop(form.tvDevice, new DragEventArgs(new DataObject(dragged), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy));
         }
 
         static Module Controller(frmConfig form)
@@ -167,6 +171,49 @@ namespace OBNOVO.Tests
                 var link = Assert.IsType<ConnectionTreeNode>(trigger.Nodes.Cast<TreeNode>().Single());
                 Assert.Equal("Input 2", link.Connection.producer.parentModule.FriendlyName);
                 Assert.Same(Configuration.addresses, link.Connection.Parent);
+            });
+        }
+
+        [Fact]
+        public void InputDroppedOnAnOutputLinksItsOneConnectionWithoutAsking()
+        {
+            OnForm(form =>
+            {
+                Module controller = Controller(form);
+                Module input = controller.Children.First(m => m.moduleType == 3), output = controller.Children.First(m => m.moduleType == 5);
+
+                Drop(form, input.TreeNode, output.TreeNode);
+
+                var link = Assert.IsType<ConnectionTreeNode>(Node(output.TreeNode, "Output Trigger").Nodes.Cast<TreeNode>().Single());
+                Assert.Same(input.Configs.Single(c => c.name == "Input Active"), link.Connection.producer);
+            });
+        }
+
+        [Fact]
+        public void ViewGroupListsTheGroupsThatHoldTheKey()
+        {
+            OnForm(form =>
+            {
+                Controller(form);
+                Drop(form, 87, 0, form.tvDevice.Nodes["DeviceRoot"]);
+                Module[] keys = form.modules.Where(m => m.moduleType == 26).ToArray();
+                foreach (Module holder in keys.Skip(1).Take(2))
+                    holder.Settings.Single(s => s.name == "Interlocked Buttons").valueObject = new buttonGroupType(new[] { keys[0] });
+                string[] rows = null;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    Form view = Application.OpenForms.OfType<frmViewGroup>().FirstOrDefault();
+                    if (view == null) return;
+                    timer.Stop();
+                    rows = view.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text + ": " + i.Text).ToArray();
+                    view.Close();
+                };
+                timer.Start();
+
+                Menu(form, keys[0].TreeNode, "View Group");
+
+                Assert.Equal(keys.Skip(1).Take(2).Select(k => k.FriendlyName + ": Interlocked Buttons"), rows);
             });
         }
     }

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace OBNOVO
 {
-    /// <summary>Lists the modules that a button's group settings hold.</summary>
+    /// <summary>Lists the groups (module and setting) that hold a button, found as RemoveModule finds them.</summary>
     public class frmViewGroup : Form
     {
         public frmViewGroup(Module module, ModuleCollection modules)
@@ -15,9 +15,10 @@ namespace OBNOVO
             var list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
             list.Columns.Add("Setting", 150);
             list.Columns.Add("Module", 220);
-            foreach (Config setting in module.Settings.Where(s => s.valueObject is buttonGroupType))
-                foreach (Module member in ((buttonGroupType)setting.valueObject).GetGroups())
-                    list.Items.Add(new ListViewItem(new[] { setting.name, member.FriendlyName }));
+            foreach (Module holder in modules)
+                foreach (Config setting in (holder.Configs == null ? holder.Settings : holder.Settings.Concat(holder.Configs)).Where(s =>
+                    (s.typeEnum == DataTypeEnum.buttonGroup || s.typeEnum == DataTypeEnum.branelorButtonIDs) && s.valueObject is buttonGroupType g && g.GroupModules.Contains(module)))
+                    list.Items.Add(new ListViewItem(new[] { setting.name, holder.FriendlyName }));
             var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             Controls.Add(list);
             Controls.Add(close);
