@@ -124,6 +124,34 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void NewConfigurationSavesOnlyItsOwnNote()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "notes-" + Guid.NewGuid().ToString("N") + ".wcf");
+            WithForm(DialogResult.No, new List<string>(), form =>
+            {
+                var settings = (settingsViewUserControl)typeof(frmConfig).GetField("settingsViewUserControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                RichTextBox box = settings.Controls.OfType<GroupBox>().Single().Controls.OfType<RichTextBox>().Single();
+                Action<string> dropControllerAndNote = text =>
+                {
+                    // A controller dropped on the tree's root as Tree_DragDrop receives it, selected and given a note.
+                    TreeNode root = form.tvDevice.Nodes["DeviceRoot"];
+                    var at = form.tvDevice.PointToScreen(new System.Drawing.Point(root.Bounds.X + 5, root.Bounds.Y + 5));
+                    form.Tree_DragDrop(form.tvDevice, new DragEventArgs(new DataObject(new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(6, 0) }), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+                    form.tvDevice.SelectedNode = form.modules.Single(m => m.moduleType == 6).TreeNode;
+                    box.Text = text;
+                };
+                dropControllerAndNote("old note");
+                form.NewSetup();
+                dropControllerAndNote("new note");
+                form.fileName = path;
+                form.Save();
+                form.ResetVariables();
+                form.LoadConfigFile(path);
+                Assert.Equal("new note", Assert.Single(form.noteDictionary.Notes).Value);
+            });
+        }
+
+        [Fact]
         public void FileWithABadCrcIsRefusedAndNothingIsOpened()
         {
             string path = StartingFile();
