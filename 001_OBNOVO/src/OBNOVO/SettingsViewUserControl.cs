@@ -1738,7 +1738,7 @@ namespace OBNOVO
             // 
             // bottomGroupBox
             // 
-            bottomGroupBox.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            bottomGroupBox.Dock = System.Windows.Forms.DockStyle.Bottom;
             bottomGroupBox.Controls.Add(noteTextBox);
             bottomGroupBox.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             bottomGroupBox.Location = new System.Drawing.Point(3, 433);
