@@ -110,7 +110,8 @@ namespace OBNOVO.Updating
                 System.IO.File.Delete(serverManifestPath);
             }
             string serverManifest = "";
-            serverManifest = new WebClient { Encoding = Encoding.UTF8 }.DownloadString(new Uri(URL + @"manifest.json"));
+            // Off this thread: under Mono the caller may resume on the UI thread, which the download would block.
+            serverManifest = await Task.Run(() => new WebClient { Encoding = Encoding.UTF8 }.DownloadString(new Uri(URL + @"manifest.json")));
             System.IO.File.WriteAllText(serverManifestPath, serverManifest);
             List<string> serverManifestItems = new List<string>();
             using (JsonDocument lds = JsonDocument.Parse(System.IO.File.ReadAllText(serverManifestPath)))
