@@ -861,12 +861,14 @@ namespace OBNOVO
             {
                 String path;
                 path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath));
+                // Mono has no explorer.exe (Win32Exception); the user is told the folder instead of the program ending.
                 if ((ModifierKeys & Keys.Shift) > 0)
                 {
                     if (Directory.Exists(path))
                     {
                         string argument = "/open, " + path;
-                        System.Diagnostics.Process.Start("explorer.exe", argument);
+                        try { System.Diagnostics.Process.Start("explorer.exe", argument); }
+                        catch (Win32Exception) { MessageBox.Show("No file browser could be started. The folder is:\n" + path, "Folder", MessageBoxButtons.OK, MessageBoxIcon.Information); }
                     }
                 }
                 else if ((ModifierKeys & Keys.Control) > 0)
@@ -875,7 +877,8 @@ namespace OBNOVO
                     if (Directory.Exists(files_path))
                     {
                         string argument = "/open, " + files_path;
-                        System.Diagnostics.Process.Start("explorer.exe", argument);
+                        try { System.Diagnostics.Process.Start("explorer.exe", argument); }
+                        catch (Win32Exception) { MessageBox.Show("No file browser could be started. The folder is:\n" + files_path, "Folder", MessageBoxButtons.OK, MessageBoxIcon.Information); }
                     }
                 }
                 else

@@ -221,7 +221,9 @@ namespace branelorSupportReport
                 writer.Close();
 
                 // Opens the file with the shell's default handler for PDF files.
-                Process.Start(reportPath);
+                // Mono hands no document to a viewer (Win32Exception); the user is told where the report is instead of the program ending.
+                try { Process.Start(reportPath); }
+                catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
             }
 
 
@@ -357,7 +359,8 @@ namespace branelorSupportReport
                 doc.Close();
                 writer.Close();
 
-                Process.Start(reportPath);
+                try { Process.Start(reportPath); }
+                catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
             }
 
 
@@ -556,7 +559,8 @@ namespace branelorSupportReport
                 doc.Close();
                 writer.Close();
 
-                Process.Start(reportPath);
+                try { Process.Start(reportPath); }
+                catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
 
             }
         }
