@@ -313,6 +313,8 @@ if (error.Length > 0)
                 // previous colour.
                 richTextBox_downloadInfo.SelectionColor = line_col;
                 richTextBox_downloadInfo.SelectedText = text + "\r\n";
+                // Mono redraws only the inserted line, so the lines it pushed down would stay unpainted.
+                richTextBox_downloadInfo.Invalidate();
             }
         }
         #endregion
