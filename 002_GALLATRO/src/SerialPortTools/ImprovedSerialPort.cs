@@ -319,6 +319,10 @@ namespace SerialPortTools
                         Thread.Sleep(2);
             }
             catch { }
+            // On Windows the device's removal after the program closed the port raised PortsChanged;
+            // here the port stays listed, so the poll raises it once the port has closed.
+            if (PollThread == Thread.CurrentThread)
+                _PortsChanged?.Invoke(this, new PortsChangedArgs(MonitorEvent.Removal, new PortInfo[0], GetPortInfos()));
         }
 
         /// <summary>
