@@ -34,7 +34,8 @@ namespace branelorSupportReport
                 // FileMode.Create replaces an earlier report at the same path; the lock check
                 // above runs first so an open viewer is reported instead of causing an exception
                 // here.
-                PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(reportPath, FileMode.Create));
+                FileStream stream = new FileStream(reportPath, FileMode.Create);
+                PdfWriter writer = PdfWriter.GetInstance(doc, stream);
 
                 doc.Open();
                 doc.AddCreationDate();
@@ -219,6 +220,8 @@ namespace branelorSupportReport
                 writer.Flush();
                 doc.Close();
                 writer.Close();
+                // The writer leaves the file open; closed here, a later report can write it again.
+                stream.Close();
 
                 // Opens the file with the shell's default handler for PDF files.
                 // Mono hands no document to a viewer (Win32Exception); the user is told where the report is instead of the program ending.
@@ -276,7 +279,8 @@ namespace branelorSupportReport
                     System.Windows.Forms.MessageBox.Show("The file is currently open in another application. Please close it and try again.", "File In Use", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
-                PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(reportPath, FileMode.Create));
+                FileStream stream = new FileStream(reportPath, FileMode.Create);
+                PdfWriter writer = PdfWriter.GetInstance(doc, stream);
 
                 doc.Open();
                 doc.AddCreationDate();
@@ -358,6 +362,7 @@ namespace branelorSupportReport
                 writer.Flush();
                 doc.Close();
                 writer.Close();
+                stream.Close();
 
                 try { Process.Start(reportPath); }
                 catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
@@ -387,7 +392,8 @@ namespace branelorSupportReport
                     System.Windows.Forms.MessageBox.Show("The file is currently open in another application. Please close it and try again.", "File In Use", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
-                PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(reportPath, FileMode.Create));
+                FileStream stream = new FileStream(reportPath, FileMode.Create);
+                PdfWriter writer = PdfWriter.GetInstance(doc, stream);
 
                 doc.Open();
                 doc.AddCreationDate();
@@ -558,6 +564,7 @@ namespace branelorSupportReport
                 writer.Flush();
                 doc.Close();
                 writer.Close();
+                stream.Close();
 
                 try { Process.Start(reportPath); }
                 catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
