@@ -69,6 +69,25 @@ namespace OBNOVO.Tests
             });
         }
 
+        /// <summary>
+        /// Records each message box as "caption: text" (Mono's box keeps its text in msgbox_text), then
+        /// closes it. Run under OnSta with the answer None, whose timer leaves the boxes to this one.
+        /// </summary>
+        internal static System.Windows.Forms.Timer RecordMessages(List<string> messages)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 20 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox") && f.DialogResult == DialogResult.None).ToList())
+                {
+                    messages.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+                    box.DialogResult = DialogResult.OK;
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
         /// <summary>A controller with an input and an output ("Beacon"), written as a file to open.</summary>
         internal static string StartingFile()
         {

@@ -51,16 +51,11 @@ namespace OBNOVO.Tests
             string text = Path.GetTempFileName();
             File.WriteAllText(text, "not a solution");
             var messages = new List<string>();
-            SaveTests.WithForm(DialogResult.OK, new List<string>(), form =>
+            // The box stays open until RecordMessages has read it.
+            SaveTests.WithForm(DialogResult.None, new List<string>(), form =>
             {
-                using (var timer = new Timer { Interval = 20 })
-                {
-                    // Mono's message box keeps its text in msgbox_text.
-                    timer.Tick += (s, e) => messages.AddRange(Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox"))
-                        .Select(f => f.Text + ": " + f.GetType().GetField("msgbox_text", Private).GetValue(f)).Except(messages).ToList());
-                    timer.Start();
+                using (SaveTests.RecordMessages(messages))
                     form.ReadSolution(text);
-                }
                 Assert.Empty(form.modules);
             });
             Assert.Equal(new[] { "Open Solution File: Unexpected end of solution file." }, messages);
