@@ -1,7 +1,8 @@
 using System;
-using System.ComponentModel;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using NAudio.Wave;
 using Xunit;
 
@@ -36,11 +37,12 @@ namespace OBNOVO.Tests
             try
             {
                 // As Help › CANLib Support Information and frmCanLibUpdate call them. With no PDF
-                // viewer here, Process.Start fails after the file is written.
-                var ex = Record.Exception(() => branelorSupportReport.branelorSupport.Report(canlib, "2.161.0.0", "Software Version: 2.161.0.0", null, null));
-                Assert.True(ex == null || ex is Win32Exception, ex?.ToString());
-                ex = Record.Exception(() => branelorSupportReport.branelorSupport.ReportUpdates(canlib, new DateTime(2026, 3, 1), new DateTime(2026, 4, 30)));
-                Assert.True(ex == null || ex is Win32Exception, ex?.ToString());
+                // viewer here, each says where its file is.
+                SaveTests.OnSta(DialogResult.OK, new List<string>(), () =>
+                {
+                    branelorSupportReport.branelorSupport.Report(canlib, "2.161.0.0", "Software Version: 2.161.0.0", null, null);
+                    branelorSupportReport.branelorSupport.ReportUpdates(canlib, new DateTime(2026, 3, 1), new DateTime(2026, 4, 30));
+                });
 
                 foreach (string pdf in new[] { support, updates })
                 {
@@ -55,6 +57,29 @@ namespace OBNOVO.Tests
                 if (oldUpdates != null) File.WriteAllBytes(updates, oldUpdates); else File.Delete(updates);
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void SupportDocumentationWithNoViewerKeepsTheProgramAndSaysWhereTheReportIs()
+        {
+            string report = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "BRANELOR-NX Support Information.pdf");
+            byte[] old = File.Exists(report) ? File.ReadAllBytes(report) : null;
+            var messages = new List<string>();
+            try
+            {
+                // Help › Support Documentation; Mono hands the PDF to no viewer.
+                SaveTests.OnSta(DialogResult.None, new List<string>(), () =>
+                {
+                    using (var main = StartTests.MainWithoutUpdates())
+                    using (SaveTests.RecordMessages(messages))
+                        typeof(frmMain).GetMethod("supportToolStripMenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
+                });
+            }
+            finally
+            {
+                if (old != null) File.WriteAllBytes(report, old); else File.Delete(report);
+            }
+            Assert.Equal(new[] { "Report Saved: No viewer could be started for the report. It is saved as:\n" + report }, messages);
         }
 
         [Fact]
