@@ -383,7 +383,8 @@ namespace OBNOVO
             dlProg?.Invoke(this, new ProgressChangedEventArgs(0, "CANLib: Check..."));
             if (Preferences.CheckCanUpdates == true)
             {
-                if (Globals.CANLib.IsUpdateAvailable() == true)
+                // Off this thread as well: its timestamp download would block the UI thread under Mono.
+                if (await Globals.CANLib.IsUpdateAvailableAsync() == true)
                 {
                     dlProg?.Invoke(this, new ProgressChangedEventArgs(0, "CANLib: Updating..."));
                     DownloadProgressChangedEventHandler callBack = (sender, e) =>
