@@ -89,11 +89,18 @@ namespace OBNOVO.Tests
             {
                 ScreenWithTwoButtons(form, out _, out _);
                 string[] names = form.modules.Select(m => m.FriendlyName).ToArray();
+                Func<TreeNode, IEnumerable<TreeNode>> all = null;
+                all = n => n.Nodes.Cast<TreeNode>().SelectMany(c => all(c).Prepend(c));
+                Func<Module[]> shown = () => form.tvDevice.Nodes.Cast<TreeNode>().SelectMany(all).OfType<ModuleTreeNode>().Select(n => n.Module).ToArray();
+                int count = shown().Length;
                 form.fileName = path;
                 form.Save();
                 form.ResetVariables();
                 form.LoadConfigFile(path);
                 Assert.Equal(names, form.modules.Select(m => m.FriendlyName));
+                // Each module once in the tree, as before the save.
+                Assert.Equal(count, shown().Length);
+                Assert.Equal(count, shown().Distinct().Count());
             });
             Assert.Empty(captions);
         }

@@ -658,17 +658,20 @@ namespace OBNOVO
 			if (modules.FirstOrDefault(m => m.FriendlyName == "Front Panel") is Module frontPanel)
 				tvDevice.Nodes["DeviceRoot"].Nodes.Add(GetTreeForModule(frontPanel,false));
 			tvDevice.Nodes["DeviceRoot"].Expand();
-			foreach (Module module in modules.Where(m => m.ParentModule == null && m.FriendlyName != "Front Panel"))
+			// Each root module goes under the root node that a drop puts it on (frmConfig.7.cs canDrop).
+			bool onDeviceRoot(Module m) => m.moduleClassNum == ModuleClassEnum.Controllers || m.moduleClassNum == ModuleClassEnum.AdditionalControllers;
+			bool onGlobalRoot(Module m) => m.moduleType == 41 || (m.ParentModule == null && m.moduleClassNum == ModuleClassEnum.GlobalOutputFunction);
+			foreach (Module module in modules.Where(m => m.ParentModule == null && m.FriendlyName != "Front Panel" && onDeviceRoot(m)))
 				tvDevice.Nodes["DeviceRoot"].Nodes.Add(GetTreeForModule(module, false));
 
 				if (tvDevice.Nodes["ConfigRoot"] == null)			
 					tvDevice.Nodes.Add(CreateConfigDeviceNode());
 				if (tvDevice.Nodes["GlobalOutputFunctions"] == null)
 					tvDevice.Nodes.Add(CreateGlobalOutputFunctionsNode());
-				foreach (Module module in modules.Where(m => m.moduleType == 41))
+				foreach (Module module in modules.Where(onGlobalRoot))
 					tvDevice.Nodes["GlobalOutputFunctions"].Nodes.Add(GetTreeForModule(module, false));
 				tvDevice.Nodes["GlobalOutputFunctions"].Expand();
-				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleType != 0))
+				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleType != 0 && !onDeviceRoot(m) && !onGlobalRoot(m)))
 				{
 					TreeNode treeNode = GetTreeForModule(module, false);
 					tvDevice.Nodes["ConfigRoot"].Nodes.Add(treeNode);
