@@ -232,9 +232,9 @@ namespace OBNOVO
 
                         if (ctrl != null && ctrl.Module != null)
                         {
-                            if (ctrl.Module.Children?.Count() > 0 && ctrl.Module.moduleType == 82)
+                            if (ctrl.Module.Children?.Count() > 0)
                             {
-                                Module ch = ctrl.Module.Children.FirstOrDefault(x => x == ctrl.Module);
+                                Module ch = ctrl.Module.Children.FirstOrDefault(x => x.moduleType == 82);
 
                                 if (ch != null)
                                 {

@@ -645,7 +645,7 @@ namespace OBNOVO
 
 			foreach (Module mod in modules)
 			{
-				if (mod.moduleType == 80 || mod.moduleType == 86 || mod.moduleType == 32)
+				if (mod.moduleType == 80 || mod.moduleType == 86 || mod.moduleType == 32 || mod.moduleType == 82)
 				{
 					generateEnumLists(mod);
 				}
