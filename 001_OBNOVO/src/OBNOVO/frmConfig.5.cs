@@ -690,9 +690,8 @@ namespace OBNOVO
             diagnosticLists[lamp] = mod ?? lastCtrl;
             if (diagnosticLists.ContainsKey(0) && diagnosticLists.ContainsKey(1) && diagnosticLists.ContainsKey(2) && diagnosticLists.ContainsKey(3))
             {
-                // Unlike UpdateCreateDiagItemState, this does not check createDiagItem for null
-                // and does not touch ptsCreateDiagItem.
-                createDiagItem.Enabled = true;
+                // Unlike UpdateCreateDiagItemState, this does not touch ptsCreateDiagItem.
+                if (createDiagItem != null) createDiagItem.Enabled = true;
             }
 
         }
