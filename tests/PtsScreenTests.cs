@@ -99,6 +99,33 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void ImageItemUnderAButtonIsDrawnWithItsIconAlsoAfterSaveAndOpen()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "pts-" + Guid.NewGuid().ToString("N") + ".wcf");
+            SaveTests.WithForm(DialogResult.OK, new List<string>(), form =>
+            {
+                // A white icon 9 beside the shipped ones; the button itself has no icon.
+                using (var icon = new Bitmap(8, 8))
+                using (var g = Graphics.FromImage(icon))
+                {
+                    g.Clear(Color.White);
+                    icon.Save(Path.Combine(Globals.GetNXIconsDirectory(), "ICO009_dot.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+                }
+                Module screen = ScreenWithTwoButtons(form, out _, out Module b);
+                form.addNodeToDeviceTree(new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(82, 0) }, b.TreeNode)
+                    .Settings.Single(s => s.name == "Options Card ID").value = "9";
+                // The centre of button b (80x40 at 0,0, drawn over a), where the icon is centred.
+                Func<Module, Color> centre = s => ((Bitmap)new editorScreen(s).Draw()).GetPixel(40, 20);
+                Assert.Equal(Color.White.ToArgb(), centre(screen).ToArgb());
+                form.fileName = path;
+                form.Save();
+                form.ResetVariables();
+                form.LoadConfigFile(path);
+                Assert.Equal(Color.White.ToArgb(), centre(form.modules.Single(m => m.moduleType == 85)).ToArgb());
+            });
+        }
+
+        [Fact]
         public void BringToFrontChangesTheButtonTheScreensHitTestReturns()
         {
             SaveTests.WithForm(DialogResult.OK, new List<string>(), form =>
