@@ -217,8 +217,8 @@ namespace OBNOVO.Tests
                     Await(GALLATRODevice.Operation.GetDeviceInfo);
                 }
                 Image("older.ehex", eHexConst.prod.BRANELOR_NXE_APP, 98);
-                Image("device.ehex", eHexConst.prod.BRANELOR_NXE_APP, 99);
-                Image("other.ehex", eHexConst.prod.BRANELOR_LPF10_APP1, 100);
+                Image("device.ehex", eHexConst.prod.BRANELOR_NXE_APP, 171);
+                Image("other.ehex", eHexConst.prod.BRANELOR_LPF10_APP1, 200);
                 File.WriteAllText(Path.Combine(Globals.GetFirmwareDirectory(), "readme.txt"), "not an image");
                 Find<TabControl>("tabMain").SelectedTab = Find<TabPage>("tabUpDown");
                 form.LoadConfigFile(SaveTests.StartingFile());
@@ -228,7 +228,7 @@ namespace OBNOVO.Tests
                 Assert.NotEqual(GALLATRODevice.PassFail.FAIL, Await(GALLATRODevice.Operation.WriteFirmwareAndFiles).PassFail);
 
                 Connect();
-                Assert.Equal(new Version(1, 99), tabDevice.FlashFirmwareInfo.Version);
+                Assert.Equal(new Version(1, 171), tabDevice.FlashFirmwareInfo.Version);
                 Assert.Equal((int)eHexConst.prod.BRANELOR_NXE_APP, tabDevice.FlashFirmwareInfo.Product.Value);
                 Assert.Equal(ConfigInfo.StateEnum.Valid, tabDevice.ConfigInfo.state);
             });
