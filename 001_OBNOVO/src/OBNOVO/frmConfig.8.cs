@@ -418,13 +418,8 @@ namespace OBNOVO
 
             // check PTS ButtonGroup Limits
             var pts = modules.FirstOrDefault(x => x.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS);
-            // Without a BRANELOR_PTS module no limits can be looked up, and the move is not
-            // performed at all.
-            if (pts == null)
-            {
-                return;
-            }
-            var ptsLimit = pts.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(moveMod.ParentModule));
+            // Without a BRANELOR_PTS module there are no limits to check.
+            var ptsLimit = pts?.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(moveMod.ParentModule));
             if (ptsLimit != null)
             {
                 var count = moveMod.ParentModule.Children?.Count(x => x.doesTypeAndModeMatch(moveMod)) ?? 0;
@@ -439,7 +434,7 @@ namespace OBNOVO
 
             // check Limits for new parent
             var targetMod = targetNode.GetModule();
-            var targetLimit = (targetMod == null) ? null : pts.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(targetMod));
+            var targetLimit = (targetMod == null) ? null : pts?.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(targetMod));
             if (targetLimit != null)
             {
                 // When the target is already the module's parent, a limited move returns without
