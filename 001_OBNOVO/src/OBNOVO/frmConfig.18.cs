@@ -71,7 +71,7 @@ namespace OBNOVO
                     .Count();
 
                 int producerCount = GetSwapCollection(DataTypeEnum.producer)
-                    .Where(addr => addr.consumer?.parentModule == item)
+                    .Where(addr => addr.producer?.parentModule == item)
                     .Count();
 
                 string warningText = "";
@@ -112,7 +112,7 @@ namespace OBNOVO
                     .Count();
 
                 int producerCount = GetSwapCollection(DataTypeEnum.producer)
-                    .Where(addr => addr.consumer?.parentModule == item)
+                    .Where(addr => addr.producer?.parentModule == item)
                     .Count();
 
                 string warningText = "";
@@ -359,7 +359,7 @@ namespace OBNOVO
             if (ptsModule != null && ptsModule.ioDetails != null)
             {
                 // Get all module children that have current limits set
-                var modulesWithCurrent = ptsModule.Modules?.Where(m => m.hardwareIndex >= 0).ToList() ?? new List<Module>();
+                var modulesWithCurrent = ptsModule.Children?.Where(m => m.hardwareIndex >= 0).ToList() ?? new List<Module>();
 
                 // Group outputs by Anderson connector
                 var andersonGroups = new Dictionary<string, decimal>();
