@@ -658,17 +658,17 @@ namespace OBNOVO
 			if (modules.FirstOrDefault(m => m.FriendlyName == "Front Panel") is Module frontPanel)
 				tvDevice.Nodes["DeviceRoot"].Nodes.Add(GetTreeForModule(frontPanel,false));
 			tvDevice.Nodes["DeviceRoot"].Expand();
-			foreach (Module module in modules.Where(m => m.ParentModule == null && m.FriendlyName != "Front Panel"))
+			foreach (Module module in modules.Where(m => m.ParentModule == null && m.FriendlyName != "Front Panel" && (m.moduleClassNum == ModuleClassEnum.Controllers || m.moduleClassNum == ModuleClassEnum.AdditionalControllers)))
 				tvDevice.Nodes["DeviceRoot"].Nodes.Add(GetTreeForModule(module, false));
 
 				if (tvDevice.Nodes["ConfigRoot"] == null)			
 					tvDevice.Nodes.Add(CreateConfigDeviceNode());
 				if (tvDevice.Nodes["GlobalOutputFunctions"] == null)
 					tvDevice.Nodes.Add(CreateGlobalOutputFunctionsNode());
-				foreach (Module module in modules.Where(m => m.moduleType == 41))
+				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleClassNum == ModuleClassEnum.GlobalOutputFunction))
 					tvDevice.Nodes["GlobalOutputFunctions"].Nodes.Add(GetTreeForModule(module, false));
 				tvDevice.Nodes["GlobalOutputFunctions"].Expand();
-				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleType != 0))
+				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleType != 0 && m.TreeNode == null))
 				{
 					TreeNode treeNode = GetTreeForModule(module, false);
 					tvDevice.Nodes["ConfigRoot"].Nodes.Add(treeNode);
