@@ -879,7 +879,7 @@ namespace OBNOVO
                             {
                                 ID = blockId,
                                 name = t.Name,
-                                typeEnum = (blockId >= 0 && blockId < 64) ? DataTypeEnum.boolean : DataTypeEnum.producerU32,
+                                typeEnum = (blockId >= 0 && blockId < 64) ? DataTypeEnum.producer : DataTypeEnum.producerU32,
                                 parent = 255,
                                 parentModule = mod,
                                 userLevel = 255,
@@ -924,7 +924,7 @@ namespace OBNOVO
                             {
                                 ID = blockId,
                                 name = t.Name,
-                                typeEnum = (blockId >= 0 && blockId < 64) ? DataTypeEnum.boolean : DataTypeEnum.producerU32,
+                                typeEnum = (blockId >= 0 && blockId < 64) ? DataTypeEnum.producer : DataTypeEnum.producerU32,
                                 parent = 255,
                                 parentModule = mod,
                                 userLevel = 255,
@@ -1435,6 +1435,7 @@ namespace OBNOVO
                     Config config = new Config
                     {
                         ID = blockId,
+                        name = blockName,
                         value = alteredValue,
                         preset = alteredPreset,
                         bValue = alteredbValue,
@@ -1601,6 +1602,7 @@ namespace OBNOVO
                     Config config = new Config
                     {
                         ID = blockId,
+                        name = blockName,
                         value = alteredValue,
                         preset = alteredPreset,
                         bValue = alteredbValue,
@@ -1740,7 +1742,7 @@ namespace OBNOVO
                             m.Configs.RemoveAt(index);
                         }
                         // The conpoint's functions are added as configs when missing. IDs 0 to 63
-                        // become boolean and the rest producerU32, matching the CAN flag rule.
+                        // become producer and the rest producerU32, matching the CAN flag rule.
                         foreach (var function in item.Functions)
                         {
                             if (m.Configs.Find(y => y.ID == function.ID) == null)
@@ -1750,7 +1752,7 @@ namespace OBNOVO
                                 {
                                     ID = function.ID,
                                     name = function.Name,
-                                    typeEnum = (function.ID >= 0 && function.ID < 64) ? DataTypeEnum.boolean : DataTypeEnum.producerU32,
+                                    typeEnum = (function.ID >= 0 && function.ID < 64) ? DataTypeEnum.producer : DataTypeEnum.producerU32,
                                     parent = 255,
                                     userLevel = 255,
                                     help = String.IsNullOrEmpty(function.Notes) == false ? function.Notes : ""
