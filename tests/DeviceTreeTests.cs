@@ -14,7 +14,7 @@ namespace OBNOVO.Tests
     [Collection("WinForms")] // one form test class at a time: they look for each other's windows in OpenForms
     public class DeviceTreeTests
     {
-        static void OnForm(Action<frmConfig> body)
+        internal static void OnForm(Action<frmConfig> body)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -45,7 +45,7 @@ namespace OBNOVO.Tests
             (T)typeof(frmConfig).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(form, args);
 
         /// <summary>Drops a palette definition on a device tree node as Tree_DragDrop receives it.</summary>
-        static void Drop(frmConfig form, int type, int mode, TreeNode target)
+        internal static void Drop(frmConfig form, int type, int mode, TreeNode target)
         {
             var palette = new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(type, mode) };
             var at = form.tvDevice.PointToScreen(new System.Drawing.Point(target.Bounds.X + target.Bounds.Width / 2, target.Bounds.Y + target.Bounds.Height / 2));
@@ -76,7 +76,7 @@ namespace OBNOVO.Tests
         }
     
         /// <summary>Builds the node's context menu as a right click does and clicks the item on the given path.</summary>
-        static void Menu(frmConfig form, TreeNode node, params string[] path)
+        internal static void Menu(frmConfig form, TreeNode node, params string[] path)
         {
             Call<object>(form, "BuildContextMenu", node, 0, 0);
             var menu = (ContextMenuStrip)typeof(frmConfig).GetField("mnuAllocate2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -167,6 +167,33 @@ namespace OBNOVO.Tests
                 var link = Assert.IsType<ConnectionTreeNode>(trigger.Nodes.Cast<TreeNode>().Single());
                 Assert.Equal("Input 2", link.Connection.producer.parentModule.FriendlyName);
                 Assert.Same(Configuration.addresses, link.Connection.Parent);
+            });
+        }
+    
+
+        [Fact]
+        public void StandbyT4PageAddedThroughTheMenuTakesTheNextBankNumberAndTheChosenView()
+        {
+            OnForm(form =>
+            {
+                Controller(form);
+                Drop(form, 44, 0, form.modules.Single(m => m.moduleType == 11).TreeNode);
+                Module standby = form.modules.Single(m => m.moduleType == 44);
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    frmStandbyT4Page page = Application.OpenForms.OfType<frmStandbyT4Page>().FirstOrDefault();
+                    if (page == null) return;
+                    page.Controls.OfType<ListBox>().Single().SelectedIndex = 0;
+                    page.Controls.OfType<Button>().Single().PerformClick();
+                };
+                timer.Start();
+                Menu(form, standby.TreeNode, "Add Standby T4 Page Page");
+                Menu(form, standby.TreeNode, "Add Standby T4 Page Page");
+                timer.Stop();
+
+                Assert.Equal(new[] { "1", "2" }, standby.Children.Select(p => p.Settings.Single(x => x.ID == 1).value));
+                Assert.All(standby.Children, p => Assert.Equal("1", p.Settings.Single(x => x.ID == 2).value));
             });
         }
     }
