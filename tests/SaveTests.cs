@@ -10,6 +10,7 @@ using Xunit;
 namespace OBNOVO.Tests
 {
     /// <summary>File › Save and File › Open through the configuration form.</summary>
+    [Collection("frmMain")] // frmMain's update check at start reaches the update server UpdateTests runs
     public class SaveTests
     {
         /// <summary>

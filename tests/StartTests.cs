@@ -8,6 +8,7 @@ using Xunit;
 namespace OBNOVO.Tests
 {
     /// <summary>The main window and its configuration form, made as the program's start makes them.</summary>
+    [Collection("frmMain")] // frmMain's update check at start reaches the update server UpdateTests runs
     public class StartTests
     {
         static void OnSta(Action body)

@@ -13,6 +13,7 @@ using Xunit;
 
 namespace OBNOVO.Tests
 {
+    [Collection("frmMain")] // frmMain's update check at start reaches the update server UpdateTests runs
     public class UpdateTests
     {
         /// <summary>Starts the stand-in update server (stubs/update-server), which answers for updates.example.</summary>
