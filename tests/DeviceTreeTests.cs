@@ -196,5 +196,46 @@ namespace OBNOVO.Tests
                 Assert.All(standby.Children, p => Assert.Equal("1", p.Settings.Single(x => x.ID == 2).value));
             });
         }
+    
+
+        [Fact]
+        public void AddModuleToCollectionMovesItThereWithoutAPts()
+        {
+            OnForm(form =>
+            {
+                Controller(form);
+                Module area = form.modules.Single(m => m.moduleType == 11);
+                Drop(form, 37, 0, area.TreeNode);
+                Drop(form, 3, 0, area.TreeNode);
+                Module input = area.Children.Single(m => m.moduleType == 3);
+
+                Menu(form, input.TreeNode, "Add module to collection", "Collection");
+
+                Module collection = form.modules.Single(m => m.moduleType == 37);
+                Assert.Same(collection, input.ParentModule);
+                Assert.Same(collection.TreeNode, input.TreeNode.Parent);
+            });
+        }
+
+        [Fact]
+        public void RootModulesOpenOnceUnderTheRootTheyWereAddedTo()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "roots-" + Guid.NewGuid().ToString("N") + ".wcf");
+            OnForm(form =>
+            {
+                Controller(form);
+                Drop(form, 24, 0, form.tvDevice.Nodes["DeviceRoot"]);
+                Drop(form, 43, 3, form.tvDevice.Nodes["GlobalOutputFunctions"]);
+                form.fileName = path;
+                form.Save();
+                form.ResetVariables();
+                form.LoadConfigFile(path);
+
+                Func<string, string[]> under = root => form.tvDevice.Nodes[root].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+                Assert.Equal(new[] { "Front Panel", "Node" }, under("DeviceRoot"));
+                Assert.Equal(new[] { "Area" }, under("ConfigRoot"));
+                Assert.Equal(new[] { "Local Function" }, under("GlobalOutputFunctions"));
+            });
+        }
     }
 }
