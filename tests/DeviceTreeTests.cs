@@ -14,7 +14,7 @@ namespace OBNOVO.Tests
     [Collection("WinForms")] // one form test class at a time: they look for each other's windows in OpenForms
     public class DeviceTreeTests
     {
-        static void OnForm(Action<frmConfig> body)
+        internal static void OnForm(Action<frmConfig> body)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -45,7 +45,7 @@ namespace OBNOVO.Tests
             (T)typeof(frmConfig).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(form, args);
 
         /// <summary>Drops a palette definition on a device tree node as Tree_DragDrop receives it.</summary>
-        static void Drop(frmConfig form, int type, int mode, TreeNode target) =>
+        internal static void Drop(frmConfig form, int type, int mode, TreeNode target) =>
             Drop(form, new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(type, mode) }, target);
 
         /// <summary>Drops a palette or device tree node on the middle of a device tree node.</summary>
@@ -80,7 +80,7 @@ namespace OBNOVO.Tests
         }
     
         /// <summary>Builds the node's context menu as a right click does and clicks the item on the given path.</summary>
-        static void Menu(frmConfig form, TreeNode node, params string[] path)
+        internal static void Menu(frmConfig form, TreeNode node, params string[] path)
         {
             Call<object>(form, "BuildContextMenu", node, 0, 0);
             var menu = (ContextMenuStrip)typeof(frmConfig).GetField("mnuAllocate2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -214,6 +214,74 @@ namespace OBNOVO.Tests
                 Menu(form, keys[0].TreeNode, "View Group");
 
                 Assert.Equal(keys.Skip(1).Take(2).Select(k => k.FriendlyName + ": Interlocked Buttons"), rows);
+            });
+        }
+    
+
+        [Fact]
+        public void StandbyT4PageAddedThroughTheMenuTakesTheNextBankNumberAndTheChosenView()
+        {
+            OnForm(form =>
+            {
+                Controller(form);
+                Drop(form, 44, 0, form.modules.Single(m => m.moduleType == 11).TreeNode);
+                Module standby = form.modules.Single(m => m.moduleType == 44);
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    frmStandbyT4Page page = Application.OpenForms.OfType<frmStandbyT4Page>().FirstOrDefault();
+                    if (page == null) return;
+                    page.Controls.OfType<ListBox>().Single().SelectedIndex = 0;
+                    page.Controls.OfType<Button>().Single().PerformClick();
+                };
+                timer.Start();
+                Menu(form, standby.TreeNode, "Add Standby T4 Page Page");
+                Menu(form, standby.TreeNode, "Add Standby T4 Page Page");
+                timer.Stop();
+
+                Assert.Equal(new[] { "1", "2" }, standby.Children.Select(p => p.Settings.Single(x => x.ID == 1).value));
+                Assert.All(standby.Children, p => Assert.Equal("1", p.Settings.Single(x => x.ID == 2).value));
+            });
+        }
+    
+
+        [Fact]
+        public void AddModuleToCollectionMovesItThereWithoutAPts()
+        {
+            OnForm(form =>
+            {
+                Controller(form);
+                Module area = form.modules.Single(m => m.moduleType == 11);
+                Drop(form, 37, 0, area.TreeNode);
+                Drop(form, 3, 0, area.TreeNode);
+                Module input = area.Children.Single(m => m.moduleType == 3);
+
+                Menu(form, input.TreeNode, "Add module to collection", "Collection");
+
+                Module collection = form.modules.Single(m => m.moduleType == 37);
+                Assert.Same(collection, input.ParentModule);
+                Assert.Same(collection.TreeNode, input.TreeNode.Parent);
+            });
+        }
+
+        [Fact]
+        public void RootModulesOpenOnceUnderTheRootTheyWereAddedTo()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "roots-" + Guid.NewGuid().ToString("N") + ".wcf");
+            OnForm(form =>
+            {
+                Controller(form);
+                Drop(form, 24, 0, form.tvDevice.Nodes["DeviceRoot"]);
+                Drop(form, 43, 3, form.tvDevice.Nodes["GlobalOutputFunctions"]);
+                form.fileName = path;
+                form.Save();
+                form.ResetVariables();
+                form.LoadConfigFile(path);
+
+                Func<string, string[]> under = root => form.tvDevice.Nodes[root].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+                Assert.Equal(new[] { "Front Panel", "Node" }, under("DeviceRoot"));
+                Assert.Equal(new[] { "Area" }, under("ConfigRoot"));
+                Assert.Equal(new[] { "Local Function" }, under("GlobalOutputFunctions"));
             });
         }
     }

@@ -13,6 +13,7 @@ using Xunit;
 
 namespace OBNOVO.Tests
 {
+    [Collection("frmMain")] // frmMain's update check at start reaches the update server UpdateTests runs
     public class UpdateTests
     {
         /// <summary>Starts the stand-in update server (stubs/update-server), which answers for updates.example.</summary>
@@ -60,7 +61,8 @@ namespace OBNOVO.Tests
                                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox") || f.Text == "Install Software Update").ToList())
                                 {
                                     captions.Enqueue(box.Text);
-                                    box.DialogResult = box.Text == "Install Software Update" ? DialogResult.Cancel : DialogResult.Yes;
+                                    // Through the box's own thread (the install prompt's is a worker's), so its modal loop wakes to the answer.
+                                    box.BeginInvoke((Action)(() => box.DialogResult = box.Text == "Install Software Update" ? DialogResult.Cancel : DialogResult.Yes));
                                 }
                             };
                             timer.Start();

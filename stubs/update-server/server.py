@@ -9,6 +9,7 @@ handler = functools.partial(http.server.SimpleHTTPRequestHandler, directory=fold
 httpd = http.server.ThreadingHTTPServer(("127.0.0.1", port), handler)
 ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
 ctx.load_cert_chain(cert, key)
-httpd.socket = ctx.wrap_socket(httpd.socket, server_side=True)
+# The handshake is left to each request's thread, so a client that stalls in it holds up no other.
+httpd.socket = ctx.wrap_socket(httpd.socket, server_side=True, do_handshake_on_connect=False)
 print("serving", folder, "at https://updates.example:%d/" % port, flush=True)
 httpd.serve_forever()
