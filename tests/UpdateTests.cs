@@ -112,7 +112,7 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
-        public async Task FolderUpdatorBringsANewerManifestsFilesFromTheUpdateServer()
+        public void FolderUpdatorBringsANewerManifestsFilesFromTheUpdateServer()
         {
             string served = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             string local = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -130,9 +130,41 @@ namespace OBNOVO.Tests
                 // As frmMain.UpdatesAsync does for the audio folder; frmMain then copies the files
                 // from the folder DownloadAsync returns.
                 var audioUpdate = new FolderUpdator(url, local);
-                Assert.True(await audioUpdate.IsUpdateAvailableAsync());
-                string updated = await audioUpdate.DownloadAsync(null);
+                bool available = false;
+                string updated = null;
+                Exception error = null;
+                var thread = new Thread(() =>
+                {
+                    try
+                    {
+                        // Under Mono a pool thread on which the program has shown a box keeps its WinForms
+                        // context, and the download's continuations that land there are posted to one control
+                        // (see the test above): this thread's stands in for the program's UI thread and pumps.
+                        using (var ui = new Control())
+                        {
+                            ui.CreateControl();
+                            var posts = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
+                            object before = posts?.GetValue(null);
+                            posts?.SetValue(null, ui);
+                            var check = audioUpdate.IsUpdateAvailableAsync();
+                            while (!check.IsCompleted)
+                                Application.DoEvents();
+                            available = check.Result;
+                            var download = audioUpdate.DownloadAsync(null);
+                            while (!download.IsCompleted)
+                                Application.DoEvents();
+                            updated = download.Result;
+                            posts?.SetValue(null, before);
+                        }
+                    }
+                    catch (Exception e) { error = e; }
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                thread.Join();
+                if (error != null) throw new Exception(error.ToString(), error);
 
+                Assert.True(available);
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(updated, "horn.bin")));
                 Assert.Contains("20260401", File.ReadAllText(Path.Combine(updated, "manifest.json")));
             }
