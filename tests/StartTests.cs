@@ -11,7 +11,7 @@ namespace OBNOVO.Tests
     [Collection("frmMain")] // frmMain's update check at start reaches the update server UpdateTests runs
     public class StartTests
     {
-        static void OnSta(Action body)
+        internal static void OnSta(Action body)
         {
             Exception error = null;
             var thread = new Thread(() => { try { body(); } catch (Exception e) { error = e; } });

@@ -27,6 +27,21 @@ namespace OBNOVO.Tests
             return server;
         }
 
+        /// <summary>
+        /// Runs body with ui standing in as the program's UI thread: Mono posts every WinForms continuation
+        /// to one control, made on the first thread that needed it, which may be an ended test's (no such
+        /// field on .NET). A pool thread on which the program has shown a box keeps that context, so even a
+        /// download's own continuations go there; body pumps messages while it waits.
+        /// </summary>
+        static void PostingTo(Control ui, Action body)
+        {
+            var posts = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
+            object before = posts?.GetValue(null);
+            posts?.SetValue(null, ui);
+            try { body(); }
+            finally { posts?.SetValue(null, before); }
+        }
+
         [Fact]
         public void CheckForUpdatesFindsTheSameVersionUpToDateAndOffersANewerVersionsInstaller()
         {
@@ -47,32 +62,25 @@ namespace OBNOVO.Tests
             {
                 ShippedDefinitions.New(6, 0, new ModuleCollection());
                 string[] results = new string[2];
-                Exception error = null;
-                var thread = new Thread(() =>
+                StartTests.OnSta(() =>
                 {
-                    try
+                    using (var main = new frmMain(""))
+                    using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
                     {
-                        using (var main = new frmMain(""))
-                        using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                        // The question is answered Yes; the install prompt is cancelled.
+                        timer.Tick += (s, e) =>
                         {
-                            // The question is answered Yes; the install prompt is cancelled.
-                            timer.Tick += (s, e) =>
+                            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox") || f.Text == "Install Software Update").ToList())
                             {
-                                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox") || f.Text == "Install Software Update").ToList())
-                                {
-                                    captions.Enqueue(box.Text);
-                                    // Through the box's own thread (the install prompt's is a worker's), so its modal loop wakes to the answer.
-                                    box.BeginInvoke((Action)(() => box.DialogResult = box.Text == "Install Software Update" ? DialogResult.Cancel : DialogResult.Yes));
-                                }
-                            };
-                            timer.Start();
-                            // Mono posts every WinForms continuation to one control, made on the first thread
-                            // that needed it, which may be an ended test's; this thread stands in as the
-                            // program's UI thread while the check runs (no such field on .NET).
-                            var posts = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
-                            object before = posts?.GetValue(null);
-                            var uiHandle = main.Handle;
-                            posts?.SetValue(null, main);
+                                captions.Enqueue(box.Text);
+                                // Through the box's own thread (the install prompt's is a worker's), so its modal loop wakes to the answer.
+                                box.BeginInvoke((Action)(() => box.DialogResult = box.Text == "Install Software Update" ? DialogResult.Cancel : DialogResult.Yes));
+                            }
+                        };
+                        timer.Start();
+                        var uiHandle = main.Handle;
+                        PostingTo(main, () =>
+                        {
                             var check = typeof(frmMain).GetMethod("DoCheckForUpdates", BindingFlags.Instance | BindingFlags.NonPublic);
                             for (int i = 0; i < 2; i++)
                             {
@@ -86,15 +94,9 @@ namespace OBNOVO.Tests
                             // The install prompt comes from the download's completion, which the check does not wait for.
                             for (var until = DateTime.Now.AddSeconds(10); !captions.Contains("Install Software Update") && DateTime.Now < until;)
                                 Application.DoEvents();
-                            posts?.SetValue(null, before);
-                        }
+                        });
                     }
-                    catch (Exception e) { error = e; }
                 });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join();
-                if (error != null) throw new Exception(error.ToString(), error);
 
                 Assert.Equal("OK", results[0]);
                 Assert.Contains("Software: Up to date", texts);
@@ -132,20 +134,13 @@ namespace OBNOVO.Tests
                 var audioUpdate = new FolderUpdator(url, local);
                 bool available = false;
                 string updated = null;
-                Exception error = null;
-                var thread = new Thread(() =>
+                StartTests.OnSta(() =>
                 {
-                    try
+                    using (var ui = new Control())
                     {
-                        // Under Mono a pool thread on which the program has shown a box keeps its WinForms
-                        // context, and the download's continuations that land there are posted to one control
-                        // (see the test above): this thread's stands in for the program's UI thread and pumps.
-                        using (var ui = new Control())
+                        ui.CreateControl();
+                        PostingTo(ui, () =>
                         {
-                            ui.CreateControl();
-                            var posts = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
-                            object before = posts?.GetValue(null);
-                            posts?.SetValue(null, ui);
                             var check = audioUpdate.IsUpdateAvailableAsync();
                             while (!check.IsCompleted)
                                 Application.DoEvents();
@@ -154,15 +149,9 @@ namespace OBNOVO.Tests
                             while (!download.IsCompleted)
                                 Application.DoEvents();
                             updated = download.Result;
-                            posts?.SetValue(null, before);
-                        }
+                        });
                     }
-                    catch (Exception e) { error = e; }
                 });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join();
-                if (error != null) throw new Exception(error.ToString(), error);
 
                 Assert.True(available);
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(updated, "horn.bin")));
