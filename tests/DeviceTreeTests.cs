@@ -112,6 +112,30 @@ namespace OBNOVO.Tests
         static TreeNode Node(TreeNode parent, string text) => parent.Nodes.Cast<TreeNode>().Single(n => n.Text == text);
 
         [Fact]
+        public void ConvertedControllerDropsItsLightbarWithItsLedsFromTreeSaveAndOpen()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "converted-" + Guid.NewGuid().ToString("N") + ".wcf");
+            var captions = new System.Collections.Generic.List<string>();
+            SaveTests.WithForm(DialogResult.OK, captions, form =>
+            {
+                Module controller = Controller(form);
+                Drop(form, 68, 0, controller.TreeNode);
+                Module lightbar = controller.Children.Single(m => m.moduleType == 68);
+                Menu(form, controller.TreeNode, "Convert Controller", "BRANELOR-NX 16");
+
+                Assert.DoesNotContain(lightbar, controller.Children);
+                Assert.DoesNotContain(form.modules, m => m == lightbar || m.ParentModule == lightbar);
+                var tree = form.modules.Select(m => m.FriendlyName + " < " + m.ParentModule?.FriendlyName).ToList();
+                form.fileName = path;
+                form.Save();
+                form.ResetVariables();
+                form.LoadConfigFile(path);
+                Assert.Equal(tree, form.modules.Select(m => m.FriendlyName + " < " + m.ParentModule?.FriendlyName));
+            });
+            Assert.Equal(new[] { "Conversion Complete" }, captions);
+        }
+
+        [Fact]
         public void CopyThenPasteMakesASecondModuleWithAUniqueName()
         {
             OnForm(form =>

@@ -219,6 +219,25 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void CanLibCodeOfTheChosenConnectionPointSurvivesSaveAndOpenWithNoProfile()
+        {
+            var canlib = Globals.CANLib;
+            Globals.CANLib = new GALLATRO.CANLib.CANLib();
+            Globals.CANLib.makes.Add(new GALLATRO.CANLib.canlib_const(null, 0, "Ford", null, ""));
+            Globals.CANLib.conpoints.Add(new GALLATRO.CANLib.canlib_conpoint(Globals.CANLib, 0, 7, "Transit", "", new byte[] { 1, 2, 0xFE }));
+            try
+            {
+                RoundTrip(form =>
+                {
+                    Add(form, 27, 0, M(form, 11).TreeNode);
+                    Pick(form, M(form, 27), "Base Colour", i => ((string)i).StartsWith("7 - "));
+                    Globals.CANLib.conpoints.Clear();
+                }, form => Assert.Equal(new byte[] { 1, 2, 0xFE }, M(form, 27).Configs.Single(c => c.ID == 220).bValue));
+            }
+            finally { Globals.CANLib = canlib; }
+        }
+
+        [Fact]
         public void HexValuesSurviveSaveAndOpen() => RoundTrip(form =>
         {
             Click(form, M(form, 6), "CAN Node Address");

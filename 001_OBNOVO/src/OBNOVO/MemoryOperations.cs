@@ -180,12 +180,19 @@ namespace OBNOVO
         /// <summary>
         /// Value bytes of a config. A producer carries the address allocated to it, a consumer the
         /// address of each producer linked to it (unset: all ones), so that GetAddressesFromModules
-        /// pairs them again; other configs go as a one-byte comboBox, which loads into Configs.
+        /// pairs them again; a CANLib code goes as a data block (its length, then its bytes), other
+        /// configs as a one-byte comboBox, both of which load into Configs.
         /// </summary>
         private static byte[] ConfigValue(Module module, Config config, Dictionary<MemoryTypes, List<FinalAddressAllocationPairs>> links, out byte code)
         {
             DataTypeEnum type = config.typeEnum ?? DataTypeEnum.notfound;
             MemoryTypes memory = type.GetConnectionCollectionType();
+            if (type == DataTypeEnum.canlibCode)
+            {
+                code = (byte)DataTypeEnum.data;
+                byte[] bytes = config.bValue ?? new byte[0];
+                return BitConverter.GetBytes(bytes.Length).Concat(bytes).ToArray();
+            }
             if (memory == MemoryTypes.NotAllocated || type == DataTypeEnum.consumerAudio)
             {
                 code = (byte)DataTypeEnum.comboBox;

@@ -1401,7 +1401,7 @@ namespace OBNOVO
                 try
                 {
                     // A 32-bit length is followed by that many raw bytes, stored in bValue and as
-                    // Base64 text.
+                    // Base64 text; a block that is no setting goes on to the config of its ID.
                     int lengthToCopy = BitConverter.ToInt32(new byte[] { s[valueSpot], s[valueSpot + 1], s[valueSpot + 2], s[valueSpot + 3] }, 0);
                     sixTeen1 = new byte[lengthToCopy];
                     Array.Copy(s, valueSpot + 4, sixTeen1, 0, lengthToCopy);
@@ -1409,7 +1409,7 @@ namespace OBNOVO
 
                     alteredValue = Convert.ToBase64String(alteredbValue);
 
-                    process = true;
+                    process = modu.Settings.Exists(x => x.ID == blockId);
 
                 }
                 catch (Exception ex)
@@ -1585,7 +1585,7 @@ namespace OBNOVO
                             };
                             ProducerColourCollection.configList.Add(add);
                         }
-                        if (settingType == (int)DataTypeEnum.comboBox)
+                        if (settingType == (int)DataTypeEnum.comboBox || settingType == (int)DataTypeEnum.data)
                         {
                             found.value = alteredValue;
                             found.preset = alteredPreset;

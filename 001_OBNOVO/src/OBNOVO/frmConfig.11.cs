@@ -200,14 +200,13 @@ namespace OBNOVO
                     }
                 }
 
-                // Children that matched no ioDetails entry in the new mode are dropped from the
-                // tree and from the module list; their captured settings are only reused if a
-                // fresh clone with the same type, mode and hardwareIndex was created in Phase 2.
+                // Children that matched no ioDetails entry in the new mode are removed with the
+                // modules under them and their connections; their captured settings are only reused
+                // if a fresh clone with the same type, mode and hardwareIndex was created in Phase 2.
                 var childrenToDelete = directChildren.Where(x => !matchedExistingChildren.Contains(x)).ToList();
 				foreach (var child in childrenToDelete)
 				{
-					child.TreeNode?.Remove();
-					modules.Remove(child);
+					RemoveModule(child);
 				}
 
 				// Phase 3: Restore parameter Config object values

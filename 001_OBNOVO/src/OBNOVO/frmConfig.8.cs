@@ -184,7 +184,7 @@ namespace OBNOVO
                     // apart from module nodes.
                     consNode.ImageIndex = getIconIndex(cons.typeEnum.Value);
                     consNode.SelectedImageIndex = consNode.ImageIndex;
-                    consNode.ForeColor = Color.FromArgb(0x921DB5);
+                    consNode.ForeColor = Color.FromArgb(255, Color.FromArgb(0x921DB5));
                     consNode.ToolTipText = ToolTipHelper.GetToolTipText(cons.help);
                     cons.TreeNode = consNode; // point the config back to the treenode
                     modNode.Nodes.Add(consNode);
