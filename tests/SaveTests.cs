@@ -153,10 +153,8 @@ namespace OBNOVO.Tests
                 RichTextBox box = settings.Controls.OfType<GroupBox>().Single().Controls.OfType<RichTextBox>().Single();
                 Action<string> dropControllerAndNote = text =>
                 {
-                    // A controller dropped on the tree's root as Tree_DragDrop receives it, selected and given a note.
-                    TreeNode root = form.tvDevice.Nodes["DeviceRoot"];
-                    var at = form.tvDevice.PointToScreen(new System.Drawing.Point(root.Bounds.X + 5, root.Bounds.Y + 5));
-                    form.Tree_DragDrop(form.tvDevice, new DragEventArgs(new DataObject(new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(6, 0) }), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+                    // A controller dropped on the tree's root, selected and given a note.
+                    DeviceTreeTests.Drop(form, 6, 0, form.tvDevice.Nodes["DeviceRoot"]);
                     form.tvDevice.SelectedNode = form.modules.Single(m => m.moduleType == 6).TreeNode;
                     box.Text = text;
                 };

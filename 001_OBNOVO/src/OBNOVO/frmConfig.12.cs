@@ -46,18 +46,11 @@ namespace OBNOVO
             {
                 foreach (Module module in modules)
                 {
-                    // Configs may be null, in which case only Settings are scanned.
-                    var settings = module.Configs == null ? module.Settings : module.Settings.Concat(module.Configs);
-                    foreach (var s in settings)
+                    foreach (var s in module.GroupsHolding(temp).ToList())
                     {
-                        if (s.typeEnum != DataTypeEnum.buttonGroup && s.typeEnum != DataTypeEnum.branelorButtonIDs) continue;
-                        if (!(s.valueObject is buttonGroupType bs)) continue;
-                        if (bs.GroupModules == null || bs.GroupModules.Length == 0) continue;
-                        if (bs.GroupModules.Contains(temp))
-                        {
-                            bs.SetGroups(bs.GroupModules.Where(m => m != temp).ToList());
-                            s.valueObject = bs;
-                        }
+                        var bs = (buttonGroupType)s.valueObject;
+                        bs.SetGroups(bs.GroupModules.Where(m => m != temp).ToList());
+                        s.valueObject = bs;
                     }
                 }
             }

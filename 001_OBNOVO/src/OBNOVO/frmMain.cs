@@ -856,20 +856,24 @@ namespace OBNOVO
         private void menuStrip_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
         }
+        /// <summary>Mono has no explorer.exe (Win32Exception); the user is told the folder instead of the program ending.</summary>
+        private void OpenFolder(string path)
+        {
+            try { System.Diagnostics.Process.Start("explorer.exe", "/open, " + path); }
+            catch (Win32Exception) { MessageBox.Show("No file browser could be started. The folder is:\n" + path, "Folder", MessageBoxButtons.OK, MessageBoxIcon.Information); }
+        }
+
         private void contentsToolStripMenuItem_MouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
                 String path;
                 path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath));
-                // Mono has no explorer.exe (Win32Exception); the user is told the folder instead of the program ending.
                 if ((ModifierKeys & Keys.Shift) > 0)
                 {
                     if (Directory.Exists(path))
                     {
-                        string argument = "/open, " + path;
-                        try { System.Diagnostics.Process.Start("explorer.exe", argument); }
-                        catch (Win32Exception) { MessageBox.Show("No file browser could be started. The folder is:\n" + path, "Folder", MessageBoxButtons.OK, MessageBoxIcon.Information); }
+                        OpenFolder(path);
                     }
                 }
                 else if ((ModifierKeys & Keys.Control) > 0)
@@ -877,9 +881,7 @@ namespace OBNOVO
                     string files_path = Globals.GetFilesDirectoryPath();
                     if (Directory.Exists(files_path))
                     {
-                        string argument = "/open, " + files_path;
-                        try { System.Diagnostics.Process.Start("explorer.exe", argument); }
-                        catch (Win32Exception) { MessageBox.Show("No file browser could be started. The folder is:\n" + files_path, "Folder", MessageBoxButtons.OK, MessageBoxIcon.Information); }
+                        OpenFolder(files_path);
                     }
                 }
                 else

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace OBNOVO
 {
-    /// <summary>Lists the groups (module and setting) that hold a button, found as RemoveModule finds them.</summary>
+    /// <summary>Lists the groups (module and setting) that hold a button, found as RemoveModule finds them (Module.GroupsHolding).</summary>
     public class frmViewGroup : Form
     {
         public frmViewGroup(Module module, ModuleCollection modules)
@@ -16,8 +16,7 @@ namespace OBNOVO
             list.Columns.Add("Setting", 150);
             list.Columns.Add("Module", 220);
             foreach (Module holder in modules)
-                foreach (Config setting in (holder.Configs == null ? holder.Settings : holder.Settings.Concat(holder.Configs)).Where(s =>
-                    (s.typeEnum == DataTypeEnum.buttonGroup || s.typeEnum == DataTypeEnum.branelorButtonIDs) && s.valueObject is buttonGroupType g && g.GroupModules.Contains(module)))
+                foreach (Config setting in holder.GroupsHolding(module))
                     list.Items.Add(new ListViewItem(new[] { setting.name, holder.FriendlyName }));
             var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             Controls.Add(list);

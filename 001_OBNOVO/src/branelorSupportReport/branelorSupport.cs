@@ -224,9 +224,7 @@ namespace branelorSupportReport
                 stream.Close();
 
                 // Opens the file with the shell's default handler for PDF files.
-                // Mono hands no document to a viewer (Win32Exception); the user is told where the report is instead of the program ending.
-                try { Process.Start(reportPath); }
-                catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
+                OpenReport(reportPath);
             }
 
 
@@ -364,8 +362,7 @@ namespace branelorSupportReport
                 writer.Close();
                 stream.Close();
 
-                try { Process.Start(reportPath); }
-                catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
+                OpenReport(reportPath);
             }
 
 
@@ -566,12 +563,21 @@ namespace branelorSupportReport
                 writer.Close();
                 stream.Close();
 
-                try { Process.Start(reportPath); }
-                catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
+                OpenReport(reportPath);
 
             }
         }
 
+
+        /// <summary>
+        /// Mono hands no document to a viewer (Win32Exception); the user is told where the report is
+        /// instead of the program ending.
+        /// </summary>
+        static void OpenReport(string reportPath)
+        {
+            try { Process.Start(reportPath); }
+            catch (System.ComponentModel.Win32Exception) { System.Windows.Forms.MessageBox.Show("No viewer could be started for the report. It is saved as:\n" + reportPath, "Report Saved", MessageBoxButtons.OK, MessageBoxIcon.Information); }
+        }
 
         /// <summary>
         /// Reports a file as locked when it exists and cannot be opened for exclusive read/write. A

@@ -157,6 +157,11 @@ namespace OBNOVO
             }
         }
 
+        /// <summary>This module's buttonGroup and branelorButtonIDs settings and configs whose group holds button.</summary>
+        public IEnumerable<Config> GroupsHolding(Module button) =>
+            (Configs == null ? Settings : Settings.Concat(Configs)).Where(s =>
+                (s.typeEnum == DataTypeEnum.buttonGroup || s.typeEnum == DataTypeEnum.branelorButtonIDs) && s.valueObject is buttonGroupType g && g.GroupModules.Contains(button));
+
         /// <summary>Detaches the module from its parent before it is removed.</summary>
         public void BeforeDelete()
         {
