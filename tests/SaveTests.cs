@@ -170,26 +170,6 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
-        public void NewConfigurationAfterALockedOneSavesUnlocked()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "unlocked-" + Guid.NewGuid().ToString("N") + ".wcf");
-            WithForm(DialogResult.No, new List<string>(), form =>
-            {
-                // Lock and Unlock as frmMain's password boxes do them, then File › New.
-                Globals.password = "9F86D081884C7D659A2FEAA0C55AD015A3BF4F1B2B0B822CD15D6C15B0F00A08";
-                form.LockConfigurator();
-                form.UnlockConfigurator();
-                form.NewSetup();
-                DeviceTreeTests.Drop(form, 6, 0, form.tvDevice.Nodes["DeviceRoot"]);
-                form.fileName = path;
-                form.Save();
-                form.LoadConfigFile(path);
-                Assert.Null(Globals.password);
-                Assert.False(Globals.configLocked);
-            });
-        }
-
-        [Fact]
         public void FileWithABadCrcIsRefusedAndNothingIsOpened()
         {
             string path = StartingFile();

@@ -103,5 +103,43 @@ namespace OBNOVO.Tests
             }
             Assert.Equal(new[] { "Configuration Locked", "Configuration Locked" }, captions);
         }
+
+        [Fact]
+        public void NewConfigurationAfterALockedOneOpensUnlockedAndLocksWithItsOwnPassword()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "relock-" + Guid.NewGuid().ToString("N") + ".wcf");
+            try
+            {
+                SaveTests.OnSta(DialogResult.No, new List<string>(), () =>
+                {
+                    using (var main = StartTests.MainWithoutUpdates())
+                    {
+                        main.Show();
+                        var form = (frmConfig)typeof(frmMain).GetField("childForm", Private).GetValue(main);
+                        var menu = new[] { "lockMenuItem", "UnlockMenuItem" }.Select(n => (ToolStripMenuItem)typeof(frmMain).GetField(n, Private).GetValue(main)).ToArray();
+                        Action<string> lockWith = password => Call(main, "LockAction", new TextBox { Text = password }, new TextBox { Text = password }, new Label(), new Form());
+                        lockWith("old");
+                        Call(main, "mnuNew_Click", null, EventArgs.Empty);   // File › New, "No" to saving
+                        Assert.Equal(new[] { true, false }, menu.Select(m => m.Enabled));
+                        DeviceTreeTests.Drop(form, 6, 0, form.tvDevice.Nodes["DeviceRoot"]);
+                        form.fileName = path;
+                        form.Save();
+                        form.LoadConfigFile(path);
+                        Assert.Null(Globals.password);
+                        lockWith("new");
+                        form.Save();
+                        Globals.password = null;
+                        form.LoadConfigFile(path);
+                        Assert.Equal(Call(main, "HashPassword", "new"), Globals.password);
+                        Assert.Equal(new[] { false, true }, menu.Select(m => m.Enabled));
+                    }
+                });
+            }
+            finally
+            {
+                Globals.password = null;
+                Globals.configLocked = false;
+            }
+        }
     }
 }

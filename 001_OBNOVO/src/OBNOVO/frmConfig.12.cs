@@ -550,6 +550,7 @@ namespace OBNOVO
         public void UnlockConfigurator()
         {
             Globals.configLocked = false;
+            frmMain.updateMenuItems(false);
             // tabUpDown is removed first so that it is re-added after tabConfig, keeping the tab
             // order.
             tabMain.TabPages.Remove(tabUpDown);

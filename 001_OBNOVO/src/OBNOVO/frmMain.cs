@@ -1088,10 +1088,10 @@ namespace OBNOVO
             }
         }
 
-        public void updateMenuItems()
+        public void updateMenuItems(bool locked = true)
         {
-            this.UnlockMenuItem.Enabled = true;
-            this.lockMenuItem.Enabled = false;
+            this.UnlockMenuItem.Enabled = locked;
+            this.lockMenuItem.Enabled = !locked;
         }
         private bool CheckPassword(string userInput, string hashedPassword)
         {
