@@ -1067,8 +1067,7 @@ namespace OBNOVO
             childForm.LockConfigurator();
 
             // Update the menu items
-            this.UnlockMenuItem.Enabled = true;
-            this.lockMenuItem.Enabled = false;
+            updateMenuItems();
 
             // Close the popup window upon successful password save
             passwordPopup.Close();
@@ -1155,13 +1154,11 @@ namespace OBNOVO
             if (CheckPassword(passwordTextBox.Text, Globals.password))
             {
                 errorLabel.Text = "";
-                this.UnlockMenuItem.Enabled = false;
-                this.lockMenuItem.Enabled = true;
 
                 // unlock the configuration
                 Globals.configLocked = false;
 
-                // Unlock the configurator
+                // Unlock the configurator (it also sets the menu items)
                 childForm.UnlockConfigurator();
 
                 passwordPopup.Close();
