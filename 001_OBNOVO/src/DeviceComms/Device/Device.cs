@@ -732,7 +732,7 @@ namespace DeviceComms.Device
                         fileInfo = new FlashFilesInfo[ee.Data[1]];
                     if (total == UInt32.MaxValue)
                         total = ee.Data[1];
-                    if (ee.Data[2] != filIdx) return;
+                    if (ee.Data[2] != filIdx) { IsProcessing = false; return; }
 
                     ushort index = 3;
                     while (filIdx < fileInfo.Length && index < ee.Data.Length)
@@ -886,6 +886,8 @@ namespace DeviceComms.Device
                 {
                     System.Threading.Thread.Sleep(1);
                 }
+                if (HaveInfo)
+                    retry = 0;
             }
 
             if (host.CancellationPending)
@@ -1297,7 +1299,7 @@ namespace DeviceComms.Device
                 else if(res == 1)
                 {
                     // NACK
-                    retry = 0;
+                    System.Threading.Tasks.Task.Delay(1000).Wait();
                 }
             }
 
@@ -2667,10 +2669,12 @@ namespace DeviceComms.Device
                     Timeout = false;
                     RequestCounter = 0;
 
-                    received.offset = ((uint)ee.Data[1]) + (((uint)ee.Data[2]) << 8) + (((uint)ee.Data[3]) << 16) + (((uint)ee.Data[4]) << 24);
-                    received.length = (ushort)(ee.Data[5] + (ee.Data[6] << 8));
-                    received.data = new byte[ee.Data[5] + (ee.Data[6] << 8)];
-                    Buffer.BlockCopy(ee.Data, 7, received.data, 0, (int)received.length);
+                    FileBlock block = new FileBlock();
+                    block.offset = ((uint)ee.Data[1]) + (((uint)ee.Data[2]) << 8) + (((uint)ee.Data[3]) << 16) + (((uint)ee.Data[4]) << 24);
+                    block.length = (ushort)(ee.Data[5] + (ee.Data[6] << 8));
+                    block.data = new byte[ee.Data[5] + (ee.Data[6] << 8)];
+                    Buffer.BlockCopy(ee.Data, 7, block.data, 0, (int)block.length);
+                    received = block;
                     HaveData = true;
 
                     host.ReportProgress(200, "*C*RX: pktFileData (Offset: " + received.offset.ToString("X8") +
@@ -2754,6 +2758,7 @@ namespace DeviceComms.Device
                 if(HaveData && !IsProcessing)
                 {
                     HaveData = false;
+                    FileBlock rx = received;
 
                     // Store Data if not already received
                     bool IsInsertItem = true;
@@ -2762,9 +2767,9 @@ namespace DeviceComms.Device
                     {
                         uint end = blockList[Idx].offset + blockList[Idx].length;
 
-                        if (received.offset < blockList[Idx].offset) // IsInsert
+                        if (rx.offset < blockList[Idx].offset) // IsInsert
                             break;
-                        else if (received.offset < end) // Elem Skip
+                        else if (rx.offset < end) // Elem Skip
                         {
                             IsInsertItem = false;
                             break;
@@ -2774,10 +2779,10 @@ namespace DeviceComms.Device
                     if (IsInsertItem)
                     {
                         FileBlock tmp = new FileBlock();
-                        tmp.offset = received.offset;
-                        tmp.length = received.length;
-                        tmp.data = new byte[received.data.Length];
-                        Buffer.BlockCopy(received.data, 0, tmp.data, 0, tmp.data.Length);
+                        tmp.offset = rx.offset;
+                        tmp.length = rx.length;
+                        tmp.data = new byte[rx.data.Length];
+                        Buffer.BlockCopy(rx.data, 0, tmp.data, 0, tmp.data.Length);
                         blockList.Insert(Idx, tmp);
 
                         // Update Count of bytes read
@@ -2819,7 +2824,7 @@ namespace DeviceComms.Device
                     {
                         FileRequestComplete = true;
                     }
-                    else if (req.offset + req.length == received.offset + received.length)
+                    else if (req.offset + req.length == rx.offset + rx.length)
                     {
                         firstRequest = true;
                     }
@@ -3422,13 +3427,15 @@ namespace DeviceComms.Device
                     {
                         return;
                     }
-                    received.offset = blockOffset;
-                    received.length = (ushort)blockLength;
-                    received.data = new byte[blockLength];
-                    Buffer.BlockCopy(ee.Data, 8, received.data, 0, (int)received.length);
+                    FileBlock block = new FileBlock();
+                    block.offset = blockOffset;
+                    block.length = (ushort)blockLength;
+                    block.data = new byte[blockLength];
+                    Buffer.BlockCopy(ee.Data, 8, block.data, 0, (int)block.length);
+                    received = block;
                     HaveDataEvent.Set();
 
-                    Progress?.Invoke(progress, "*C*File data received " + received.offset.ToString() + " - " + (received.offset + received.length).ToString() + "(FRAME: " + ee.Frame.ToString() + ")");
+                    Progress?.Invoke(progress, "*C*File data received " + block.offset.ToString() + " - " + (block.offset + block.length).ToString() + "(FRAME: " + ee.Frame.ToString() + ")");
                 }
             });
             SerialPort.GALLATROPacketReceived += EvtRes;
@@ -3716,18 +3723,19 @@ namespace DeviceComms.Device
                     if (payloadLength > 280)
                         payloadLength = 280;
 
-                    byte[] command = new byte[payloadLength + 7];
+                    byte[] command = new byte[payloadLength + 8];
 
-                    command[0] = (byte)pkt.pktFileDataSend;
-                    command[1] = (byte)(offset);
-                    command[2] = (byte)(offset >> 8);
-                    command[3] = (byte)(offset >> 16);
-                    command[4] = (byte)(offset >> 24);
-                    command[5] = (byte)(payloadLength);
-                    command[6] = (byte)(payloadLength >> 8);
+                    command[0] = (byte)pkt.pktTransData;
+                    command[1] = (byte)(DTPID);
+                    command[2] = (byte)(offset);
+                    command[3] = (byte)(offset >> 8);
+                    command[4] = (byte)(offset >> 16);
+                    command[5] = (byte)(offset >> 24);
+                    command[6] = (byte)(payloadLength);
+                    command[7] = (byte)(payloadLength >> 8);
 
                     for (int i = 0; i < payloadLength; i++)
-                        command[7 + i] = Data[offset++];
+                        command[8 + i] = Data[offset++];
                     byte SendFrame = SerialPort.SendGALLATROPacket(command);
 
                     progress = (offset * 100) / Data.Length;
@@ -4378,7 +4386,7 @@ namespace DeviceComms.Device
             bool IsACK = false;
             bool IsNACK = false;
             bool IsLogsRet = false;
-            bool IsProcessing = true;
+            bool IsProcessing = false;
 
             // Event Handler
             var EvtRes = new EventHandler<GALLATROPacketEventArgs>((snd, ee) =>
@@ -4521,7 +4529,7 @@ namespace DeviceComms.Device
             bool IsACK = false;
             bool IsNACK = false;
             byte NACKVal = 0;
-            bool IsProcessing = true;
+            bool IsProcessing = false;
 
             // Event Handler
             var EvtRes = new EventHandler<GALLATROPacketEventArgs>((snd, ee) =>
