@@ -457,7 +457,7 @@ namespace DeviceComms
 
 
             // Older listings locate a file by flash address, and V3 listings by file ID.
-            if (configFile.FlashAddress != null)
+            if (configFile?.FlashAddress != null)
             {
                 GALLATROFile fileIn = DeviceComms.Device.Device.ReadFile(worker, serialPort, (UInt32)configFile.FlashAddress);
 
@@ -466,7 +466,7 @@ namespace DeviceComms
                     this.ConfigFile = new ConfigFile(fileIn.UnencodedData);
                 }
             }
-            else if (configFile.FileID != null)
+            else if (configFile?.FileID != null)
             {
                 GALLATROFile fileIn = ReadFile(ReportProgress, new CancellationToken(), serialPort, (UInt32)configFile.FileID);
 
@@ -2782,10 +2782,14 @@ namespace DeviceComms
             }
 
             completedStdTasks++;
-            // Two slots are skipped here, while the firmware was given only the two slots of its
-            // own file in the weight list, which keeps the later indices aligned.
-            completeWeightedTasks++;
-            completeWeightedTasks++;
+            // Two slots are skipped here only when the firmware was taken out of the list, since it
+            // was given only the two slots of its own file in the weight list, which keeps the
+            // later indices aligned.
+            if (nxFirmware != null)
+            {
+                completeWeightedTasks++;
+                completeWeightedTasks++;
+            }
             bool fileMode3Enabled = false;
             if (nxFirmware != null)
             {
@@ -3293,7 +3297,7 @@ namespace DeviceComms
                         break;
                 }
 
-                String message = e.Result as String;
+                String message = e.Error == null ? e.Result as String : "FAIL\n" + e.Error.Message;
 
                 PassFail? passFail = null;
                 if (message != null)
