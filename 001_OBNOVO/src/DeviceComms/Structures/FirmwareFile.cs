@@ -120,9 +120,9 @@ namespace DeviceComms.Structures
         {
           UInt32 address = (UInt32)GetAddress(lineItem);
           var lineFirmwareData = GetData(lineItem);
-          // The upper bound is AppStart, so a line that starts exactly at AppStart is also handled
-          // by the application branch below.
-          if (address >= SecBootStart && address <= AppStart)
+          // The upper bound excludes AppStart, so a line that starts exactly at AppStart is handled
+          // only by the application branch below.
+          if (address >= SecBootStart && address < AppStart)
           {
             if (address == SecBootStart)
             {
@@ -240,8 +240,12 @@ namespace DeviceComms.Structures
         sectors++;
       }
 
-      // Pads to exactly 8 table entries. More than 8 sectors would grow the table and shift the
-      // data.
+      if (sectors > 8)
+      {
+        throw new InvalidDataException("Firmware has more sectors than the header table can hold");
+      }
+
+      // Pads to exactly 8 table entries.
       for (int s = sectors; s < 8; s++)
       {
         bytes.AddRange(new byte[4]);
@@ -303,6 +307,11 @@ namespace DeviceComms.Structures
         bytes.AddRange(new List<byte>() { (byte)sector.Address, (byte)(sector.Address >> 8), (byte)(sector.Address >> 16), (byte)(sector.Address >> 24) });
         bytes.AddRange(new List<byte>() { (byte)(sector.Data.Length), (byte)(sector.Data.Length >> 8), (byte)(sector.Data.Length >> 16), (byte)(sector.Data.Length >> 24) });
         sectors++;
+      }
+
+      if (sectors > 8)
+      {
+        throw new InvalidDataException("Firmware has more sectors than the header table can hold");
       }
 
       for (int s = sectors; s < 8; s++)
