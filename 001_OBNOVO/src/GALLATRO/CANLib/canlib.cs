@@ -158,8 +158,15 @@ namespace GALLATRO.CANLib {
       File.WriteAllText (Path.Combine (tempPath, tempPath, "dl_cl_ts.xml"), xmlContent);
       Log ("CANLib Ver File Saved");
 
-      long newTimeStamp = ReadTimestamp (xmlContent);
-      long oldTimeStamp = ReadTimestamp (File.ReadAllText (_TimestampFilePath));
+      long newTimeStamp, oldTimeStamp;
+      try {
+        newTimeStamp = ReadTimestamp (xmlContent);
+        oldTimeStamp = ReadTimestamp (File.ReadAllText (_TimestampFilePath));
+        }
+      catch (XmlException ex) {
+        Log ("Canlib TimeStamp Err : " + ex.Message);
+        return false;
+        }
 
       // Only a strictly larger remote stamp counts as newer. Equal stamps mean no update.
       if (newTimeStamp > oldTimeStamp) {
