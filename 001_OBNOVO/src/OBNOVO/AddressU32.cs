@@ -8,13 +8,15 @@ namespace OBNOVO
     public class AddressU32
     {
         public int Index { get; set; }
+        private int producerModuleId;
+        private int consumerModuleId;
         public int ProducerModuleId
         {
             get
             {
-                // The module ids come from the linked Config objects, so these getters throw when
-                // producer or consumer is unset, as after the id-only constructors.
-                return producer.parentModule.ID;
+                // The module ids come from the linked Config objects when set, otherwise from the
+                // ids given to the id-only constructor.
+                return producer != null ? producer.parentModule.ID : producerModuleId;
             }
         }
         public int ProducerConfigId { get; set; }
@@ -22,7 +24,7 @@ namespace OBNOVO
         {
             get
             {
-                return consumer.parentModule.ID;
+                return consumer != null ? consumer.parentModule.ID : consumerModuleId;
             }
         }
         public int ConsumerConfigId { get; set; }
@@ -69,11 +71,13 @@ namespace OBNOVO
         }
 
         /// <summary>
-        /// The module id arguments are not stored, because the module ids come only from the
-        /// producer and consumer Configs.
+        /// The module id arguments are stored and used while the producer and consumer Configs
+        /// are unset.
         /// </summary>
         public AddressU32(int producerModuleId, int producerConfigId, int consumerModuleId, int consumerConfigId, MemoryTypes type, bool logging, bool invert = false)
         {
+            this.producerModuleId = producerModuleId;
+            this.consumerModuleId = consumerModuleId;
             ProducerConfigId = producerConfigId;
             ConsumerConfigId = consumerConfigId;
             Invert = invert;
@@ -105,8 +109,7 @@ namespace OBNOVO
         }
 
         /// <summary>
-        /// Compares Config references when both links are set; otherwise it compares ids, and
-        /// reading the module ids still needs the Configs.
+        /// Compares Config references when both links are set; otherwise it compares ids.
         /// </summary>
         public bool Compare(AddressU32 toCompare)
         {
