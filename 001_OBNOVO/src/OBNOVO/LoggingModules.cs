@@ -157,9 +157,9 @@ namespace OBNOVO
         }
         private static string GetModulePath(Module module, ModuleCollection modules)
         {
-            // Type 6 modules use moduleName. Every other module must have a "Name" setting,
-            // otherwise Find returns null and .value throws.
-            string moduleName=module.moduleType==6 ? module.moduleName : module.Settings.Find(x => x.name == "Name").value;
+            // Type 6 modules use moduleName. Every other module uses its "Name" setting, or an
+            // empty name when it has none.
+            string moduleName=module.moduleType==6 ? module.moduleName : module.Settings.Find(x => x.name == "Name")?.value;
             string ParentModuleName = "";
             string ParentsParentModuleName = "";
             string ParentsParentsParentModuleName = "";
