@@ -299,7 +299,7 @@ namespace OBNOVO
         private void save_xml()
         {
             // The folder is created on demand, because WriteXml fails if the directory is missing.
-            if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(this.filePath)))
+            if (!String.IsNullOrEmpty(System.IO.Path.GetDirectoryName(this.filePath)) && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(this.filePath)))
             {
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(this.filePath));
             }
