@@ -480,6 +480,7 @@ namespace OBNOVO
 
                         // Configs are appended after settings. CSS-named configs export an empty
                         // default instead of the preset.
+                        if (module.Configs != null)
                         foreach (Config config in module.Configs)
                         {
                             {
@@ -589,6 +590,7 @@ namespace OBNOVO
                             SETTINGS.Add(se);
                         }
 
+                        if (module.Configs != null)
                         foreach (Config config in module.Configs)
                         {
                             {
