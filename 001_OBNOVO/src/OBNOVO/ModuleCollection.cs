@@ -93,14 +93,11 @@ namespace OBNOVO
 		
 		public void												AddRange(IEnumerable<Module> collection)
 		{
+			// Add raises one event per module, so listeners get each added module once.
 			foreach (Module module in collection)
 			{
 				Add(module);
 			}
-			
-			// Add has already raised one event per module, so listeners get each module twice:
-			// once alone and once in this batch event.
-			CollectionChanged?.Invoke(this, new CollectionChangedEventArgs(collection, null));
 		}
 		
 		public Module											FirstOrDefault(Func<Module, bool> predicate)
@@ -583,12 +580,14 @@ namespace OBNOVO
         }
 
         /// <summary>
-        /// Runs a recalculation whenever the address changes, without checking whether static IDs
-        /// are switched on.
+        /// Runs a recalculation when the address changes and static IDs are switched on.
         /// </summary>
         private void HandsetAddress_valueChanged(object sender, Config e)
         {
-            UpdateStaticIDs();
+            if (StaticIDsEnabled)
+            {
+                UpdateStaticIDs();
+            }
         }
 
         private int GetNXHandsetID(Module nxHandset)
