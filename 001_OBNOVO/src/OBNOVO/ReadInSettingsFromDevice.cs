@@ -95,7 +95,7 @@ namespace OBNOVO
                 string[] stringchars = readInBinaryString.Split(new Char[] { ',' });
 
                 //trim values off the end
-                if (stringchars[stringchars.Length - 1] == "")
+                if (stringchars[stringchars.Length - 1].Trim() == "")
                 {
                     Array.Resize(ref stringchars, stringchars.Length - 1);
                 }
@@ -478,6 +478,15 @@ namespace OBNOVO
                 }
 
             }
+            // Conpoint setup runs once, after every block's addressing has been recorded.
+            try
+            {
+                ProcessConpoint(currentObject);
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteLogAsync(ex);
+            }
             // The completion event is raised even when some blocks failed, so listeners cannot use
             // it to tell success apart.
             LoadingEvent(100,100,"Complete",true);
@@ -492,10 +501,9 @@ namespace OBNOVO
             string alteredValue = "";
 
 
-            // The scan is bounded by the absolute index 255, not by the array length. A unit
-            // starting near the end of a short block can read past s and throw, which the caller's
-            // try/catch absorbs.
-            for (int i = unitByteStart; i < 255; i++)
+            // The scan is bounded by the absolute index 255 and by the array length. A unit
+            // with no terminating zero before the block ends gives an empty string.
+            for (int i = unitByteStart; i < 255 && i < s.Length; i++)
             {
                 if(s[i] == 0)
                 {
@@ -634,9 +642,6 @@ namespace OBNOVO
             byte[] sixTeen4 = new byte[4] { 0, 0, 0, 0 };
 
             byte[] alteredbValue = Array.Empty<byte>();
-            // Conpoint setup runs for every block, before the value is decoded, and it can add or
-            // remove entries in mod.Configs.
-            ProcessConpoint(mod);
             switch (settingType)
             {
                 //Int32 - Int32
@@ -1629,7 +1634,8 @@ namespace OBNOVO
         }
         /// <summary>
         /// Returns true if the config appears in either of the two collections paired with its
-        /// type. Types other than producer, producerU32 and producerColour always return false.
+        /// type. Types other than producer, producerU32, producerPwm32, producerOli32 and
+        /// producerColour always return false.
         /// </summary>
         private bool CheckForUsage(Module selected, Config selectedConfig)
         {
@@ -1645,6 +1651,16 @@ namespace OBNOVO
                 found = ProducerU32ListCollection.configList.Any(x => x.ModuleID == selected.ID && x.ConfigID == selectedConfig.ID);
                 foundtype = ConsumerU32ListCollection.configList.Any(x => x.ModuleID == selected.ID && x.ConfigID == selectedConfig.ID);
             }
+            if (selectedConfig.typeEnum == DataTypeEnum.producerPwm32)
+            {
+                found = ProducerPWM32ListCollection.configList.Any(x => x.ModuleID == selected.ID && x.ConfigID == selectedConfig.ID);
+                foundtype = ConsumerPWM32ListCollection.configList.Any(x => x.ModuleID == selected.ID && x.ConfigID == selectedConfig.ID);
+            }
+            if (selectedConfig.typeEnum == DataTypeEnum.producerOli32)
+            {
+                found = ProducerOLI32ListCollection.configList.Any(x => x.ModuleID == selected.ID && x.ConfigID == selectedConfig.ID);
+                foundtype = ConsumerOLI32ListCollection.configList.Any(x => x.ModuleID == selected.ID && x.ConfigID == selectedConfig.ID);
+            }
 
             if (selectedConfig.typeEnum == DataTypeEnum.producerColour)
             {
@@ -1657,8 +1673,8 @@ namespace OBNOVO
 
         private void ProcessConpoint(Module m)
         {
-            // Each call appends the full conpoint list to enumPairs again. Since this runs for
-            // every block, the list grows once per block.
+            // Each call appends the full conpoint list to enumPairs. This runs once per loaded
+            // module, after all of its blocks.
             foreach (var config in m.Settings.Where(x => x.typeEnum == DataTypeEnum.conPoint))
             {
                 config.enumPairs ??= new List<enumPairType>();
@@ -1680,8 +1696,8 @@ namespace OBNOVO
                     config.enumPairs.Add(pair);
                 }
 
-                // Convert.ToInt32 of a null value gives 0. Text that is not a number throws out of
-                // ProcessSettingsBlock.
+                // Convert.ToInt32 of a null value gives 0. Text that is not a number throws, and
+                // the caller logs it.
                 int conPointId = Convert.ToInt32(config.value);
                 var item = Globals.CANLib.conpoints.Find(x => x.ID == conPointId);
 
