@@ -77,12 +77,12 @@ namespace OBNOVO
         }
 
         /// <summary>
-        /// Adds rather than sets the bit, so a word already enabled wraps to disabled.
+        /// Sets the bit, so a word already enabled stays enabled.
         /// </summary>
         public static uint setTimeEnabled(uint time)
         {
             uint tmp = 1;
-            return time + (tmp << 31);
+            return time | (tmp << 31);
         }
 
         public static uint getTimeEnabled(uint time)
