@@ -139,6 +139,8 @@ namespace OBNOVO
             // clear selection - update GUI to improve perceived performance
             if (this.module == module) { return; }
 
+            ClearSettings();
+
             // Detaching from the incoming module's settings first means the += further down leaves
             // exactly one subscription each, even if this module was shown before.
             if (module?.Settings != null)
@@ -246,7 +248,8 @@ namespace OBNOVO
 
                 // update Notes display
 
-                if (notes.TryGetValue(module, out string noteText) && !string.IsNullOrWhiteSpace(noteText))
+                string noteText = null;
+                if (notes != null && notes.TryGetValue(module, out noteText) && !string.IsNullOrWhiteSpace(noteText))
                 {
                     noteTextBox.Text = noteText;
                     noteTextBox.Enabled = true;
@@ -662,6 +665,8 @@ namespace OBNOVO
                     case DataTypeEnum.u8:
                     case DataTypeEnum.msUserLevel:
                         // UInt32.Parse throws on a negative or non-numeric bound.
+                        numSetting.DecimalPlaces = 0;
+                        numSetting.Increment = 1;
                         UInt32 maxValue = UInt32.Parse(Converters.ReturnUsableValueByType(setting.max, setting.type, true));
                         UInt32 minValue = UInt32.Parse(Converters.ReturnUsableValueByType(setting.min, setting.type, true));
                         numSetting.Maximum = (decimal)maxValue;
@@ -673,6 +678,8 @@ namespace OBNOVO
                     case DataTypeEnum.s8:
                     case DataTypeEnum.s16:
                     case DataTypeEnum.s32:
+                        numSetting.DecimalPlaces = 0;
+                        numSetting.Increment = 1;
                         numSetting.Maximum = frmConfigExtensions.ToInt(setting.max, (DataTypeEnum)setting.typeEnum);
                         numSetting.Minimum = frmConfigExtensions.ToInt(setting.min, (DataTypeEnum)setting.typeEnum);
                         (Editors[EditNumber] as NumericUpDown).Select(0, (Editors[EditNumber] as NumericUpDown).Text.Length);
@@ -778,7 +785,7 @@ namespace OBNOVO
                             cboArea.Items.Add(new comboMod() { text = area.FriendlyName, module = area });
                             if (area.FriendlyName == e.Item.SubItems[e.SubItem].Text.ToString())
                             {
-                                sel = j;
+                                sel = j + 1;
                             }
                             j++;
                         }
@@ -807,7 +814,7 @@ namespace OBNOVO
                             cboArea.Items.Add(new comboMod() { text = branelorScreen.FriendlyName, module = branelorScreen });
                             if (branelorScreen.FriendlyName == e.Item.SubItems[e.SubItem].Text.ToString())
                             {
-                                branelor = z;
+                                branelor = z + 1;
                             }
                             z++;
                         }
@@ -1568,6 +1575,7 @@ namespace OBNOVO
         {
             // Runs on every keystroke and on any programmatic Text change, storing under the
             // current module, so module and Notes must already be set.
+            if (Notes == null) { return; }
             Notes[module] = noteTextBox.Text;
             
             if(string.IsNullOrWhiteSpace(noteTextBox.Text))
