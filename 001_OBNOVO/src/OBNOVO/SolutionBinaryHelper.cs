@@ -175,7 +175,7 @@ namespace OBNOVO
             uint size = (uint)ReadPayloadLength(file, index + 1);
             var part = file[index++];
             index += 4;
-            if (file[index] != 255 && size != 1)
+            if (part != 255 || size != 1)
                 return 1;
 
             return file[index];
