@@ -144,6 +144,7 @@ namespace OBNOVO
                 while ((line = jsonres.ReadLine()) != null)
                 {
                     string[] split_line = line.Split('=');
+                    if (split_line.Length < 2) continue;
                     TextAssetEntry tae = new TextAssetEntry() { key = split_line[0].ToString().Trim(), value = split_line[1].ToString().Trim() };
                     if (tae.key.ToUpper().Contains("SYSTEM")) continue;
                     if (tae.key.ToUpper().Contains("DUMMY")) continue;
