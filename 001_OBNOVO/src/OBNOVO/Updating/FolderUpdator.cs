@@ -198,7 +198,7 @@ namespace OBNOVO.Updating
                 {
                     downloadedData += serverFileDownloadedSizes[i];
                 }
-                int percent = (int)((downloadedData * 100) / totalsize);
+                int percent = totalsize > 0 ? (int)((downloadedData * 100) / totalsize) : 0;
                 ProgressHandler?.Invoke(null, new ProgressChangedEventArgs(percent, "Downloading..."));
             };
             for (int i = 0; i < serverManifestItems.Count; i++)
@@ -208,7 +208,15 @@ namespace OBNOVO.Updating
                 dlTasks.Add(DownloadFileAsync(progressHandler, i, fileUrl, file));
             }
 
-            await Task.WhenAll(dlTasks);
+            try
+            {
+                await Task.WhenAll(dlTasks);
+            }
+            catch (Exception ex)
+            {
+                ProgressHandler?.Invoke(null, new ProgressChangedEventArgs(100, "ERROR: " + ex.Message));
+                return null;
+            }
 
             ProgressHandler?.Invoke(null, new ProgressChangedEventArgs(100, "Finishing..."));
 
@@ -255,10 +263,19 @@ namespace OBNOVO.Updating
                 };
                 WebClient wc = new WebClient();
                 wc.DownloadProgressChanged += dt;
+                Exception error = null;
+                bool completed = false;
+                wc.DownloadFileCompleted += (s, args) =>
+                {
+                    error = args.Error;
+                    completed = true;
+                };
                 wc.Encoding = System.Text.Encoding.UTF8;
                 wc.DownloadFileAsync(new Uri(url), file);
-                while (wc.IsBusy)
+                while (wc.IsBusy || !completed)
                     System.Threading.Thread.Sleep(100);
+                if (error != null)
+                    throw error;
             });
             progress?.Invoke(index, new ProgressChangedEventArgs(100, null));
         }
