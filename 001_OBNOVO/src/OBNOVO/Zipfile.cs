@@ -13,9 +13,9 @@ namespace OBNOVO
 
             string zipdir = Globals.getZipDirectory();
             string temppath = Path.GetTempPath();
-            // "hh" gives the 12-hour clock without AM/PM, so morning and evening runs at the same
-            // clock time produce the same name.
-            string zipfilename = serial + "_" + DateTime.Now.ToString("ddMMyyyyhhmmss") + "_" + outputfilename + ".zip";
+            // "HH" gives the 24-hour clock, so morning and evening runs at the same
+            // clock time produce different names.
+            string zipfilename = serial + "_" + DateTime.Now.ToString("ddMMyyyyHHmmss") + "_" + outputfilename + ".zip";
             string zipfilenameandpath = Path.Combine(temppath, zipfilename);
 
             try
