@@ -82,9 +82,12 @@ namespace OBNOVO
             Image img = Screen.Draw();
             // Zoom scales only the drawn image; Location, Size and hit tests stay unzoomed. At
             // zoom 1.5 a 480-wide image is drawn 720 wide.
-            img = screenEditorExtensions.Resize(img, (int)(img.Width * Zoom), (int)(img.Height * Zoom));
+            Image resized = screenEditorExtensions.Resize(img, (int)(img.Width * Zoom), (int)(img.Height * Zoom));
 
-            e.Graphics.DrawImage(img, Screen.Location.X, Screen.Location.Y); 
+            e.Graphics.DrawImage(resized, Screen.Location.X, Screen.Location.Y); 
+            if (!ReferenceEquals(resized, img))
+                resized.Dispose();
+            img.Dispose();
         }
         
         /// <summary>
