@@ -373,7 +373,7 @@ namespace OBNOVO
                                                 // for the existing child. It is never placed in the
                                                 // tree itself.
                                                 var clone = childrenmodsnew[l].CloneToModule(modules, true);
-                                                var itemmodport = modules.Where(x => x.ID == item.id).FirstOrDefault();
+                                                var itemmodport = modules.Where(x => x.ID == childrenmodsnew[l].id).FirstOrDefault();
                                                 if (itemmodport != null)
                                                 {
                                                     var conexs = GetModuleConnections(itemmodport);
@@ -382,7 +382,7 @@ namespace OBNOVO
                                                         var producer = conex.producer;
                                                         var consumer = conex.consumer;
 
-                                                        var config = clone.Configs?.Where(x => x.ID == consumer.ID).FirstOrDefault();
+                                                        var config = node.Configs?.Where(x => x.ID == consumer.ID).FirstOrDefault();
                                                         if (config != null)
                                                         {
                                                             AddConnectionToConsumer(producer, config, false);
