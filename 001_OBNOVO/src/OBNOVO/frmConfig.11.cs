@@ -388,9 +388,12 @@ namespace OBNOVO
                     {
                         Config config = enumerator.Current;
                         Config match = newModule.Configs.Where(x => x.ID == config.ID).FirstOrDefault();
-                        match.value = config.value;
-                        match.bValue = config.bValue;
-                        match.valueObject = config.valueObject;
+                        if (match != null)
+                        {
+                            match.value = config.value;
+                            match.bValue = config.bValue;
+                            match.valueObject = config.valueObject;
+                        }
                         // After copying the values, the definition's Config is replaced by the
                         // pasted Config object itself, and pasted configs with unknown IDs are
                         // appended.
@@ -412,9 +415,12 @@ namespace OBNOVO
                     {
                         Config config = enumerator.Current;
                         Config match = newModule.Settings.Where(x => x.ID == config.ID).FirstOrDefault();
-                        match.value = config.value;
-                        match.bValue = config.bValue;
-                        match.valueObject = config.valueObject;
+                        if (match != null)
+                        {
+                            match.value = config.value;
+                            match.bValue = config.bValue;
+                            match.valueObject = config.valueObject;
+                        }
                         var index = newModule.Settings.FindIndex(x => x.ID == config.ID);
                         if (index != -1)
                         {
