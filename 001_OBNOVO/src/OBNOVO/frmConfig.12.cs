@@ -368,6 +368,10 @@ namespace OBNOVO
                             to.Settings[idx].valueChanged += this.settingsViewUserControl.setting_valueChanged;
                         }
                     }
+
+                    // Make sure the handler is attached exactly once after all properties are processed.
+                    to.Settings[idx].valueChanged -= this.settingsViewUserControl.setting_valueChanged;
+                    to.Settings[idx].valueChanged += this.settingsViewUserControl.setting_valueChanged;
                 }
             }
         }
@@ -435,8 +439,8 @@ namespace OBNOVO
                     byte[] result = getByteArrayFromFile(fileName, ApplicationSettingsHelper.SoftwareProductTarget == SoftwareProductTargets.WDC);
 
                     // The last two bytes of the file are left out of the displayed CRC; a file
-                    // shorter than two bytes throws here before the empty check below.
-                    byte[] dataBytes = new byte[result.Length - 2];
+                    // shorter than two bytes gives an empty data block here.
+                    byte[] dataBytes = new byte[Math.Max(result.Length - 2, 0)];
                     System.Array.Copy(result, 0, dataBytes, 0, dataBytes.Length);
                     uint dataCrc = BitConverter.ToUInt16(CalcCRC(dataBytes), 0);
                     dataBytes = null;
