@@ -522,6 +522,7 @@ namespace OBNOVO
 								modules[index] = mod;
 
                                 Module slaveModule = modules.FirstOrDefault(x => x.hardwareIndex == slaveIndex.slaveHardwareIndex && x.moduleType == mod.moduleType);
+                                slaveModule.IsEnabled = true;
                                 // The slave's node is re-added at the end of the master's parent
                                 // node, not at its earlier position.
                                 mod.TreeNode.Parent.Nodes.Add(slaveModule.TreeNode);
@@ -700,7 +701,7 @@ namespace OBNOVO
                 // Each lamp takes three consecutive outputs, so hardwareIndex / 3 picks the lamp
                 // and hardwareIndex % 3 picks its position in Order. This block reads the left
                 // half of the field, counted from its right end.
-                if (output.hardwareIndex < LowerStopStateRemap * 3)
+                if (output.hardwareIndex < 15)
                 {
                     string StringToUse = SplitLampsString[LowerStopStateRemap].Substring(0, SplitLampsString[LowerStopStateRemap].Length / 2);
                     int index = output.hardwareIndex / 3;
@@ -719,7 +720,7 @@ namespace OBNOVO
                                 ++index;
                             }
                             ++stringToAddFrom;
-                        } while (stringToAddFrom < index);
+                        } while (stringToAddFrom <= index && stringToAddFrom < StringToUse.Length);
 
                     }
                     if (index >= StringToUse.Length)
@@ -766,7 +767,7 @@ namespace OBNOVO
                 int hardwareIndexFromFront = output.hardwareIndex - 30;
                 int LightType = 0;
                 string[] Order = null;
-                if (hardwareIndexFromFront < LowerStopStateRemap * 3)
+                if (hardwareIndexFromFront < 15)
                 {
                     string StringToUse = SplitLampsString[LowerStopStateRemap].Substring(SplitLampsString[LowerStopStateRemap].Length / 2);
                     int index = hardwareIndexFromFront / 3;
@@ -781,7 +782,7 @@ namespace OBNOVO
                                 ++index;
                             }
                             ++stringToAddFrom;
-                        } while (stringToAddFrom < index);
+                        } while (stringToAddFrom <= index && stringToAddFrom < StringToUse.Length);
 
                     }
                     if (index >= StringToUse.Length)
@@ -842,7 +843,7 @@ namespace OBNOVO
                                 ++index;
                             }
                             ++stringToAddFrom;
-                        } while (stringToAddFrom < index);
+                        } while (stringToAddFrom <= index && stringToAddFrom < StringToUse.Length);
 
                     }
                     if (index >= StringToUse.Length)
@@ -897,7 +898,7 @@ namespace OBNOVO
                                 ++index;
                             }
                             ++stringToAddFrom;
-                        } while (stringToAddFrom < index);
+                        } while (stringToAddFrom <= index && stringToAddFrom < StringToUse.Length);
 
                     }
                     if (index >= StringToUse.Length)
