@@ -442,10 +442,12 @@ namespace OBNOVO
 
         private void DoSaveXml(string filename)
         {
-            // A failed XML export returns 0, so ConfigCRC becomes 0 while saved is still set to
-            // true here.
+            // A failed XML export returns 0, so ConfigCRC becomes 0 and the form is not marked
+            // as saved.
             uint CRC = RunTheXmlExport(filename);
             ConfigCRC = CRC;
+            if (CRC == 0)
+                return;
             saved = true;
             FileOpened = true;
         }
