@@ -347,7 +347,12 @@ if (error.Length > 0)
                     string filePath = Path.Combine(Globals.getTempDir(), guidString + ".wcf");
 
                     MessageBox.Show("Line 9163: saving to " + filePath);
+                    string keptFileName = fileName;
                     var tmcrc = RunTheExport(filePath);
+                    // RunTheExport records the temp file as this configuration's file and marks it
+                    // saved; the user declined saving, so both are put back.
+                    fileName = keptFileName;
+                    saved = false;
                     // In the unsaved path the CRC comes from the temporary export, so it matches
                     // the bytes that will be written.
                     ConfigCRC = tmcrc;
@@ -364,7 +369,7 @@ if (error.Length > 0)
             if (saved || (deleteFile == true))
             {
                 // We need to export and save the configuration first before calculating the flash CRC
-                if (ConfigCRC == 0)
+                if (ConfigCRC == 0 && !deleteFile)
                 {
                     Save();
                 }
@@ -375,7 +380,10 @@ if (error.Length > 0)
                     return;
                 }
 
-                Save();
+                if (!deleteFile)
+                {
+                    Save();
+                }
                 // An empty file name means no configuration is open, so the user gets an error
                 // instead of a write.
                 if (fileToWrite.Length > 0)
