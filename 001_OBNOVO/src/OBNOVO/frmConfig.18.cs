@@ -282,6 +282,7 @@ namespace OBNOVO
                     // when the same order was already recorded. Ports are compared as raw setting
                     // strings, without trimming or case folding.
                     if (!conflicts.Any(c => c.Item1 == item.FriendlyName && c.Item2 == checkItem.FriendlyName) &&
+                        currentCanPort != null && compareCanPort != null &&
                         currentCanPort.value == compareCanPort.value)
                     {
                         var warningItem = new ListViewItem("CAN Conflict");
