@@ -186,6 +186,7 @@ namespace OBNOVO
 
             // Horizontal devices stand upright and reserve room at the bottom for the stand
             float standReserve = 0f;
+            bool panelTurned = false;
             if (treatAsHorizontal)
             {
                 // A landscape frame is turned upright. The panel's w and h swap with it, so the
@@ -198,6 +199,7 @@ namespace OBNOVO
                     int swapPanel = w;
                     w = h;
                     h = swapPanel;
+                    panelTurned = true;
                 }
                 standReserve = 0.06f;
                 // The height is enlarged so the content fills 94% of it and the bottom 6% is left
@@ -864,7 +866,7 @@ namespace OBNOVO
                 {
                     // Button positions get the same turn as the screen inside the trimmed panel.
                     // For example, rotation 1 with panel height 300, rawY 50 and bH 40 gives rX
-                    // 210. Devices drawn horizontally are never turned.
+                    // 210. Devices drawn horizontally are turned only when their frame is stood upright.
                     switch(rotation)
                     {
                         case 1:
@@ -884,6 +886,13 @@ namespace OBNOVO
                             rY = handsetScreenH - rawY - bH;
                             break;
                     }
+                }
+                else if (panelTurned)
+                {
+                    rX = handsetScreenH - rawY - bH;
+                    rY = rawX;
+                    renderW = bH;
+                    renderH = bW;
                 }
 
                 int bX = (int)(controlAreaX + rX * scale);
