@@ -403,7 +403,8 @@ namespace OBNOVO
                     {
                         string temp = Path.GetFileNameWithoutExtension(file);
                         // Splash files are named "SPLSH<number>_<suffix>". A file name without an
-                        // underscore makes IndexOf return -1, and Substring then throws.
+                        // underscore is skipped.
+                        if (temp.IndexOf('_') < 0) continue;
                         string Prefix = temp.Substring(0, temp.IndexOf('_'));
                         string Suffix = temp.Substring(temp.IndexOf('_') + 1);
                         // The first file whose suffix appears anywhere in the new name wins, so a

@@ -355,19 +355,22 @@ namespace OBNOVO
                 string fileName = Path.GetFileNameWithoutExtension(images[i]);
 
                 char[] numbers = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
-                // The file name must start with letters followed by digits; IndexOfAny returns -1
-                // when there is no digit, and Substring then throws, which aborts the whole pass
-                // and the constructor that calls it.
-                string type = fileName.Substring(0, fileName.IndexOfAny(numbers));
+                // The file name must start with letters followed by digits; a name with no digit
+                // is skipped.
+                int digitIndex = fileName.IndexOfAny(numbers);
+                int underscoreIndex = fileName.IndexOf('_');
+                if (digitIndex < 0 || underscoreIndex < digitIndex) continue;
+                string type = fileName.Substring(0, digitIndex);
                 // The id is the digits between the type prefix and the first underscore. For
                 // "SPLSH1234_x" the type is "SPLSH" and the id is "1234". A name with no
-                // underscore gives a negative length and throws.
-                string id = fileName.Substring(type.Length, fileName.IndexOf('_') - (type.Length));
+                // underscore after the digits is skipped.
+                string id = fileName.Substring(type.Length, underscoreIndex - (type.Length));
 
 
-                // Convert.ToUInt32 throws on an empty or non-numeric id, so one oddly named jpg
-                // stops every later file from being checked.
-                if (type == "SPLSH" && Convert.ToUInt32(id) < 9000) //Remove bad splash screens
+                // An empty or non-numeric id is left alone, so one oddly named jpg does not
+                // stop later files from being checked.
+                uint idValue;
+                if (type == "SPLSH" && uint.TryParse(id, out idValue) && idValue < 9000) //Remove bad splash screens
                 {
                     File.Delete(images[i]);
                 }
