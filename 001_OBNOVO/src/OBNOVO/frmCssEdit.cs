@@ -88,15 +88,15 @@ namespace OBNOVO
             {
 
              int index = Convert.ToInt32(v.Text);
+             bool isCustom = v.SubItems[1].Text == "Custom";
 
-                if (index == ConfigMenuIndex)
+                if (index == ConfigMenuIndex && isCustom == (cInBinary == "0x63"))
                 {
                     v.Selected = true;
                     CurrentSelected = v;
 
-                    // Rows with index 0 or below get the custom-template explanation instead of a
-                    // file preview.
-                    if (index > 0)
+                    // Custom rows get the custom-template explanation instead of a file preview.
+                    if (!isCustom)
                     {
                         string fileName = GetCSS(CurrentSelected.Tag.ToString());
                         StyleControl(fileName);
@@ -216,6 +216,11 @@ namespace OBNOVO
             // Encoding is "0x" plus a two-character kind plus a four-digit index: "74" marks a
             // built-in template and "63" a custom one. Built-in row 7 saves as "0x740007". Load
             // reads the index back from characters 4 to 7.
+            if (CurrentSelected.SubItems.Count < 2)
+            {
+                MessageBox.Show("Please select a template.");
+                return;
+            }
             string fLen = "0x";
             if (CurrentSelected.SubItems[1].Text == "Custom")
             {
@@ -256,9 +261,9 @@ namespace OBNOVO
 
             if(fTN.ShowDialog() == DialogResult.OK)
             {
-                // The new row's index is the row count before it is added.
-                ListViewItem item = lvwTemplate.Items.Add(lvwTemplate.Items.Count.ToString());
-                item.SubItems.Add(fTN.cssName);
+                // The new row's index is one more than the row count before it is added.
+                ListViewItem item = lvwTemplate.Items.Add((lvwTemplate.Items.Count + 1).ToString());
+                item.SubItems.Add("Custom");
                 item.Selected = true;
                 CurrentSelected = item;
             }
