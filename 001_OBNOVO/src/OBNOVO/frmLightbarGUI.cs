@@ -128,7 +128,7 @@ namespace OBNOVO
         }
 
         /// <summary>
-        /// Duplicates through AddOF_Click, which prompts for a name, and then moves Selvavex LED
+        /// Duplicates through AddOF_Click, which prompts for a name, and then copies Selvavex LED
         /// assignments onto the copy. If the prompt is cancelled no module is added, newModule
         /// stays null and no assignments are touched.
         /// </summary>
@@ -198,26 +198,15 @@ namespace OBNOVO
                 if (opfSetting?.valueObject is not globalOPFuncIDChanType opfChanType)
                     continue;
 
-                // Create a new array with updated references
-                var newGroupModChans = opfChanType.GroupModChans.Select(x =>
-                    x.module == sourceOF 
-                        ? new globalOPFuncIDChanType.opFuncModChan { module = newOF, channel = x.channel }
-                        : x
+                // Create a new array with added references
+                var newGroupModChans = opfChanType.GroupModChans.Concat(opfChanType.GroupModChans
+                    .Where(x => x.module == sourceOF)
+                    .Select(x => new globalOPFuncIDChanType.opFuncModChan { module = newOF, channel = x.channel })
                 ).ToArray();
 
                 // Check if any changes were made
-                bool changed = false;
-                // Select keeps length and order, so index i in both arrays refers to the same
-                // entry. The loop finds out whether any entry referenced sourceOF.
-                for (int i = 0; i < opfChanType.GroupModChans.Length; i++)
-                {
-                    if (opfChanType.GroupModChans[i].module != newGroupModChans[i].module ||
-                        opfChanType.GroupModChans[i].channel != newGroupModChans[i].channel)
-                    {
-                        changed = true;
-                        break;
-                    }
-                }
+                // The array grows only when an entry referenced sourceOF.
+                bool changed = newGroupModChans.Length != opfChanType.GroupModChans.Length;
 
                 // Update the setting if changed
                 if (changed)
@@ -991,7 +980,7 @@ namespace OBNOVO
 
                 if (System.IO.File.Exists(jsonFile))
                 {
-                    using (System.IO.FileStream openStream = System.IO.File.Open(jsonFile, System.IO.FileMode.Open))
+                    using (System.IO.FileStream openStream = System.IO.File.OpenRead(jsonFile))
                     {
                         deserializedCollection = System.Text.Json.JsonSerializer.Deserialize(openStream, typeof(PreconfiguredGlobalOutputFunctionCollection)) as PreconfiguredGlobalOutputFunctionCollection;
                     }
