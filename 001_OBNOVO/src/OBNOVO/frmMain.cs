@@ -182,7 +182,7 @@ namespace OBNOVO
                 selectedUserLevelItem = item;
 
                 int tmp = Int32.Parse(item.Tag.ToString());
-                
+                Globals.selUserLevel = (UserLevels)tmp;
                 childForm.reloadSettingsView();
             }
 
@@ -599,6 +599,7 @@ namespace OBNOVO
                     else if (confirm == System.Windows.Forms.DialogResult.Yes)
                     {
                         childForm.Save();
+                        openFile();
                     }
                     else{
                         openFile();
@@ -1328,6 +1329,8 @@ namespace OBNOVO
 
         public bool GetUpdate(DownloadProgressChangedEventHandler ProgressHandler, string url, string destinationFile)
         {
+            bool failed = false;
+            using (ManualResetEventSlim done = new ManualResetEventSlim(false))
             using (WebClient client = new WebClient())
             {
                 client.QueryString.Add("file", @destinationFile);
@@ -1335,17 +1338,20 @@ namespace OBNOVO
                 client.DownloadProgressChanged += ProgressHandler;
                 client.Encoding = System.Text.Encoding.UTF8;
 
+                client.DownloadFileCompleted += (s, ev) =>
+                {
+                    failed = ev.Error != null || ev.Cancelled;
+                    done.Set();
+                    if (!failed)
+                        Completed(s, ev);
+                };
                 client.DownloadFileAsync(new Uri(url), destinationFile);
                 client.DownloadProgressChanged += ProgressHandler;
-                client.DownloadFileCompleted += new AsyncCompletedEventHandler(Completed);
 
 
-                while (client.IsBusy)
-                {
-                    Thread.Sleep(1);
-                }
+                done.Wait();
             }
-            return true;
+            return !failed;
         }
 
         private void Completed(object sender, AsyncCompletedEventArgs asyncCompletedEventArgs)
