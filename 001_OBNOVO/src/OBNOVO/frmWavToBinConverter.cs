@@ -248,6 +248,9 @@ namespace OBNOVO
             int errorCount = 0;
             List<string> errors = new List<string>();
 
+            btnSelectFiles.Enabled = false;
+            btnConvert.Enabled = false;
+
             foreach (var inputFile in selectedFiles)
             {
                 try
@@ -276,6 +279,9 @@ namespace OBNOVO
                 progressBar.Value++;
                 Application.DoEvents();
             }
+
+            btnSelectFiles.Enabled = true;
+            btnConvert.Enabled = selectedFiles.Count > 0;
 
             lblStatus.Text = $"Complete: {successCount} converted, {errorCount} failed.";
 
