@@ -83,18 +83,26 @@ namespace OBNOVO
                 e.Handled = true;
                 e.SuppressKeyPress = true;
             }
-            if (e.Control && e.KeyCode == Keys.C)
+            if (e.Control && (e.KeyCode == Keys.C || e.KeyCode == Keys.X) && !IsTextInputFocused())
             {
                 CopySelectedButton();
                 e.Handled = true;
                 e.SuppressKeyPress = true;
             }
-            if (e.Control && (e.KeyCode == Keys.V || e.KeyCode == Keys.X))
+            if (e.Control && e.KeyCode == Keys.V && !IsTextInputFocused())
             {
                 PasteToSelectedButton();
                 e.Handled = true;
                 e.SuppressKeyPress = true;
             }
+        }
+
+        private bool IsTextInputFocused()
+        {
+            Control c = ActiveControl;
+            while (c is ContainerControl cc && cc.ActiveControl != null)
+                c = cc.ActiveControl;
+            return c is TextBoxBase || c is ComboBox;
         }
 
         private void CopySelectedButton()
