@@ -205,8 +205,8 @@ namespace Standby
         #region Drawing  
 
         /// <summary>
-        /// Yields one path for each parsable symbol id, so the result holds zero, one or two
-        /// entries.
+        /// Yields one path for each parsable symbol id that has an icon entry, so the result holds
+        /// zero, one or two entries.
         /// </summary>
         private static void GetImagePaths(StandbyButtonObjects.ButtonObjectJSON buttonObject, bool active, out string[] imagePaths)
         {
@@ -251,13 +251,12 @@ namespace Standby
                 if (icon != null)
                 {
                     string path = Path.Combine(OBNOVO.Globals.GetApplicationDirectory(), OBNOVO.Globals.GetFilesDirectoryPath(), "Standby T4", "Item Types", "Button Objects", "Icons", icon.name);
-                    // Ids with no icon entry leave a null slot in the array, which Draw passes
-                    // unchanged to SvgDocument.Open.
+                    // Ids with no icon entry leave a null slot, which is dropped below.
                     paths[i] = path;
                 }
             }
 
-            imagePaths = paths;
+            imagePaths = paths.Where(p => p != null).ToArray();
         }
 
         private static void FillRoundedRectangle(Graphics graphics, Brush brush, Rectangle bounds, int cornerRadius)
