@@ -195,9 +195,9 @@ namespace branelorSupportReport
                                     pdfTab.AddCell("");
                                 }
                                 long stamp = item.Functions[i].Stamp;
-                                // A stamp of 0 means no date is recorded and leaves the date cell
-                                // blank; any other value is read as DateTime ticks.
-                                if (stamp != 0)
+                                // A stamp of 0 or below means no date is recorded and leaves the
+                                // date cell blank; any positive value is read as DateTime ticks.
+                                if (stamp > 0)
                                 {
                                     DateTime dateTime = new DateTime(stamp);
                                     pdfTab.AddCell(new iTextSharp.text.Phrase(dateTime.ToString("dd MMM yyyy"), DateFont));
@@ -542,7 +542,7 @@ namespace branelorSupportReport
                                     pdfTab.AddCell("");
                                 }
                                 long stamp = item.Functions[i].Stamp;
-                                if (stamp != 0)
+                                if (stamp > 0)
                                 {
                                     DateTime dateTime = new DateTime(stamp);
                                     pdfTab.AddCell(new iTextSharp.text.Phrase(dateTime.ToString("dd MMM yyyy"), DateFont));
