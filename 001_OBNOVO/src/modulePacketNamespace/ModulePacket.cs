@@ -51,10 +51,22 @@ namespace modulePacketNamespace
                 return null;
             byte[] bufferToAddTo = new byte[edata.Length - 8];
             Array.Copy(edata, 5, bufferToAddTo, 0, bufferToAddTo.Length);
-            // The offset grows by the frame length only, so repeated calls walk back-to-back
+            // The offset moves past the end of the found frame, so repeated calls walk successive
             // frames.
-            offset += edata.Length;
+            offset = IndexOfFrame(data, edata, offset) + edata.Length;
             return bufferToAddTo;
+        }
+        private static int IndexOfFrame(byte[] data, byte[] frame, int offset)
+        {
+            for (int i = offset; i + frame.Length <= data.Length; ++i)
+            {
+                int j = 0;
+                while (j < frame.Length && data[i + j] == frame[j])
+                    ++j;
+                if (j == frame.Length)
+                    return i;
+            }
+            return offset;
         }
         
 
@@ -99,7 +111,7 @@ namespace modulePacketNamespace
                             {
                                 tempCRC8 = xor_ccitt_update(tempCRC8, data[i1 + i2]);
                             }
-                            if (tempCRC8 == 0x00)
+                            if (tempCRC8 == 0x00 && (data[i1 + 1] + (data[i1 + 2] << 8) + (data[i1 + 3] << 16)) >= 8)
                             {
                                 STXfound = true;
                                 // The length is 24-bit little-endian. Bytes 0x0A 0x00 0x00 give
