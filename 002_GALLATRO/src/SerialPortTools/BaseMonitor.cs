@@ -54,17 +54,10 @@ namespace SerialPortTools
                     // Set only after both watchers have started.
                     isRunning = true;
                 }
-                catch (ManagementException)
+                catch (Exception ex) when (ex is ManagementException || ex is NotImplementedException)
                 {
-                    while (true)
-                    {
-                        continue;
-                    }
-                }
-                catch (NotImplementedException)
-                {
-                    // No WMI (Mono): the timer polls once a second instead, and each monitor
-                    // diffs the port list it gets.
+                    // No WMI (Mono), or its watchers failed to start: the timer polls once a second
+                    // instead, and each monitor diffs the port list it gets.
                     ArrRemTimer = new System.Timers.Timer(1000);
                     ArrRemTimer.Elapsed += new ElapsedEventHandler(ArrivedRemovedTimerHandler);
                     ArrRemTimer.Start();
