@@ -14,6 +14,7 @@ namespace SerialPortTools
     public class GALLATROSerialPort : ImprovedSerialPort
     {
         private Thread PacketSearcherThread = null;
+        private readonly object SearchLock = new object();
 
         public event EventHandler<GALLATROPacketEventArgs> GALLATROPacketReceived;
         private byte tx_frame = 0;
@@ -70,11 +71,12 @@ namespace SerialPortTools
 
                     // The searcher thread ends itself after about a second without data, so a new
                     // one is started whenever none is running.
-                    if (!(PacketSearcherThread?.IsAlive == true))
-                    {
-                        PacketSearcherThread = new Thread(GALLATRO_Packet_Search);
-                        PacketSearcherThread.Start();
-                    }
+                    lock (SearchLock)
+                        if (!(PacketSearcherThread?.IsAlive == true))
+                        {
+                            PacketSearcherThread = new Thread(GALLATRO_Packet_Search);
+                            PacketSearcherThread.Start();
+                        }
 
                     rxData.Add(c);
 
@@ -222,7 +224,16 @@ namespace SerialPortTools
                 else
                 {
                     if ((uint)(Environment.TickCount - timeout) > ThreadTimeout)
-                        ContinueSearching = false;
+                    {
+                        // Under the lock, so bytes queued meanwhile either keep this search going
+                        // or start a new one.
+                        lock (SearchLock)
+                            if (this.rx_data.Count <= 5)
+                            {
+                                ContinueSearching = false;
+                                PacketSearcherThread = null;
+                            }
+                    }
                     else
                         Thread.Sleep(1);
                 }

@@ -72,6 +72,9 @@ namespace SerialPortTools
         public override event EventHandler<SerialDataEventArgs>? DataReceived;
         public event EventHandler<ErrorEventArgs>? ErrorOccurred;
         private Thread PacketSearcherThread;
+        private readonly object SearchLock = new object();
+        private bool SearcherRunning;
+        private bool SearchPending;
 
         const uint ThreadTimeout = 1000;
 
@@ -105,10 +108,15 @@ namespace SerialPortTools
                 {
                     byte data = (byte)SerialPort.ReadByte();
                     rx_data.Enqueue(data);
-                    if (PacketSearcherThread?.IsAlive != true)
+                    lock (SearchLock)
                     {
-                        PacketSearcherThread = new Thread(IMS_Packet_Search);
-                        PacketSearcherThread.Start();
+                        if (!SearcherRunning)
+                        {
+                            PacketSearcherThread = new Thread(PacketSearchLoop);
+                            PacketSearcherThread.Start();
+                            SearcherRunning = true;
+                        }
+                        else SearchPending = true;
                     }
                     fulldata.Add(data);
                     if (fulldata.Count > 1000)
@@ -140,6 +148,21 @@ namespace SerialPortTools
         {
             try { DataReceived?.Invoke(this, new SerialDataEventArgs(data)); }
             catch (Exception ex) { ErrorOccurred?.Invoke(this, new ErrorEventArgs(ex.Message, 1, ex)); }
+        }
+
+        private void PacketSearchLoop()
+        {
+            do { IMS_Packet_Search(); } while (ContinueSearch());
+        }
+
+        private bool ContinueSearch()
+        {
+            lock (SearchLock)
+            {
+                if (SearchPending) { SearchPending = false; return true; }
+                SearcherRunning = false;
+                return false;
+            }
         }
 
         /// <summary>
@@ -233,7 +256,7 @@ namespace SerialPortTools
                                         }
                                         IMSPacketReceviedCall(data);
 
-                                        for (int i = 0; i < rx_length; i++) rx_data.TryDequeue(out temp);
+                                        for (int i = 0; i < (rx_length + 8 + 3); i++) rx_data.TryDequeue(out temp);
 
                                         rx_stage = 0;
                                     }
