@@ -140,7 +140,10 @@ namespace SerialPortTools
             {
                 _PortsChanged += value;
                 if (SerialMonitor != null)
-                    SerialMonitor.PortsChanged += new EventHandler<PortsChangedArgs>((sender, e)=> { _PortsChanged?.Invoke(sender,e); });
+                {
+                    SerialMonitor.PortsChanged -= ForwardPortsChanged;
+                    SerialMonitor.PortsChanged += ForwardPortsChanged;
+                }
             }
             remove
             {
@@ -271,6 +274,11 @@ namespace SerialPortTools
         private void SerialMonitor_PortsChanged(object sender, PortsChangedArgs e)
         {
             UpdateConnectionState();
+        }
+
+        private void ForwardPortsChanged(object sender, PortsChangedArgs e)
+        {
+            _PortsChanged?.Invoke(sender, e);
         }
 
         /// <summary>
