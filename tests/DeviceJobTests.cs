@@ -2,6 +2,7 @@ using System;
 using Version = DeviceComms.Device.Version;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
@@ -131,6 +132,36 @@ namespace OBNOVO.Tests
             Assert.Equal(config, device.ConfigFile.ConfigData);
             Assert.True(device.ConfigFile.IsChecksumValid);
             Assert.Equal("Test rig", device.ConfigFile.ConfigName);
+        }
+
+        // A device application older than 0.122 has no file listing, so Read Configuration finds
+        // no configuration; the read still completes and the device takes the next operation.
+        [Fact]
+        public void AnOldDevicesConfigurationReadCompletesAndTheNextOperationIsAccepted()
+        {
+            Connect();
+            device.DeviceInfo.Application = new Firmware(device.DeviceInfo.Application.ProductCode, new Version(0, 100), null);
+            Assert.True(device.ReadConfigFile(serialPort));
+            Assert.NotEqual(GALLATRODevice.PassFail.FAIL, Complete(GALLATRODevice.Operation.ReadConfigFile).PassFail);
+            Assert.True(device.ReadConfigFile(serialPort));
+            Complete(GALLATRODevice.Operation.ReadConfigFile);
+        }
+
+        // A job whose worker throws (here a progress display failing on the first step) is
+        // reported as failed with the error's message, and the device takes the next operation.
+        [Fact]
+        public void AJobWhoseWorkerThrowsFailsAndTheNextOperationIsAccepted()
+        {
+            Connect();
+            ProgressChangedEventHandler failingDisplay = (s, e) => { if (e.UserState as string == "Get device information...") throw new InvalidOperationException("display gone"); };
+            device.OverallProgressChanged += failingDisplay;
+            Assert.True(device.ReadConfigFile(serialPort));
+            var failed = Complete(GALLATRODevice.Operation.ReadConfigFile);
+            Assert.Equal(GALLATRODevice.PassFail.FAIL, failed.PassFail);
+            Assert.Equal("display gone", failed.Information);
+            device.OverallProgressChanged -= failingDisplay;
+            Assert.True(device.ReadConfigFile(serialPort));
+            Assert.NotEqual(GALLATRODevice.PassFail.FAIL, Complete(GALLATRODevice.Operation.ReadConfigFile).PassFail);
         }
 
         // The Upload/Download tab as frmConfig runs it: the port picked from its list, Write

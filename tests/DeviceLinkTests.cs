@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using DeviceComms.Structures;
 using modulePacketNamespace;
@@ -41,6 +42,21 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void ModulePacketsAfterJunkAreWalkedInTurnAndAZeroLengthFrameIsNone()
+        {
+            byte[] first = ModulePacket.EncodeModulePacket(new byte[] { 0, 1, 2 });
+            byte[] second = ModulePacket.EncodeModulePacket(new byte[] { 6, 7 });
+            byte[] stream = Enumerable.Repeat((byte)0x55, 12).Concat(first).Concat(second).ToArray();
+
+            int offset = 0;
+            Assert.Equal(new byte[] { 0, 1, 2 }, ModulePacket.FindNextModuleData(stream, ref offset));
+            Assert.Equal(new byte[] { 6, 7 }, ModulePacket.FindNextModuleData(stream, ref offset));
+            Assert.Null(ModulePacket.FindNextModuleData(stream, ref offset));
+
+            Assert.Null(ModulePacket.FindNextEncodedModuleData(new byte[] { 2, 0, 0, 0, 0, 0x55 }, 0));
+        }
+
+        [Fact]
         public void GallatroFileRoundTripsInBothVersionsAndRefusesABadChecksum()
         {
             byte[] data = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
@@ -56,6 +72,36 @@ namespace OBNOVO.Tests
             byte[] bad = new GALLATROFile(data, GALLATROFile.TypeEnum.DeviceConfig).Encode();
             bad[1] ^= 0xFF;
             Assert.Throws<ArgumentException>(() => GALLATROFile.Decode(bad));
+        }
+
+        // An image in the layout DeviceJobTests.Image writes, for BRANELOR8: the application's
+        // information block, a second one naming its secondary bootloader (product at the boot
+        // offsets), then the data lines.
+        static string Image(params string[] lines)
+        {
+            byte[] time = System.Text.Encoding.ASCII.GetBytes("12:00:00Dec 14 2025\n");
+            string path = Path.Combine(Path.GetTempPath(), "BRANELOR8.ehex");
+            File.WriteAllBytes(path, eHexConst.AppMagic.Concat(new byte[] { 3, 0, (byte)eHexConst.prod.BRANELOR_8_APP, 0, 0, 1, 2, 0, 0 }).Concat(time)
+                .Concat(eHexConst.AppMagic).Concat(new byte[] { 3, 0, 0, 0, (byte)eHexConst.prod.BRANELOR_8_SECBOOT, 1, 0, 0, 0 }).Concat(time)
+                .Concat(System.Text.Encoding.ASCII.GetBytes(string.Join("\n", lines) + "\n")).ToArray());
+            return path;
+        }
+
+        // The secondary bootloader runs from 0x4000 and the application from 0x7000.
+        [Fact]
+        public void FirmwareWithASecondaryBootloaderKeepsTheApplicationSectorToItsOwnData()
+        {
+            var firmware = new FirmwareFile(Image("[E] [0x00004000] 01 02 03 04", "[E] [0x00007000] 05 06 07 08"));
+            var sector = Assert.Single(firmware.ApplicationData);
+            Assert.Equal(0x7000u, sector.Address);
+            Assert.Equal(new byte[] { 5, 6, 7, 8 }, sector.Data);
+        }
+
+        [Fact]
+        public void FirmwareOfMoreSectorsThanTheHeaderTableHoldsIsRefused()
+        {
+            string path = Image(Enumerable.Range(0, 9).Select(i => $"[E] [0x{0x7100 + i * 0x100:X8}] 01 02").ToArray());
+            Assert.Throws<InvalidDataException>(() => new FirmwareFile(path));
         }
 
         [Fact]

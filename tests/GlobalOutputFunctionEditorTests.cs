@@ -135,6 +135,36 @@ namespace OBNOVO.Tests
             Assert.Equal((false, true), (litOnA, litOnB));
         });
 
+        [Fact]
+        public void DuplicatedFunctionGetsCopiesOfTheLEDAssignmentsAndTheOriginalKeepsThem() => WithLightbar((config, lightbarNode) =>
+        {
+            Module gof = config.addNodeToDeviceTree(new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(43, 4) }, config.tvDevice.Nodes["GlobalOutputFunctions"]);
+            Config led3 = config.modules.Single(m => m.moduleType == 5 && m.FriendlyName == "LED 3").Settings.Single(s => s.ID == 27);
+            led3.valueObject = new globalOPFuncIDChanType(new[] { new globalOPFuncIDChanType.opFuncModChan { module = gof, channel = 1 } });
+            var namePrompt = new System.Windows.Forms.Timer { Interval = 100 };
+            // The Duplicate item's prompt: type a name and press OK.
+            namePrompt.Tick += (s, e) =>
+            {
+                Form prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Set Name" && f.Visible);
+                if (prompt == null) return;
+                prompt.Controls.OfType<TextBox>().Single().Text = "Rear";
+                prompt.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+            };
+            namePrompt.Start();
+            bool duplicating = false;
+            OpenEditor(config, lightbarNode, editor =>
+            {
+                if (duplicating) return true;
+                duplicating = true;
+                editor.ToolStripMenuItem_Duplicate_Click(new TreeNodeToolStripMenuItem { Target = gof.TreeNode, Text = "Duplicate" }, EventArgs.Empty);
+                return false;
+            });
+            namePrompt.Dispose();
+
+            var assigned = ((globalOPFuncIDChanType)led3.valueObject).GroupModChans;
+            Assert.Equal(new[] { gof.FriendlyName + " B", "Rear B" }, assigned.Select(a => a.module.FriendlyName + " " + (char)('A' + a.channel)));
+        });
+
         private static System.Collections.Generic.IEnumerable<Control> Descendants(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
     }
 }

@@ -23,6 +23,8 @@ namespace OBNOVO.Tests
                 "<FLAG Name=\"Speed\" ID=\"0x41\" Unit=\"km/h\" Notes=\"\"/>" +
                 "<CONPOINT Name=\"OBD Port\" MHEID=\"1\" Make=\"0\" Details=\"Pin 6/14\" Binary=\"AQID\">" +
                 $"<FUNCTION ID=\"41\" Name=\"Speed\" Notes=\"!Check\" Stamp=\"{stamp}\"/>" +
+                // A function whose stamp is negative records no date; its date cell stays blank.
+                "<FUNCTION ID=\"42\" Name=\"Brake\" Stamp=\"-1\"/>" +
                 "</CONPOINT></CANLIB>");
             var canlib = new GALLATRO.CANLib.CANLib { CANLibFilePath = profile };
             canlib.ReadXML();
@@ -42,6 +44,11 @@ namespace OBNOVO.Tests
                 {
                     branelorSupportReport.branelorSupport.Report(canlib, "2.161.0.0", "Software Version: 2.161.0.0", null, null);
                     branelorSupportReport.branelorSupport.ReportUpdates(canlib, new DateTime(2026, 3, 1), new DateTime(2026, 4, 30));
+                    // Help › Support Documentation writes the same report from the program's CANLib.
+                    var programs = Globals.CANLib;
+                    Globals.CANLib = canlib;
+                    try { new branelorSupportReport.branelorSupport().Report("2.161.0.0", ""); }
+                    finally { Globals.CANLib = programs; }
                 });
 
                 foreach (string pdf in new[] { support, updates })

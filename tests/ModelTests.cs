@@ -58,6 +58,41 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void BlankLinesInTheDefinitionListAreSkipped()
+        {
+            ShippedDefinitions.New(6, 0, new ModuleCollection());
+            string list = Path.Combine(Globals.GetFilesDirectoryPath(), "json", "jsonres.txt");
+            string shipped = File.ReadAllText(list);
+            try
+            {
+                File.AppendAllText(list, "\r\n\r\n");
+                TextAsset.textAsset.Clear();
+                TextAsset.LoadAssetList();
+                Assert.Equal("Front Panel", TextAsset.GetModuleByModuleTypeAndMode(6, 0).moduleModeName);
+            }
+            finally
+            {
+                // A load that threw leaves its reader open, and Mono refuses to write into an open
+                // file, so the list is written anew.
+                File.Delete(list);
+                File.WriteAllText(list, shipped);
+            }
+        }
+
+        [Fact]
+        public void HandsetTriggerIdChangeKeepsModuleIdsWithStaticIdsOff()
+        {
+            var modules = new ModuleCollection();
+            Module handset = ShippedDefinitions.New(76, 0, modules);
+            modules.Add(handset);
+            int id = handset.ID;
+
+            handset.Settings.Single(s => s.name == "Trigger ID").value = "3";
+
+            Assert.Equal(id, handset.ID);
+        }
+
+        [Fact]
         public void ReplaceMovesChildrenAndReparentingRaisesParentChanged()
         {
             var modules = new ModuleCollection();

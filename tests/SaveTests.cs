@@ -188,6 +188,21 @@ namespace OBNOVO.Tests
             // The read's CRC error, then "Bad File CRC. Would you like to continue anyway?" answered No.
             Assert.Equal(new[] { "Error reading file", "Error" }, captions);
         }
+
+        [Fact]
+        public void FileShorterThanItsCrcOpensNothingWithoutAnError()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "empty-" + Guid.NewGuid().ToString("N") + ".wcf");
+            File.WriteAllBytes(path, new byte[0]);
+            WithForm(DialogResult.OK, new List<string>(), form =>
+            {
+                // File › Open of a file with fewer bytes than its 2-byte CRC.
+                form.LoadConfigFile(path);
+                Assert.Empty(form.modules);
+                Assert.False((bool)typeof(frmConfig).GetField("FileOpened", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
+            });
+            File.Delete(path);
+        }
     
         [Fact]
         public void RecentEntryWhoseFileIsGoneIsRemovedWithTheProgramsMessage()

@@ -97,6 +97,24 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void ModuleNoLongerShownRaisesNoSettingValueChanged()
+        {
+            OnSta((grid, form) =>
+            {
+                var modules = new ModuleCollection();
+                Module first = Button(modules), second = Button(modules);
+                grid.SetModule(first, Globals.CANLib, modules, new Dictionary<Module, string>());
+                grid.SetModule(second, Globals.CANLib, modules, new Dictionary<Module, string>());
+                var changed = new List<Config>();
+                grid.SettingValueChanged += (s, c) => changed.Add(c);
+
+                first.Settings.Single(s => s.name == "Width").value = "120";
+
+                Assert.Empty(changed);
+            });
+        }
+
+        [Fact]
         public void NumberOutsideItsLimitsIsClampedAndNonNumberIsIgnored()
         {
             OnSta((grid, form) =>
@@ -108,6 +126,34 @@ namespace OBNOVO.Tests
                 Assert.Equal("1024", Edit<NumericUpDown>(grid, button, "Width", "5000").value);
                 Assert.Equal("-128", Edit<NumericUpDown>(grid, button, "Gradient", "-300").value);
                 Assert.Equal("1024", Edit<NumericUpDown>(grid, button, "Width", "abc").value);
+            });
+        }
+
+        /// <summary>Edits the row and presses the editor's up button once before ending the edit.</summary>
+        static Config StepUp(settingsViewUserControl grid, Module module, string name)
+        {
+            PressEnterOn(grid, name);
+            NumericUpDown editor = grid.Controls.OfType<NumericUpDown>().Concat(List(grid).Controls.OfType<NumericUpDown>()).Single(c => c.Visible);
+            editor.UpButton();
+            List(grid).EndEditing(true);
+            return module.Settings.Single(s => s.name == name);
+        }
+
+        [Fact]
+        public void StepAfterADecimalEditChangesAWholeNumberByOne()
+        {
+            OnSta((grid, form) =>
+            {
+                var modules = new ModuleCollection();
+                Module controller = ShippedDefinitions.New(6, 0, modules), button = Button(modules);
+                grid.SetModule(controller, new GALLATRO.CANLib.CANLib(), modules, new Dictionary<Module, string>());
+
+                Assert.Equal("15", Edit<NumericUpDown>(grid, controller, "Temperature Offset", "1.5").value);
+                Assert.Equal("250001", StepUp(grid, controller, "CAN Baud Rate").value);
+
+                Edit<NumericUpDown>(grid, controller, "Temperature Offset", "2.5");
+                grid.SetModule(button, Globals.CANLib, modules, new Dictionary<Module, string>());
+                Assert.Equal("1", StepUp(grid, button, "Gradient").value);
             });
         }
 

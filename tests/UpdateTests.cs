@@ -50,6 +50,7 @@ namespace OBNOVO.Tests
             Directory.CreateDirectory(folder);
             var mine = Version.Parse(Globals.GetThisVersion());
             string newer = new Version(mine.Major, mine.Minor + 1, 0, 0).ToString();
+            string newest = new Version(mine.Major, mine.Minor + 2, 0, 0).ToString();
             File.WriteAllText(Path.Combine(folder, "filename.txt"), "mcsnx-config-install-" + newer + ".exe");
             File.WriteAllBytes(Path.Combine(folder, "mcsnx-config-install-" + newer + ".exe"), new byte[] { 0x4d, 0x5a, 7 });
             string installer = Path.Combine(Path.GetTempPath(), "mcsnx-config-install-" + newer + ".exe");
@@ -61,7 +62,7 @@ namespace OBNOVO.Tests
             try
             {
                 ShippedDefinitions.New(6, 0, new ModuleCollection());
-                string[] results = new string[2];
+                string[] results = new string[3];
                 StartTests.OnSta(() =>
                 {
                     using (var main = new frmMain(""))
@@ -82,18 +83,22 @@ namespace OBNOVO.Tests
                         PostingTo(main, () =>
                         {
                             var check = typeof(frmMain).GetMethod("DoCheckForUpdates", BindingFlags.Instance | BindingFlags.NonPublic);
-                            for (int i = 0; i < 2; i++)
+                            Func<string, string> checkFor = version =>
                             {
-                                File.WriteAllText(Path.Combine(folder, "version.txt"), i == 0 ? Globals.GetThisVersion() : newer);
+                                File.WriteAllText(Path.Combine(folder, "version.txt"), version);
                                 // As UpdatesAsync runs it, on a worker thread.
                                 var task = Task.Factory.StartNew(() => (Task)check.Invoke(main, new object[] { progress, false }));
                                 while (!task.IsCompleted || !task.Result.IsCompleted)
                                     Application.DoEvents();
-                                results[i] = task.Result.GetType().GetProperty("Result").GetValue(task.Result).ToString();
-                            }
+                                return task.Result.GetType().GetProperty("Result").GetValue(task.Result).ToString();
+                            };
+                            results[0] = checkFor(Globals.GetThisVersion());
+                            results[1] = checkFor(newer);
                             // The install prompt comes from the download's completion, which the check does not wait for.
                             for (var until = DateTime.Now.AddSeconds(10); !captions.Contains("Install Software Update") && DateTime.Now < until;)
                                 Application.DoEvents();
+                            // A newer version whose installer the server does not have (404).
+                            results[2] = checkFor(newest);
                         });
                     }
                 });
@@ -103,6 +108,8 @@ namespace OBNOVO.Tests
                 Assert.Equal("Downloaded", results[1]);
                 Assert.Equal(new[] { "Update WDC-NX-CONFIG?", "Install Software Update" }, captions.Distinct());
                 Assert.Equal(new byte[] { 0x4d, 0x5a, 7 }, File.ReadAllBytes(installer));
+                // The missing installer is not reported as downloaded.
+                Assert.Equal("Timeout", results[2]);
             }
             finally
             {
@@ -110,6 +117,7 @@ namespace OBNOVO.Tests
                 server.WaitForExit(5000);
                 Directory.Delete(served, true);
                 File.Delete(installer);
+                File.Delete(Path.Combine(Path.GetTempPath(), "mcsnx-config-install-" + newest + ".exe"));
             }
         }
 
@@ -122,7 +130,8 @@ namespace OBNOVO.Tests
             string folder = Path.Combine(served, new Uri(url).AbsolutePath.Trim('/'));
             Directory.CreateDirectory(folder);
             Directory.CreateDirectory(local);
-            File.WriteAllText(Path.Combine(folder, "manifest.json"), "{\"TIMESTAMP\":\"20260401\",\"CURRENT\":[\"horn.bin\"]}");
+            // At first the manifest also names a file the server does not have (404).
+            File.WriteAllText(Path.Combine(folder, "manifest.json"), "{\"TIMESTAMP\":\"20260401\",\"CURRENT\":[\"horn.bin\",\"gone.bin\"]}");
             File.WriteAllBytes(Path.Combine(folder, "horn.bin"), new byte[] { 1, 2, 3 });
             File.WriteAllText(Path.Combine(local, "manifest.json"), "{\"TIMESTAMP\":\"20260301\",\"CURRENT\":[]}");
 
@@ -133,7 +142,7 @@ namespace OBNOVO.Tests
                 // from the folder DownloadAsync returns.
                 var audioUpdate = new FolderUpdator(url, local);
                 bool available = false;
-                string updated = null;
+                string updated = null, withAFileMissing = "";
                 StartTests.OnSta(() =>
                 {
                     using (var ui = new Control())
@@ -145,15 +154,23 @@ namespace OBNOVO.Tests
                             while (!check.IsCompleted)
                                 Application.DoEvents();
                             available = check.Result;
-                            var download = audioUpdate.DownloadAsync(null);
-                            while (!download.IsCompleted)
-                                Application.DoEvents();
-                            updated = download.Result;
+                            Func<string> download = () =>
+                            {
+                                var task = audioUpdate.DownloadAsync(null);
+                                while (!task.IsCompleted)
+                                    Application.DoEvents();
+                                return task.Result;
+                            };
+                            // The missing file leaves no folder to copy from.
+                            withAFileMissing = download();
+                            File.WriteAllText(Path.Combine(folder, "manifest.json"), "{\"TIMESTAMP\":\"20260401\",\"CURRENT\":[\"horn.bin\"]}");
+                            updated = download();
                         });
                     }
                 });
 
                 Assert.True(available);
+                Assert.Null(withAFileMissing);
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(updated, "horn.bin")));
                 Assert.Contains("20260401", File.ReadAllText(Path.Combine(updated, "manifest.json")));
             }
