@@ -1169,7 +1169,7 @@ namespace DeviceComms
             return (false);
         }
 
-        #region complete operations with no backgrond worker tracking
+        #region complete operations with no background worker tracking
         /// <summary>
         /// Synchronous V3 file read in two halves, the request and then the DTP transfer. Progress
         /// is scaled into 0..50 and 50..100. Returns null on failure or on empty data.

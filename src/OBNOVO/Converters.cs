@@ -418,9 +418,9 @@ namespace OBNOVO
                     return doubleValu;
 
                 case DataTypeEnum.deciS8:
-                    sbyte sbyteValdds;
-                    sbyte.TryParse(value, out sbyteValdds);
-                    return sbyteValdds / 10d;
+                    sbyte deciSbyte;
+                    sbyte.TryParse(value, out deciSbyte);
+                    return deciSbyte / 10d;
 
                 case DataTypeEnum.deciS16:
                     short shortVals;
@@ -472,10 +472,10 @@ namespace OBNOVO
                         // Null gives an empty array.
                         foreach (string arr in value.Split(new char[] { ',' }))
                         {
-                            ushort ushvalarr;
-                            if (ushort.TryParse(arr, out ushvalarr))
+                            ushort entry;
+                            if (ushort.TryParse(arr, out entry))
                             {
-                                arrayVal.Add(ushvalarr);
+                                arrayVal.Add(entry);
                             }
                         }
                     }

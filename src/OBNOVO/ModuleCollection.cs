@@ -17,9 +17,9 @@ namespace OBNOVO
             get
             {
                 // only enabled if static IDs is enabled for all teleconfigs
-                foreach (Module telecoonfig in modules.Where(x => x.moduleType == ModuleInfo.TELECONFIG_NUM))
+                foreach (Module teleConfig in modules.Where(x => x.moduleType == ModuleInfo.TELECONFIG_NUM))
                 {
-                    Config staticIDsSetting = telecoonfig.Settings.SingleOrDefault(x => x.ID == 3);
+                    Config staticIDsSetting = teleConfig.Settings.SingleOrDefault(x => x.ID == 3);
 
                     if (staticIDsSetting != null && staticIDsSetting.value.ToUint() != uint.MaxValue && staticIDsSetting.value.ToUint() != 0)
                     {

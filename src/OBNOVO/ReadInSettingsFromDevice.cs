@@ -193,14 +193,14 @@ namespace OBNOVO
             // An empty result returns null.
             byte[] subArray = bytes.Skip(passwordSpot).ToArray();
 
-            string abc = Encoding.ASCII.GetString(subArray);
-            abc = abc.TrimEnd('\0');
+            string password = Encoding.ASCII.GetString(subArray);
+            password = password.TrimEnd('\0');
 
-            if (abc == "")
+            if (password == "")
             {
                 return null;
             }
-            return abc;
+            return password;
         }
         /// <summary>
         /// Read and find the password in a module 53 settings block.
@@ -1165,31 +1165,31 @@ namespace OBNOVO
                 {
                     // One count byte, then that many value bytes, then the same number of preset
                     // bytes. Each byte is printed in decimal, joined by commas.
-                    string[] android = new string[s[valueSpot]];
+                    string[] values = new string[s[valueSpot]];
                     int y = 0;
 
-                    int tt = 0;
+                    int presetStart = 0;
                     for (int i = 0; i < s[valueSpot]; i++)
                     {
-                        android[y] = s[i + valueSpot + 1].ToString();
-                        alteredValue = alteredValue + android[y] + ",";
+                        values[y] = s[i + valueSpot + 1].ToString();
+                        alteredValue = alteredValue + values[y] + ",";
                         y++;
-                        tt = i + valueSpot + 1;
+                        presetStart = i + valueSpot + 1;
                     }
                     if (alteredValue.EndsWith(","))
                     {
                         alteredValue = alteredValue.Substring(0, alteredValue.Length - 1);
                     }
-                    // tt points at the first preset byte. With a count of 0 it stays 0, so the
+                    // presetStart points at the first preset byte. With a count of 0 it stays 0, so the
                     // preset loop does not run.
-                    tt += 1;
-                    string[] android2 = new string[s[valueSpot]];
+                    presetStart += 1;
+                    string[] presets = new string[s[valueSpot]];
 
                     y = 0;
                     for (int i = 0; i < s[valueSpot]; i++)
                     {
-                        android2[y] = s[i + tt].ToString();
-                        alteredPreset = alteredPreset + android2[y] + ",";
+                        presets[y] = s[i + presetStart].ToString();
+                        alteredPreset = alteredPreset + presets[y] + ",";
                         y++;
                     }
                     if (alteredPreset.EndsWith(","))
@@ -1210,16 +1210,16 @@ namespace OBNOVO
             {
                 try
                 {
-                    List<int> tt = new List<int>();
+                    List<int> entries = new List<int>();
                     // Starting at i = 1 with a limit of count*4, the loop reads count entries. For
                     // example, a count of 3 reads at i = 1, 5 and 9.
                     for (int i = 1; i < s[valueSpot]*4; i += 4)
                     {
-                        int temp = BitConverter.ToInt32(new byte[] { s[i + valueSpot], s[i + valueSpot + 1], s[i + valueSpot + 2], s[i + valueSpot + 3] }, 0);
-                        tt.Add(temp);
+                        int entry = BitConverter.ToInt32(new byte[] { s[i + valueSpot], s[i + valueSpot + 1], s[i + valueSpot + 2], s[i + valueSpot + 3] }, 0);
+                        entries.Add(entry);
                     }
 
-                    alteredValue = string.Join<int>(",", tt);
+                    alteredValue = string.Join<int>(",", entries);
                     process = true;
                 }
                 catch (Exception ex)

@@ -40,47 +40,47 @@ namespace OBNOVO
                 if (file[index] == 0)
                     break;
             name = Encoding.Default.GetString(file, 0, index);
-            int payladLength;
-            // An unknown type byte leaves payladLength at 0, so the loop skips 5 bytes and carries
+            int payloadLength;
+            // An unknown type byte leaves payloadLength at 0, so the loop skips 5 bytes and carries
             // on without reading a length.
-            for (var i = name.Length + 1; i < file.Length; i += (5 + payladLength))
+            for (var i = name.Length + 1; i < file.Length; i += (5 + payloadLength))
             {
-                payladLength = 0;
+                payloadLength = 0;
                 switch ((GALLATROFile.TypeEnum)file[i])
                 {
                     case GALLATROFile.TypeEnum.FirmwareEbin:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] data = new byte[payladLength];
-                        Array.Copy(file, i + 5, data, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] data = new byte[payloadLength];
+                        Array.Copy(file, i + 5, data, 0, payloadLength);
                         L_file.Add(new FirmwareEbinFile(data));
                         break;
 
                     case GALLATROFile.TypeEnum.T4Firmware:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataT4 = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataT4, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataT4 = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataT4, 0, payloadLength);
                         L_file.Add(new T4FirmwareFile(dataT4));
                         break;
 
                     case GALLATROFile.TypeEnum.Audio:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataAudio = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataAudio, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataAudio = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataAudio, 0, payloadLength);
                         L_file.Add(new AudioEbinFile(dataAudio));
                         break;
 
                     case GALLATROFile.TypeEnum.Configuration:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataConfiguration = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataConfiguration, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataConfiguration = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataConfiguration, 0, payloadLength);
                         var ff = new ConfigFile(dataConfiguration);
                         L_file.Add(new ConfigFile(dataConfiguration));
                         break;
 
                     case GALLATROFile.TypeEnum.FirmwareEhex:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataF = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataF, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataF = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataF, 0, payloadLength);
                         if (dataF.Length < 7)
                             throw new InvalidDataException("Firmware entry in solution file is too short.");
                         // The first two payload bytes are dropped here because BuildV1 writes the
@@ -97,30 +97,30 @@ namespace OBNOVO
                         break;
 
                     case GALLATROFile.TypeEnum.FilesInfo:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataInformation = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataInformation, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataInformation = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataInformation, 0, payloadLength);
                         L_file.Add(new InformationFile(dataInformation));
                         break;
 
                     case GALLATROFile.TypeEnum.SirenTones:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataSirenTones = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataSirenTones, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataSirenTones = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataSirenTones, 0, payloadLength);
                         L_file.Add(new SirenTonesEbinFile(dataSirenTones));
                         break;
 
                     case GALLATROFile.TypeEnum.Image:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataImage = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataImage, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataImage = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataImage, 0, payloadLength);
                         L_file.Add(new ImageFile(dataImage));
                         break;
 
                     case GALLATROFile.TypeEnum.DeviceConfig:
-                        payladLength = ReadPayloadLength(file, i + 1);
-                        byte[] dataDeviceConfig = new byte[payladLength];
-                        Array.Copy(file, i + 5, dataDeviceConfig, 0, payladLength);
+                        payloadLength = ReadPayloadLength(file, i + 1);
+                        byte[] dataDeviceConfig = new byte[payloadLength];
+                        Array.Copy(file, i + 5, dataDeviceConfig, 0, payloadLength);
                         L_file.Add(new DeviceConfigFile(dataDeviceConfig));
                         break;
 

@@ -348,14 +348,14 @@ if (error.Length > 0)
 
                     MessageBox.Show("Line 9163: saving to " + filePath);
                     string keptFileName = fileName;
-                    var tmcrc = RunTheExport(filePath);
+                    var exportCrc = RunTheExport(filePath);
                     // RunTheExport records the temp file as this configuration's file and marks it
                     // saved; the user declined saving, so both are put back.
                     fileName = keptFileName;
                     saved = false;
                     // In the unsaved path the CRC comes from the temporary export, so it matches
                     // the bytes that will be written.
-                    ConfigCRC = tmcrc;
+                    ConfigCRC = exportCrc;
                     fileToWrite = filePath;
                     deleteFile = true;
                 }

@@ -32,8 +32,8 @@ namespace OBNOVO
             // Every limit rule comes from the module of type 6. If no such module exists, the next
             // line throws.
             Module nx_module = modules.FirstOrDefault((Module x) => x.moduleType == 6);			
-			var x2 = nx_module.moduleLimits;
-			ModuleLimits ml = (from i in x2
+			var limits = nx_module.moduleLimits;
+			ModuleLimits ml = (from i in limits
 							   where i.moduleParentType == parent.moduleType && i.moduleParentMode == parent.moduleModeNum && i.moduleChildType == child.moduleType && i.moduleChildMode == child.moduleModeNum
 							   select i
 							   ).FirstOrDefault();

@@ -432,10 +432,10 @@ namespace OBNOVO
 
                     // The splash choice is written to the setting or config with ID 9.
                     // SingleOrDefault throws if both lists hold that ID.
-                    Config Setting43 = mod.Settings.Concat(mod.Configs).SingleOrDefault(x => x.ID == (byte)9);
-                    if(Setting43 != null)
+                    Config splashSetting = mod.Settings.Concat(mod.Configs).SingleOrDefault(x => x.ID == 9);
+                    if(splashSetting != null)
                     {
-                        Setting43.value = SplashScreenType.ToString();
+                        splashSetting.value = SplashScreenType.ToString();
                     }
                 }
             }

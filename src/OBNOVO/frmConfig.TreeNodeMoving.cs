@@ -456,7 +456,7 @@ namespace OBNOVO
 
             // Remember state for UndoRedo
             var originalParentTreeNode = moveNode.Parent;                       ////Where I am
-            var originalSlectedIndex = moveNode.Index;                          ////Where I am
+            var originalSelectedIndex = moveNode.Index;                          ////Where I am
             var originalParentMod = moveMod.ParentModule;
 
             if (targetMod != null)
@@ -500,7 +500,7 @@ namespace OBNOVO
             UndoRedoManager.RecordAction(new ModuleMovedAction(
                 moveNode,
                 originalParentTreeNode, 
-                originalSlectedIndex, 
+                originalSelectedIndex, 
                 targetNode, 
                 finalSelectedIndex, 
                 moveMod, 

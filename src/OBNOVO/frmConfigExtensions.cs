@@ -585,16 +585,16 @@ namespace OBNOVO
         /// </summary>
         public static Color GetContrastingColor(this Color color)
         {
-            int nd = 0;
+            int shade = 0;
 
             // Luma represents the perceived luminance (brightness) of a color (0-1)
             // Calculate the luma for the given color (https://en.wikipedia.org/wiki/Luma_%28video%29 )
             double luma = (0.299 * color.R + 0.587 * color.G + 0.114 * color.B) / 255;
             // Exactly 0.5 counts as dark and gets white text.
-            if (luma > 0.5) nd = 0; // bright colors - black font
-            else nd = 255;
+            if (luma > 0.5) shade = 0; // bright colors - black font
+            else shade = 255;
            
-            return Color.FromArgb(nd, nd, nd);
+            return Color.FromArgb(shade, shade, shade);
         }
 
         /// <summary>

@@ -75,14 +75,14 @@ namespace OBNOVO
                 returnedModule.Settings.Find(x => x.name == returnedConfig.name).value = "0x740001";
             }
 
-            string cInBinary;
+            string prefix;
 
-            string fl = returnedConfig.value;
-            cInBinary = fl.Substring(0, 4);
+            string value = returnedConfig.value;
+            prefix = value.Substring(0, 4);
             // Characters 4 to 7 hold the template index in decimal: "0x740012" gives 12. The value
             // must be at least 8 characters and those four must be digits, or Convert.ToInt32
             // throws.
-            int ConfigMenuIndex = Convert.ToInt32(fl.Substring(4, 4));
+            int ConfigMenuIndex = Convert.ToInt32(value.Substring(4, 4));
 
             foreach (ListViewItem v in lvwTemplate.Items)
             {
@@ -90,7 +90,7 @@ namespace OBNOVO
              int index = Convert.ToInt32(v.Text);
              bool isCustom = v.SubItems[1].Text == "Custom";
 
-                if (index == ConfigMenuIndex && isCustom == (cInBinary == "0x63"))
+                if (index == ConfigMenuIndex && isCustom == (prefix == "0x63"))
                 {
                     v.Selected = true;
                     CurrentSelected = v;

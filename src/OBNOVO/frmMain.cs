@@ -181,8 +181,8 @@ namespace OBNOVO
                 item.Checked = true;
                 selectedUserLevelItem = item;
 
-                int tmp = Int32.Parse(item.Tag.ToString());
-                Globals.selUserLevel = (UserLevels)tmp;
+                int level = Int32.Parse(item.Tag.ToString());
+                Globals.selUserLevel = (UserLevels)level;
                 childForm.reloadSettingsView();
             }
 
@@ -240,8 +240,8 @@ namespace OBNOVO
             {
                 appInstalledVersion = thisVersion // Set the version of the application installed in the target directory
             };
-            var blah = JsonSerializer.Serialize(configFileObj);
-            File.WriteAllText(configFilePath, blah);
+            var installedJson = JsonSerializer.Serialize(configFileObj);
+            File.WriteAllText(configFilePath, installedJson);
         }
 
         private async void UpdatesAsync()
@@ -708,19 +708,19 @@ namespace OBNOVO
             this.mru.addPath(File);
             this.mru.update();
 
-            bool Xisopen = false;
+            bool isOpen = false;
             for (int i = 0; i < Application.OpenForms.Count; i++)
             {
                 if (Application.OpenForms[i].Name == "frmConfig")
                 {
-                    Xisopen = true;
+                    isOpen = true;
                     childForm = (frmConfig)Application.OpenForms[i];
                     childForm.ResetVariables();
                     childForm.LoadConfigFile(File);
                 }
             }
 
-            if (Xisopen == false)
+            if (isOpen == false)
             {
                 childForm = new frmConfig(this, "");
                 childForm.MdiParent = this;

@@ -197,7 +197,7 @@ namespace SerialPortTools
                                             data[i] = this.rx_data.ElementAt(i + 6);
                                         }
 
-                                        GALLATROPacketReceviedCall(rx_frame, data);
+                                        GALLATROPacketReceivedCall(rx_frame, data);
 
                                         // The packet is dequeued only after the handler returns,
                                         // so its bytes stay queued while it runs.
@@ -239,7 +239,7 @@ namespace SerialPortTools
                 }
 
         }
-        private void GALLATROPacketReceviedCall(byte Frame, byte[] data)
+        private void GALLATROPacketReceivedCall(byte Frame, byte[] data)
         {
             try
             {

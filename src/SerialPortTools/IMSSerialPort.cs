@@ -254,7 +254,7 @@ namespace SerialPortTools
                                         {
                                             data[i] = rx_data.ElementAt(i + 8);
                                         }
-                                        IMSPacketReceviedCall(data);
+                                        IMSPacketReceivedCall(data);
 
                                         for (int i = 0; i < (rx_length + 8 + 3); i++) rx_data.TryDequeue(out temp);
 
@@ -294,7 +294,7 @@ namespace SerialPortTools
             }
         }
 
-        private void IMSPacketReceviedCall(byte[] data)
+        private void IMSPacketReceivedCall(byte[] data)
         {
             try { IMSPacketReceived?.Invoke(this, new SerialDataEventArgs(data)); }
             catch (Exception ex) { ErrorOccurred?.Invoke(this, new ErrorEventArgs(ex.Message, 2, ex)); }

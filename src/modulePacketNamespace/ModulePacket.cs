@@ -19,8 +19,7 @@ namespace modulePacketNamespace
             if (data != null)
             {
                 byte[] bufferToAddTo = new byte[data.Length - 8];
-                byte[] bufferTosdded = data;
-                Array.Copy(bufferTosdded, 5, bufferToAddTo, 0, bufferToAddTo.Length);
+                Array.Copy(data, 5, bufferToAddTo, 0, bufferToAddTo.Length);
                 return bufferToAddTo;
             }
             return null;
@@ -88,7 +87,7 @@ namespace modulePacketNamespace
 /// <returns>Returns null if no Valid start of packet is found, otherwise the packet is returned</returns>
         public static byte[] FindNextEncodedModuleData(byte[] data, int offset) 
         {
-            byte[] bufferTosdded;
+            byte[] frame;
             bool STXfound = false;
             int tempObjectSize = 0;
             byte tempCRC8;
@@ -151,9 +150,9 @@ namespace modulePacketNamespace
                         crcFlipped = (ushort)((data[i1 + tempObjectSize - 2] << 0) + (data[i1 + tempObjectSize - 3] << 8));
                         if ((crc == crcData) || (crc == crcFlipped))
                         {
-                            bufferTosdded = new byte[tempObjectSize];
-                            Array.Copy(data, i1, bufferTosdded, 0, bufferTosdded.Length);
-                            return bufferTosdded;
+                            frame = new byte[tempObjectSize];
+                            Array.Copy(data, i1, frame, 0, frame.Length);
+                            return frame;
                         }
                         else
                         {
