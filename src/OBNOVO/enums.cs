@@ -107,7 +107,7 @@ namespace OBNOVO
         BRANELOR_PTS=87,
         BRANELOR_PTS_TEXT=88,
 
-        // Names other pieces use for the kinds above.
+        // Other names for the kinds above.
         HANDSET = mod_handset,
         BUTTON = mod_button,
         BRANELOR_HandsetButton = mod_button,
