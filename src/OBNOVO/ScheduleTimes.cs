@@ -81,8 +81,7 @@ namespace OBNOVO
         /// </summary>
         public static uint setTimeEnabled(uint time)
         {
-            uint tmp = 1;
-            return time | (tmp << 31);
+            return time | (1u << 31);
         }
 
         public static uint getTimeEnabled(uint time)

@@ -73,7 +73,6 @@ namespace OBNOVO
                         payloadLength = ReadPayloadLength(file, i + 1);
                         byte[] dataConfiguration = new byte[payloadLength];
                         Array.Copy(file, i + 5, dataConfiguration, 0, payloadLength);
-                        var ff = new ConfigFile(dataConfiguration);
                         L_file.Add(new ConfigFile(dataConfiguration));
                         break;
 

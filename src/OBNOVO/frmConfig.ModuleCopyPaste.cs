@@ -27,7 +27,7 @@ namespace OBNOVO
 			{
 				return;
 			}
-            Module parent = ((jsmenuitem.Target as ModuleTreeNode) as ModuleTreeNode).Module;
+            Module parent = (jsmenuitem.Target as ModuleTreeNode).Module;
             JSONModule child = jsmenuitem.JsonModule;
             // Every limit rule comes from the module of type 6. If no such module exists, the next
             // line throws.
@@ -326,7 +326,6 @@ namespace OBNOVO
                                 // Children in the copy still name their old parent ID. This entry
                                 // lets a later pass place them under the new module.
                                 parentMap[item.id] = lastmod.ToJSONModule().id;
-                                int newModuleId = lastmod.ToJSONModule().id;
 
                                 childlist.Remove(item);
                                 change = true;
@@ -486,7 +485,6 @@ namespace OBNOVO
                                     }
                                     //When adding children, this is needed to keep track of parents when ports are mixed
                                     parentMap[item.id] = newestmodd.ToJSONModule().id;
-                                    int newModuleIddd = newestmodd.ToJSONModule().id;
                                 }
                                 childlist.Remove(item);
                                 change = true;

@@ -878,7 +878,7 @@ namespace OBNOVO
                     // firmwareFilename stays null when the app matches neither the NX S1 nor the
                     // NXE family or the firmware folder holds no image for it: no version then.
                     var installedEh = eHex.load_si(firmwareFilename);
-                    return installedEh == null ? (global::DeviceComms.Device.Version?)null : new global::DeviceComms.Device.Version(installedEh.App.Version); }
+                    return installedEh == null ? null : new global::DeviceComms.Device.Version(installedEh.App.Version); }
                 ,
                 (int)ConfigCRC
             );

@@ -284,9 +284,6 @@ namespace OBNOVO
             if (e.Button == MouseButtons.Left)
             {
                 tmpTreeView.SelectedNode = tmpNode;
-                foreach (TreeNode dwa in tvDevice.Descendents())
-                {
-                }
 
                 // Every drag is started as Copy. DragOver and DragDrop then decide what the drop
                 // actually does.

@@ -7,12 +7,10 @@ namespace OBNOVO
     /// </summary>
     public class frmMegEdit : Form
     {
-        private readonly Config setting;
         private readonly TextBox txtValue = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
 
         public frmMegEdit(Config setting)
         {
-            this.setting = setting;
             Text = setting.name;
             Icon = Globals.GetAppIcon();
             StartPosition = FormStartPosition.CenterParent;

@@ -112,7 +112,7 @@ namespace OBNOVO
                 return;
 
             var setting = selectedButton.Module.Settings
-                .Where(s => !PositionSettingIDs.Contains((int)s.ID))
+                .Where(s => !PositionSettingIDs.Contains(s.ID))
                 .Select(s => new { s.ID, s.value })
                 .ToList();
 
