@@ -19,7 +19,7 @@ namespace OBNOVO
                 // only enabled if static IDs is enabled for all teleconfigs
                 foreach (Module teleConfig in modules.Where(x => x.moduleType == ModuleInfo.TELECONFIG_NUM))
                 {
-                    Config staticIDsSetting = teleConfig.Settings.SingleOrDefault(x => x.ID == 3);
+                    Config staticIDsSetting = teleConfig.Settings.SingleOrDefault(x => x.ID == ModuleInfo.TELECONFIG_STATIC_IDS_CONFIG_NUM);
 
                     if (staticIDsSetting != null && staticIDsSetting.value.ToUint() != uint.MaxValue && staticIDsSetting.value.ToUint() != 0)
                     {
@@ -55,7 +55,7 @@ namespace OBNOVO
                     return false;
                 }
 
-                Config staticIDsSetting = teleconfigModule.Settings.FirstOrDefault(x => x.ID == 3);
+                Config staticIDsSetting = teleconfigModule.Settings.FirstOrDefault(x => x.ID == ModuleInfo.TELECONFIG_STATIC_IDS_CONFIG_NUM);
 
                 if (staticIDsSetting == null)
                 {
@@ -412,7 +412,7 @@ namespace OBNOVO
 					}
 					break;
 				case ModuleInfo.NX_HANDSET_NUM:
-					config = module.Settings.FirstOrDefault(x => x.ID == 10);
+					config = module.Settings.FirstOrDefault(x => x.ID == ModuleInfo.NX_HANDSET_ADDRESS_NUM);
 
 					if (config != null)
 					{
@@ -478,7 +478,7 @@ namespace OBNOVO
 					}
 					break;
 				case ModuleInfo.NX_HANDSET_NUM:
-					config = module.Settings.FirstOrDefault(x => x.ID == 10);
+					config = module.Settings.FirstOrDefault(x => x.ID == ModuleInfo.NX_HANDSET_ADDRESS_NUM);
 
 					if (config != null)
 					{

@@ -668,7 +668,7 @@ namespace OBNOVO
 				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleClassNum == ModuleClassEnum.GlobalOutputFunction))
 					tvDevice.Nodes["GlobalOutputFunctions"].Nodes.Add(GetTreeForModule(module, false));
 				tvDevice.Nodes["GlobalOutputFunctions"].Expand();
-				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleType != 0 && m.TreeNode == null))
+				foreach (Module module in modules.Where(m => m.ParentModule == null && m.moduleType != (int)ModuleTypeEnum.mod_sysmem && m.TreeNode == null))
 				{
 					TreeNode treeNode = GetTreeForModule(module, false);
 					tvDevice.Nodes["ConfigRoot"].Nodes.Add(treeNode);

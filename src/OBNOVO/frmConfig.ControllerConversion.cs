@@ -593,7 +593,7 @@ namespace OBNOVO
                     }
                 }
 
-                if (module.moduleType == 11)
+                if (module.moduleType == (int)ModuleTypeEnum.AREA)
                 {
                     PlaySound();
                     return;

@@ -121,7 +121,7 @@ namespace OBNOVO
 
             // Without a screenshot, 7" displays and handset descendants are drawn horizontally
             bool treatAsHorizontal = screenImage == null &&
-                (selectedModule.moduleType == 76 || frmConfigExtensions.IsDescendantOf(selectedModule, ModuleTypeEnum.NX_HANDSET));
+                (selectedModule.moduleType == (int)ModuleTypeEnum.NX_HANDSET || frmConfigExtensions.IsDescendantOf(selectedModule, ModuleTypeEnum.NX_HANDSET));
 
             // Size of the button panel
             int w = (!treatAsHorizontal && isRotated)

@@ -537,14 +537,14 @@ namespace OBNOVO
 
             selectedModule = mod;
 
-            if (mod.moduleType == (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN || mod.moduleType == 45 || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.BRANELOR_PTS24SCREEN) || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.STANDBYT4PAGE))
+            if (mod.moduleType == (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN || mod.moduleType == (ushort)ModuleTypeEnum.STANDBYT4PAGE || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.BRANELOR_PTS24SCREEN) || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.STANDBYT4PAGE))
             {
                 Module m = mod;
-                if (m.moduleType != (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN && m.moduleType != 45)
+                if (m.moduleType != (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN && m.moduleType != (ushort)ModuleTypeEnum.STANDBYT4PAGE)
                 {
                     // A change to any descendant of a screen opens the editor on the nearest
                     // screen ancestor. If none is found, the module itself is used.
-                    Module _ancestor = mod.AncestorWhere(x => x.moduleType == (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN || x.moduleType == 45);
+                    Module _ancestor = mod.AncestorWhere(x => x.moduleType == (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN || x.moduleType == (ushort)ModuleTypeEnum.STANDBYT4PAGE);
                     if (_ancestor != null)
                         m = _ancestor;
                 }
@@ -555,8 +555,8 @@ namespace OBNOVO
             }
 
 
-            if (mod.moduleType == 87 || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.BRANELOR_PTS)
-                || mod.moduleType == 76 || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.NX_HANDSET) || mod.moduleType == 45 || mod.moduleType == (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.BRANELOR_PTS24SCREEN) || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.STANDBYT4PAGE))
+            if (mod.moduleType == (ushort)ModuleTypeEnum.BRANELOR_PTS || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.BRANELOR_PTS)
+                || mod.moduleType == (ushort)ModuleTypeEnum.NX_HANDSET || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.NX_HANDSET) || mod.moduleType == (ushort)ModuleTypeEnum.STANDBYT4PAGE || mod.moduleType == (ushort)ModuleTypeEnum.BRANELOR_PTS24SCREEN || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.BRANELOR_PTS24SCREEN) || frmConfigExtensions.IsDescendantOf(mod, ModuleTypeEnum.STANDBYT4PAGE))
             {
                 this.splitContainer3.Panel2Collapsed = false;
             }

@@ -75,7 +75,7 @@ namespace OBNOVO
         private void GenerateAndPreviewTable(List<Module> inputs, List<Module> outputs, List<Module> sieveSubmodules, List<editorScreen> screens, List<Module> motorFailures)
         {
             var html = new StringBuilder("<html><head><style>table{border-collapse:collapse;margin-bottom:12px}td,th{border:1px solid #999;padding:2px 6px}</style></head><body>");
-            html.Append("<h2>").Append(WebUtility.HtmlEncode(GetParentControllerFriendlyName(modules.FirstOrDefault(x => x.moduleType == 6)))).Append("</h2>");
+            html.Append("<h2>").Append(WebUtility.HtmlEncode(GetParentControllerFriendlyName(modules.FirstOrDefault(x => x.moduleType == (int)ModuleTypeEnum.DEVICE)))).Append("</h2>");
             void Table(string title, IEnumerable<Module> list)
             {
                 html.Append("<h3>").Append(title).Append("</h3><table><tr><th>Name</th><th>Module</th><th>Hardware Index</th></tr>");

@@ -186,7 +186,7 @@ namespace OBNOVO
 
             // Find all modules (Selvavex LED layouts) that have OPFuncIDChanNum setting (ID 27)
             var modulesWithLedLayout = this.frmConfig.modules
-                .Where(m => m.moduleType == 5);  // Controller module type
+                .Where(m => m.moduleType == (int)ModuleType.Controller);
 
             foreach (var module in modulesWithLedLayout)
             {
@@ -529,7 +529,7 @@ namespace OBNOVO
                         List<JSONModule> source = new List<JSONModule>(TextAsset.GetAllModules().Where(x => x.moduleClassName != ModuleClassEnum.ControllerSubModule.ToString()));
                         source.RemoveAll(x => x.moduleTreeVisible == 0);
                         source.RemoveAll(x => x.moduleClassName == ModuleClassEnum.Dummy.ToString());
-                        JSONModule module = (source).SingleOrDefault(module => { return module.moduleType == 43 /* GlobalOutputFunction */ && module.moduleModeNum == 4 /* LightbarEditor */; });
+                        JSONModule module = (source).SingleOrDefault(module => { return module.moduleType == (int)ModuleType.GlobalOutputFunction && module.moduleModeNum == (int)GlobalOutputFunctionMode.LightbarEditor; });
                         JsonModuleTreeNode jsonModuleTreeNode = new JsonModuleTreeNode();
                         jsonModuleTreeNode.Module = module;
                         // The template is wrapped in a tree node so it can go through the same
