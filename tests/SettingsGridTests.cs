@@ -50,12 +50,14 @@ namespace OBNOVO.Tests
         }
 
         static Config Edit<T>(settingsViewUserControl grid, Module module, string name, string typed) where T : Control
+            => Edit<T>(grid, module, name, editor => editor.Text = typed);
+
+        static Config Edit<T>(settingsViewUserControl grid, Module module, string name, Action<T> edit) where T : Control
         {
             PressEnterOn(grid, name);
             var list = List(grid);
             Assert.True(list.IsEditing);
-            T editor = grid.Controls.OfType<T>().Concat(list.Controls.OfType<T>()).Single(c => c.Visible);
-            editor.Text = typed;
+            edit(grid.Controls.OfType<T>().Concat(list.Controls.OfType<T>()).Single(c => c.Visible));
             list.EndEditing(true);
             return module.Settings.Single(s => s.name == name);
         }
@@ -129,16 +131,6 @@ namespace OBNOVO.Tests
             });
         }
 
-        /// <summary>Edits the row and presses the editor's up button once before ending the edit.</summary>
-        static Config StepUp(settingsViewUserControl grid, Module module, string name)
-        {
-            PressEnterOn(grid, name);
-            NumericUpDown editor = grid.Controls.OfType<NumericUpDown>().Concat(List(grid).Controls.OfType<NumericUpDown>()).Single(c => c.Visible);
-            editor.UpButton();
-            List(grid).EndEditing(true);
-            return module.Settings.Single(s => s.name == name);
-        }
-
         [Fact]
         public void StepAfterADecimalEditChangesAWholeNumberByOne()
         {
@@ -149,11 +141,11 @@ namespace OBNOVO.Tests
                 grid.SetModule(controller, new GALLATRO.CANLib.CANLib(), modules, new Dictionary<Module, string>());
 
                 Assert.Equal("15", Edit<NumericUpDown>(grid, controller, "Temperature Offset", "1.5").value);
-                Assert.Equal("250001", StepUp(grid, controller, "CAN Baud Rate").value);
+                Assert.Equal("250001", Edit<NumericUpDown>(grid, controller, "CAN Baud Rate", editor => editor.UpButton()).value);
 
                 Edit<NumericUpDown>(grid, controller, "Temperature Offset", "2.5");
                 grid.SetModule(button, Globals.CANLib, modules, new Dictionary<Module, string>());
-                Assert.Equal("1", StepUp(grid, button, "Gradient").value);
+                Assert.Equal("1", Edit<NumericUpDown>(grid, button, "Gradient", editor => editor.UpButton()).value);
             });
         }
 
