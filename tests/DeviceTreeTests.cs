@@ -48,11 +48,14 @@ namespace OBNOVO.Tests
         internal static void Drop(frmConfig form, int type, int mode, TreeNode target) =>
             Drop(form, new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(type, mode) }, target);
 
-        /// <summary>Drops a palette or device tree node on the middle of a device tree node.</summary>
-        static void Drop(frmConfig form, TreeNode dragged, TreeNode target)
+        /// <summary>
+        /// Drops a palette or device tree node on a device tree node, by default on its middle; a
+        /// drop on its top or bottom third places the dragged node before or after it.
+        /// </summary>
+        static void Drop(frmConfig form, TreeNode dragged, TreeNode target, double height = 0.5)
         {
             target.EnsureVisible();
-            var at = form.tvDevice.PointToScreen(new System.Drawing.Point(target.Bounds.X + target.Bounds.Width / 2, target.Bounds.Y + target.Bounds.Height / 2));
+            var at = form.tvDevice.PointToScreen(new System.Drawing.Point(target.Bounds.X + target.Bounds.Width / 2, target.Bounds.Y + (int)(target.Bounds.Height * height)));
             form.Tree_DragDrop(form.tvDevice, new DragEventArgs(new DataObject(dragged), 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy));
         }
 
@@ -210,6 +213,37 @@ namespace OBNOVO.Tests
 
                 var link = Assert.IsType<ConnectionTreeNode>(Node(output.TreeNode, "Output Trigger").Nodes.Cast<TreeNode>().Single());
                 Assert.Same(input.Configs.Single(c => c.name == "Input Active"), link.Connection.producer);
+            });
+        }
+
+        [Fact]
+        public void DragsWithinAParentReorderModulesConnectionsAndLimitedButtonsAsDropped()
+        {
+            OnForm(form =>
+            {
+                Module controller = Controller(form);
+                Module[] inputs = controller.Children.Where(m => m.moduleType == 3).ToArray();
+                Func<TreeNode, string[]> texts = node => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+
+                // Dropped after itself, the second input stays second.
+                Drop(form, inputs[1].TreeNode, inputs[1].TreeNode, 0.9);
+                Assert.Equal(new[] { "Input 1", "Input 2" }, texts(inputs[0].TreeNode.Parent));
+
+                // The first link dropped before the second stays first, in the tree and in the links.
+                Module output = controller.Children.First(m => m.moduleType == 5);
+                Drop(form, inputs[1].TreeNode, output.TreeNode);
+                Drop(form, inputs[0].TreeNode, output.TreeNode);
+                var trigger = (ConsumerTreeNode)Node(output.TreeNode, "Output Trigger");
+                Drop(form, trigger.Nodes[0], trigger.Nodes[1], 0.1);
+                Assert.Equal(new[] { "Input 2", "Input 1" }, trigger.Nodes.Cast<ConnectionTreeNode>().Select(n => n.Connection.producer.parentModule.FriendlyName));
+                Assert.Equal(new[] { "Input 2", "Input 1" }, Configuration.addresses.Where(a => a.consumer == trigger.Consumer).Select(a => a.producer.parentModule.FriendlyName));
+
+                // A PTS holds exactly four buttons; moving one past the next within the PTS is allowed.
+                Drop(form, 87, 0, form.tvDevice.Nodes["DeviceRoot"]);
+                Module[] keys = form.modules.Where(m => m.moduleType == 26).ToArray();
+                Answer("OK");
+                Drop(form, keys[0].TreeNode, keys[1].TreeNode, 0.9);
+                Assert.Equal(new[] { keys[1], keys[0], keys[2], keys[3] }, keys[0].ParentModule.Children.Where(m => m.moduleType == 26));
             });
         }
 

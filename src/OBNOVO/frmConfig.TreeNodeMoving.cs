@@ -420,7 +420,8 @@ namespace OBNOVO
             var pts = modules.FirstOrDefault(x => x.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS);
             // Without a BRANELOR_PTS module there are no limits to check.
             var ptsLimit = pts?.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(moveMod.ParentModule));
-            if (ptsLimit != null)
+            // A move within the same parent only reorders, so neither limit applies to it.
+            if (ptsLimit != null && moveMod.ParentModule != targetNode.GetModule())
             {
                 var count = moveMod.ParentModule.Children?.Count(x => x.doesTypeAndModeMatch(moveMod)) ?? 0;
                 // The check uses <=, so leaving a parent that already holds exactly the minimum is
@@ -435,15 +436,8 @@ namespace OBNOVO
             // check Limits for new parent
             var targetMod = targetNode.GetModule();
             var targetLimit = (targetMod == null) ? null : pts?.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(targetMod));
-            if (targetLimit != null)
+            if (targetLimit != null && moveMod.ParentModule != targetMod)
             {
-                // When the target is already the module's parent, a limited move returns without
-                // reordering.
-                if (moveMod.parent == targetMod.ID)
-                {
-                    return;
-                }
-
                 var count = targetMod.Children?.Count(x => x.doesTypeAndModeMatch(moveMod)) ?? 0;
                 // The count does not include the moved module yet. With max 4 and 4 matching
                 // children, the move is refused.
@@ -467,6 +461,9 @@ namespace OBNOVO
             // The neighbour is taken before the node is removed. Removing it from the same parent
             // shifts indexes, and anchoring on the node shifts with it.
             var insertAfter = (insertIndex == 0) ? null : targetNode.Nodes[insertIndex - 1];
+            // A drop right after the node itself leaves it where it is.
+            if (insertAfter == moveNode)
+                insertAfter = moveNode.PrevNode;
 
             // move the node's place in the treenode's children
             moveNode.Parent.Nodes.Remove(moveNode);
@@ -511,9 +508,10 @@ namespace OBNOVO
 
         private void moveConnectionNodeToNode(TreeNode moveNode, TreeNode targetNode, int insertIndex)
         {
-            // update the treeview
+            // update the treeview; removing the node first shifts later positions down by one
+            int treeIndex = (moveNode.Index < insertIndex) ? insertIndex - 1 : insertIndex;
             moveNode.Parent.Nodes.Remove(moveNode);
-            targetNode.Nodes.Insert(insertIndex, moveNode);
+            targetNode.Nodes.Insert(treeIndex, moveNode);
 
             // update the IO model
             var consumer = (targetNode as ConsumerTreeNode).Consumer;
