@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Xunit;
 
 namespace OBNOVO.Tests
@@ -90,6 +91,25 @@ namespace OBNOVO.Tests
             handset.Settings.Single(s => s.name == "Trigger ID").value = "3";
 
             Assert.Equal(id, handset.ID);
+        }
+
+        [Fact]
+        public void ClonedTreeNodesGiveModulesWithTheirOwnChildrenOnce()
+        {
+            var modules = new ModuleCollection();
+            Module controller = ShippedDefinitions.New(6, 0, modules);
+            var root = new ModuleTreeNode { Module = controller };
+            foreach (Module input in new[] { ShippedDefinitions.New(3, 0, modules), ShippedDefinitions.New(3, 0, modules) })
+            {
+                controller.AddChild(input);
+                root.Nodes.Add(new ModuleTreeNode { Module = input });
+            }
+            var clone = (ModuleTreeNode)root.CloneToModuleTreeNode();
+            Assert.Equal(clone.Nodes.Cast<ModuleTreeNode>().Select(n => n.Module), clone.Module.Children);
+
+            // A palette node clones to a module node of its definition.
+            var palette = new JsonModuleTreeNode { Module = TextAsset.GetModuleByModuleTypeAndMode(3, 0) };
+            Assert.Equal(3, ((ModuleTreeNode)((TreeNode)palette).CloneToModuleTreeNode()).Module.moduleType);
         }
 
         [Fact]

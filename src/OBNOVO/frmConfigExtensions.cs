@@ -308,7 +308,7 @@ namespace OBNOVO
             TreeNode newNode = null;
             if (node is JsonModuleTreeNode)
             {
-                return  ((node as JsonModuleTreeNode)).CloneToModuleTreeNode();
+                return  ((node as JsonModuleTreeNode)).CloneToModuleTreeNode(null);
             }else   if (node is ModuleTreeNode)
             {
                 newNode = new ModuleTreeNode(node.Text, node.ImageIndex, node.SelectedImageIndex)
@@ -321,6 +321,9 @@ namespace OBNOVO
                 // Points the cloned module back at its new node so later lookups from the module
                 // reach the copy, not the source tree.
                 Parent = (newNode as ModuleTreeNode).Module;
+                // The child modules come back from the node walk below, each with its own node.
+                foreach (Module child in Parent.Children)
+                    Parent.RemoveChild(child);
 
 
 
@@ -333,9 +336,12 @@ namespace OBNOVO
                     Tag = node.Tag
                 };
             }
+            Module parent = Parent;
             foreach (TreeNode n in node.Nodes)
             {
                 TreeNode n2 = n.CloneToModuleTreeNode();
+                // A child's own walk sets Parent to its module; later siblings belong here.
+                Parent = parent;
                 newNode.Nodes.Add(n2);
                 if (n2 is ModuleTreeNode)
                 {
@@ -362,6 +368,7 @@ namespace OBNOVO
             foreach (TreeNode n in node.Nodes)
             {
                 TreeNode n2 = n.CloneToModuleTreeNode();
+                Parent = newNode.Module;
                 newNode.Nodes.Add(n2);
                 if (n2 is ModuleTreeNode)
                 {
