@@ -170,6 +170,44 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void NewSessionAfterYesWaitsForTheSaveToBeMade()
+        {
+            WithForm(DialogResult.Yes, new List<string>(), form =>
+            {
+                DeviceTreeTests.Drop(form, 6, 0, form.tvDevice.Nodes["DeviceRoot"]);
+                // The Save As dialog that Yes opens is cancelled.
+                var cancel = new System.Windows.Forms.Timer { Interval = 100 };
+                cancel.Tick += (s, e) =>
+                {
+                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Save As").ToList())
+                        dialog.DialogResult = DialogResult.Cancel;
+                };
+                cancel.Start();
+                form.NewSetup();
+                cancel.Stop();
+                Assert.NotEmpty(form.modules);
+            });
+        }
+
+        [Fact]
+        public void FileWithAModuleThisVersionLacksOpensWithTheUpdateWarning()
+        {
+            var modules = new ModuleCollection();
+            Module controller = ShippedDefinitions.New(6, 0, modules), input = ShippedDefinitions.New(3, 0, modules);
+            modules.Add(controller);
+            modules.Add(input);
+            controller.AddChild(input);
+            input.moduleModeNum = 99;
+            string path = Path.Combine(Path.GetTempPath(), "newer-" + Guid.NewGuid().ToString("N") + ".wcf");
+            var none = new AddressU32Collection(MemoryTypes.NotAllocated);
+            MemoryOperations.WriteExportBinary(modules, path, false, Globals.OutPutFileVersion, none, none, none, none, none, none, "", "", null, null, false);
+
+            var captions = new List<string>();
+            WithForm(DialogResult.OK, captions, form => form.LoadConfigFile(path));
+            Assert.Contains("Update Recommended", captions);
+        }
+
+        [Fact]
         public void FileWithABadCrcIsRefusedAndNothingIsOpened()
         {
             string path = StartingFile();

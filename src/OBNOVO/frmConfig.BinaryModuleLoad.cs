@@ -53,21 +53,6 @@ namespace OBNOVO
 				sysmemSWCode = intLowVers;
 			}
 
-			if (ReadSettingsHelper.LoadedUnrecognizedModules || ReadSettingsHelper.UnrecognizedSettingsBlocks > 0)
-			{
-				string warning = "This configuration contains modules/settings that this version of the configurator does not recognize.\n\nPlease update the software to the latest version to ensure the configuration is loaded correctly.";
-				if (ReadSettingsHelper.UnrecognizedModules.Count > 0)
-				{
-					var list = string.Join(", ", ReadSettingsHelper.UnrecognizedModules.Select(t => $"({t.modtype},{t.modeType})"));
-					warning += $"\n\nUnrecognized modules: {list}";
-				}
-				if (ReadSettingsHelper.UnrecognizedSettingsBlocks > 0)
-				{
-					warning += $"\n\nUnrecognized setting blocks encountered: {ReadSettingsHelper.UnrecognizedSettingsBlocks}.";
-				}
-				MessageBox.Show(warning, "Update Recommended", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-			}
-
 			// Unlocks any previous lock first, so a file without a password does not keep an
 			// earlier configuration's lock.
 			if (Globals.configLocked == true)
@@ -124,6 +109,21 @@ namespace OBNOVO
 				// module list or later lookups.
 				if (module == null) continue; // Locked modules just get discarded
 				initialModules.Add(module);
+			}
+
+			if (ReadSettingsHelper.LoadedUnrecognizedModules || ReadSettingsHelper.UnrecognizedSettingsBlocks > 0)
+			{
+				string warning = "This configuration contains modules/settings that this version of the configurator does not recognize.\n\nPlease update the software to the latest version to ensure the configuration is loaded correctly.";
+				if (ReadSettingsHelper.UnrecognizedModules.Count > 0)
+				{
+					var list = string.Join(", ", ReadSettingsHelper.UnrecognizedModules.Select(t => $"({t.modtype},{t.modeType})"));
+					warning += $"\n\nUnrecognized modules: {list}";
+				}
+				if (ReadSettingsHelper.UnrecognizedSettingsBlocks > 0)
+				{
+					warning += $"\n\nUnrecognized setting blocks encountered: {ReadSettingsHelper.UnrecognizedSettingsBlocks}.";
+				}
+				MessageBox.Show(warning, "Update Recommended", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 
 			modules.Clear();
@@ -303,7 +303,7 @@ namespace OBNOVO
 
 						foreach (var newSett in newSettings)
 						{
-							var oldSett = settings.FirstOrDefault(s => s.id == newSett.id || s.value == newSett.value);
+							var oldSett = settings.FirstOrDefault(s => s.id == newSett.id);
 							if (oldSett != null)
 							{
 								newSett.value = oldSett.value;
@@ -345,7 +345,7 @@ namespace OBNOVO
 
 							foreach (var newSett in newSettings)
 							{
-								var oldSett = settings.FirstOrDefault(s => s.id == newSett.id || s.value == newSett.value);
+								var oldSett = settings.FirstOrDefault(s => s.id == newSett.id);
 								if (oldSett != null)
 								{
 									newSett.value = oldSett.value;
@@ -516,7 +516,7 @@ namespace OBNOVO
 			foreach (var mod in allModules)
 			{
 				// fixing obsolete IVEC-specific output functions
-				var output =  mod.Settings.Concat(mod.Configs).SingleOrDefault(c => c.name.Contains("Output CAN Output and Operational Function"));
+				var output =  mod.Settings.Concat(mod.Configs).SingleOrDefault(c => c.valueObject is globalOPFuncIDType && c.name.Contains("Output CAN Output and Operational Function"));
 				if (output != null)
 				{
 					var outputValue = (globalOPFuncIDType)output.valueObject;

@@ -599,7 +599,8 @@ namespace OBNOVO
                     else if (confirm == System.Windows.Forms.DialogResult.Yes)
                     {
                         childForm.Save();
-                        openFile();
+                        if (childForm.saved)
+                            openFile();
                     }
                     else{
                         openFile();
