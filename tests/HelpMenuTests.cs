@@ -20,6 +20,8 @@ namespace OBNOVO.Tests
             File.WriteAllText(profile,
                 $"<CANLIB TimeStamp=\"{stamp}\">" +
                 "<MAKE Name=\"Testmake\" ID=\"0x00\"/>" +
+                // Make IDs need not run without a gap.
+                "<MAKE Name=\"Othermake\" ID=\"0x02\"/>" +
                 "<FLAG Name=\"Speed\" ID=\"0x41\" Unit=\"km/h\" Notes=\"\"/>" +
                 "<CONPOINT Name=\"OBD Port\" MHEID=\"1\" Make=\"0\" Details=\"Pin 6/14\" Binary=\"AQID\">" +
                 $"<FUNCTION ID=\"41\" Name=\"Speed\" Notes=\"!Check\" Stamp=\"{stamp}\"/>" +

@@ -435,13 +435,10 @@ namespace branelorSupportReport
                     // index is processed.
                     if (canlib.makes.Count > 0)
                     {
-                        // Find returns null when no make has ID m, and reading Name then throws;
-                        // this variant assumes IDs run 0..Count-1 without gaps.
-                        var key = canlib.makes.Find(a => a.ID == m).Name;
+                        // The name and the connection points both come from the make at list
+                        // position m, whatever its ID.
+                        var key = canlib.makes[m].Name;
                         int cpID = 0;
-                        // Connection points are matched to the ID of the make at list position m,
-                        // while the name comes from the make whose ID equals m; the two agree only
-                        // when each make sits at the position matching its ID.
                         var items = canlib.conpoints.Where(a => a.Make == canlib.makes[m].ID).ToList();
                         foreach (canlib_conpoint item in items)
                         {
@@ -474,7 +471,7 @@ namespace branelorSupportReport
                         bool Start = true;
                         doc.NewPage();
                         doc.Add(new Paragraph(" "));
-                        var key = canlib.makes.Find(a => a.ID == m).Name;
+                        var key = canlib.makes[m].Name;
                         title = new Paragraph(key, HeadingFont);
                         doc.Add(title);
                         int cpID = 0;
