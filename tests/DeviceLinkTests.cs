@@ -28,6 +28,16 @@ namespace OBNOVO.Tests
         }
 
         [Fact]
+        public void PacketSentOnAClosedPortIsReportedAsAnError()
+        {
+            var port = new IMSSerialPort();
+            var errors = new System.Collections.Generic.List<int>();
+            port.ErrorOccurred += (s, e) => errors.Add(e.ErrorCode);
+            port.SendIMSPacket(new byte[] { 1, 2, 3, 4 }, 0, 7);
+            Assert.Equal(new[] { 3 }, errors);
+        }
+
+        [Fact]
         public void ModulePacketRoundTripsAndRefusesACorruptedPacket()
         {
             byte[] payload = { 6, 0, 1, 0, 0xFF, 0xFF, 9, 8, 7 };

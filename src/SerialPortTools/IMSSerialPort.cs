@@ -142,7 +142,7 @@ namespace SerialPortTools
 
         /// <summary>
         /// Handler exceptions are reported through ErrorOccurred. Code 1 marks raw data, 2 marks
-        /// packets, and 0 comes from Receive itself.
+        /// packets, 0 comes from Receive itself, and 3 from a failed SendIMSPacket.
         /// </summary>
         private void DataReceivedCall(byte[] data)
         {
@@ -340,9 +340,9 @@ namespace SerialPortTools
             packetdata[12 + data.Length] = 0x03; // Footer Start
             packetdata[13 + data.Length] = 0xFF; // Packet Postamble
 
-            // Write failures, including a closed port, are dropped without raising ErrorOccurred.
+            // Write failures, including a closed port, are reported through ErrorOccurred.
             try { SerialPort.Write(packetdata, 0, packetdata.Length); }
-            catch (Exception) { }
+            catch (Exception ex) { ErrorOccurred?.Invoke(this, new ErrorEventArgs(ex.Message, 3, ex)); }
         }
 
         /// <summary>
