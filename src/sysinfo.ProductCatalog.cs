@@ -752,8 +752,8 @@ public partial class sysinfo
         AddProduct("", "IMS-RTLS-PPS2_RP", prod.IMS_RTLS_PPS2_RP, mcu_type.STM32F103VE, 0x00008000, 0x0003DFFF, prod.IMS_RTLS_PPS2_BOOT, 115200);
         AddProduct("", "IMS-RTLS-PPS2_R", prod.IMS_RTLS_PPS2_R, mcu_type.STM32F103VE, 0x00008000, 0x0003DFFF, prod.IMS_RTLS_PPS2_BOOT, 115200);
 
-        AddProduct("", "IMS-PPS2_BOOT", prod.BRANELOR_SSA_UK_3TONE_COVERT, mcu_type.STM32F103VE, 0x0000000, 0x00007FFF, prod.NONE, 115200);
-        AddProduct("", "IMS-PPS2_P", prod.IMS_PPS2_P, mcu_type.STM32F103VE, 0x00008000, 0x0003DFFF, prod.BRANELOR_SSA_UK_3TONE_COVERT, 115200);
+        AddProduct("", "IMS-PPS2_BOOT", prod.IMS_PPS2_BOOT, mcu_type.STM32F103VE, 0x0000000, 0x00007FFF, prod.NONE, 115200);
+        AddProduct("", "IMS-PPS2_P", prod.IMS_PPS2_P, mcu_type.STM32F103VE, 0x00008000, 0x0003DFFF, prod.IMS_PPS2_BOOT, 115200);
 
         AddProduct("", "IMS-RTLS_BOOT", prod.IMS_RTLS_BOOT, mcu_type.STM32F103VE, 0x0000000, 0x00007FFF, prod.NONE, 115200);
         AddProduct("", "IMS-RTLS_R", prod.IMS_RTLS_R, mcu_type.STM32F103VE, 0x00008000, 0x0003DFFF, prod.IMS_RTLS_BOOT, 115200);

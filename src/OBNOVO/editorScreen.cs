@@ -313,6 +313,8 @@ namespace OBNOVO
                                 Point drawPoint = new Point(drawLeft, drawTop);
 
                                 graph.DrawImage(bitmapData, new Rectangle(drawPoint, bitmapData.Size));
+                                bitmapData.Dispose();
+                                imageData.Dispose();
                             }
                         }                        
                         configTextMessage = ctrl.Module.Settings.FirstOrDefault(x => x.ID == 3); // Text Message
