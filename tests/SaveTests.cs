@@ -89,12 +89,16 @@ namespace OBNOVO.Tests
             return timer;
         }
 
-        /// <summary>A controller with an input and an output ("Beacon"), written as a file to open.</summary>
-        internal static string StartingFile()
+        /// <summary>
+        /// A controller with an input and an output ("Beacon"), written as a file to open; the input
+        /// takes the given mode.
+        /// </summary>
+        internal static string StartingFile(int inputMode = 0)
         {
             var modules = new ModuleCollection();
             Module controller = ShippedDefinitions.New(6, 0, modules);
             Module input = ShippedDefinitions.New(3, 0, modules), output = ShippedDefinitions.New(5, 0, modules);
+            input.moduleModeNum = inputMode;
             foreach (Module m in new[] { controller, input, output }) modules.Add(m);
             controller.AddChild(input);
             controller.AddChild(output);
@@ -192,16 +196,8 @@ namespace OBNOVO.Tests
         [Fact]
         public void FileWithAModuleThisVersionLacksOpensWithTheUpdateWarning()
         {
-            var modules = new ModuleCollection();
-            Module controller = ShippedDefinitions.New(6, 0, modules), input = ShippedDefinitions.New(3, 0, modules);
-            modules.Add(controller);
-            modules.Add(input);
-            controller.AddChild(input);
-            input.moduleModeNum = 99;
-            string path = Path.Combine(Path.GetTempPath(), "newer-" + Guid.NewGuid().ToString("N") + ".wcf");
-            var none = new AddressU32Collection(MemoryTypes.NotAllocated);
-            MemoryOperations.WriteExportBinary(modules, path, false, Globals.OutPutFileVersion, none, none, none, none, none, none, "", "", null, null, false);
-
+            // An input mode that no shipped definition has.
+            string path = StartingFile(99);
             var captions = new List<string>();
             WithForm(DialogResult.OK, captions, form => form.LoadConfigFile(path));
             Assert.Contains("Update Recommended", captions);

@@ -415,13 +415,14 @@ namespace OBNOVO
             }
 
             var moveMod = (moveNode as ModuleTreeNode).Module;
+            var targetMod = targetNode.GetModule();
 
             // check PTS ButtonGroup Limits
             var pts = modules.FirstOrDefault(x => x.moduleType == (int)ModuleTypeEnum.BRANELOR_PTS);
             // Without a BRANELOR_PTS module there are no limits to check.
             var ptsLimit = pts?.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(moveMod.ParentModule));
             // A move within the same parent only reorders, so neither limit applies to it.
-            if (ptsLimit != null && moveMod.ParentModule != targetNode.GetModule())
+            if (ptsLimit != null && moveMod.ParentModule != targetMod)
             {
                 var count = moveMod.ParentModule.Children?.Count(x => x.doesTypeAndModeMatch(moveMod)) ?? 0;
                 // The check uses <=, so leaving a parent that already holds exactly the minimum is
@@ -434,7 +435,6 @@ namespace OBNOVO
             }
 
             // check Limits for new parent
-            var targetMod = targetNode.GetModule();
             var targetLimit = (targetMod == null) ? null : pts?.moduleLimits.FirstOrDefault(x => x.DoesChildTypeAndModeMatch(moveMod) && x.DoesParentTypeAndModeMatch(targetMod));
             if (targetLimit != null && moveMod.ParentModule != targetMod)
             {
